@@ -1,0 +1,9 @@
+namespace Zenlelin.Common.Domain.Enums
+{
+    public enum ApplicationNotificationTypes
+    {
+        Info,
+        Success,
+        Error,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zenlelin.Common.Domain.Enums
+{
+    public enum ClientInstallerSources
+    {
+		Remote,
+        RenmemexAPIServer,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenlelin.Common.Domain.Enums.Licensing
+{
+    public enum LicenseExpirationTypes
+    {
+        ExpirationDate,
+        SupportExpirationDate,
+        PreviousSupportExpirationDate
+    }
+}

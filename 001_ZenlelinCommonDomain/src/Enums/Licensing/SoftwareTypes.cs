@@ -1,0 +1,8 @@
+namespace Zenlelin.Common.Domain.Enums.Licensing
+{
+    public enum SoftwareTypes
+    {
+        Client,
+        Server
+    }
+}

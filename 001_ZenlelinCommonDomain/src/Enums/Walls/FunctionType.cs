@@ -1,0 +1,9 @@
+namespace Zenlelin.Common.Domain.Enums.Walls
+{
+    public enum FunctionType
+    {
+        iDisplay,
+        mDisplay,
+        wDisplay
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenlelin.Common.Domain.Models.RemoteDesktopModels
+{
+    public enum ClickType
+    {
+        Click,
+        DoubleClick,
+        RightClick,
+    }
+}

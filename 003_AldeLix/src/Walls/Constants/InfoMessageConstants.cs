@@ -1,0 +1,33 @@
+namespace AldeLix.Walls.Constants
+{
+    /// <summary>
+    /// Started/finished pairs that bracket one operation in the log. Keep each pair's wording in
+    /// step so log entries can be matched up.
+    /// </summary>
+    public static class InfoMessageConstants
+    {
+        public static readonly string SavePresetStarted =
+            "Save preset started.";
+
+        public static readonly string SavePresetFinished =
+            "Save preset finished.";
+
+        public static readonly string SaveExtendedGroupStarted =
+            "Save extended group started.";
+
+        public static readonly string SaveExtendedGroupFinished =
+            "Save extended group finished.";
+
+        public static readonly string SaveMonitorGroupsStarted =
+            "Save monitors group started.";
+
+        public static readonly string SaveMonitorGroupsFinished =
+            "Save monitors group finished.";
+
+        public static readonly string GetMonitorsFromRegistryStarted =
+            "Get monitors from registry started.";
+
+        public static readonly string GetMonitorsFromRegistryFinished =
+            "Get monitors from registry finished.";
+    }
+}

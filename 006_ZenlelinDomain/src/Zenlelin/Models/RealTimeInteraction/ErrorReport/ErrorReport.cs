@@ -1,0 +1,21 @@
+using System;
+
+namespace Zenlelin.Models.RealTimeInteraction.ErrorReport
+{
+    /// <summary>
+    /// Error raised on an agent, identified by machine and, when it has one, by monitor.
+    /// </summary>
+    public class ErrorReport
+    {
+        public string MacAddress { get; set; }
+        public string MachineTitle { get; set; }
+        public string MonitorHandler { get; set; }
+        public string MonitorTitle { get; set; }
+        public string Message { get; set; }
+        /// <summary>
+        /// A raw Exception object, so serializing this report depends on what the JSON serializer
+        /// can read from the exception.
+        /// </summary>
+        public Exception Exception { get; set; }
+    }
+}

@@ -1,0 +1,65 @@
+using System.Diagnostics;
+
+namespace Zenlelin.Common.Helpers
+{
+    public static class CmdHelper
+    {
+        /// <summary>
+        /// Runs process and returns its standard error output
+        /// </summary>
+        public static string RunProcessReturnErrorIfNotSuccess(string fileName, string arguments, string workingDirectory = null)
+        {
+            var processStartInfo = new ProcessStartInfo()
+            {
+                FileName = fileName,
+                Arguments = arguments,
+                WorkingDirectory = workingDirectory,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                CreateNoWindow = true
+            };
+
+            string standardError = string.Empty;
+            // Disposing the process does not kill it; ReadToEnd reaching end of both streams is
+            // what waits for it here.
+            using (var process = Process.Start(processStartInfo))
+            {
+                // Both streams are redirected, so stdout must be drained before stderr; leaving it
+                // unread lets a full stdout pipe block the child and hang the final ReadToEnd.
+                process.StandardOutput.ReadToEnd();
+                // Empty string means the process wrote nothing to stderr; the exit code is never
+                // checked, so a failing process that stays silent also returns empty.
+                standardError = process.StandardError.ReadToEnd();
+            }
+
+            return standardError;
+        }
+
+
+        /// <summary>
+        /// Runs process without caring about errors
+        /// </summary>
+        public static void RunProcess(string fileName, string arguments, string workingDirectory = null)
+        {
+            var processStartInfo = new ProcessStartInfo()
+            {
+                FileName = fileName,
+                Arguments = arguments,
+                WorkingDirectory = workingDirectory,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                CreateNoWindow = true
+            };
+
+            using (var process = Process.Start(processStartInfo))
+            {
+                // Output is read and discarded only so the redirected pipes cannot fill and stall
+                // the child process.
+                process.StandardOutput.ReadToEnd();
+                process.StandardError.ReadToEnd();
+            }
+        }
+    }
+}
