@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using log4net;
 using Zenlelin.Common.Domain.Constants;
 using Zenlelin.Domain.Core.ViewModels;
+using WidgetsViewModel = Zenlelin.Domain.Core.ViewModels.WidgetsViewModel;
 using System.IO;
 
 namespace Zenlelin.Common.Helpers

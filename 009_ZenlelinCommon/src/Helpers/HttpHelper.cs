@@ -30,5 +30,24 @@ namespace Zenlelin.Common.Helpers
                 return false;
             }
         }
+
+        /// <summary>
+        /// True when a GET of the url answers with a success status.
+        /// </summary>
+        public static bool CanOpenUrl(string url)
+        {
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    return client.GetAsync(url).GetAwaiter().GetResult().IsSuccessStatusCode;
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex.Message, ex);
+                return false;
+            }
+        }
     }
 }

@@ -12,6 +12,14 @@ namespace Zenlelin.Common.Helpers
 
         public static void ExtractArchive(string directoryToSave, string zipPath)
         {
+            TryExtractArchive(directoryToSave, zipPath);
+        }
+
+        /// <summary>
+        /// Extracts the archive over the directory; false when that failed.
+        /// </summary>
+        public static bool TryExtractArchive(string directoryToSave, string zipPath)
+        {
             if (!Directory.Exists(directoryToSave))
             {
                 Directory.CreateDirectory(directoryToSave);
@@ -23,10 +31,12 @@ namespace Zenlelin.Common.Helpers
                 {
                     zipFile.ExtractAll(directoryToSave, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 _logger.Error(ex.Message, ex);
+                return false;
             }
         }
     }

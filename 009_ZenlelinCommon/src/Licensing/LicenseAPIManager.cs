@@ -3,7 +3,6 @@ using log4net;
 using Zenlelin.Common.Domain.Constants;
 using Zenlelin.Common.Domain.Constants.Licensing;
 using Zenlelin.Common.Domain.Models.Licensing;
-using Zenlelin.Domain.Core.Enums;
 using Zenlelin.Domain.Core.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

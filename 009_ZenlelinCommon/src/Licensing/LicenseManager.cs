@@ -243,7 +243,7 @@ namespace Zenlelin.Common.Licensing
 
             ValidateLicenseAndRENMEMEXVersions(customerProperties.ProductName.Split('v').LastOrDefault(), LicenseRegistryManager.GetServerVersion(false));
 
-            LicenseTypes licenseType = customerProperties.LicenseType == LicenseTypes.Subscription ? LicenseTypes.Subscription : LicenseTypes.Perpetual;
+            LicenseTypes licenseType = customerProperties.LicenseType == LicenseTypes.Yearly ? LicenseTypes.Yearly : LicenseTypes.Permanent;
 
             LicenseRegistryManager.SetLicense(customerProperties.ActivationKey, softwareType, licenseType, customerProperties.SupportExpirationDate?.Date.ToString());
 
@@ -316,14 +316,14 @@ namespace Zenlelin.Common.Licensing
                 SupportExpirationDate = supportExpiration,
                 FirstName = customer.FirstName,
                 LastName = customer.LastName,
-                LicenseType = supportExpiration == null ? LicenseTypes.Subscription : LicenseTypes.Permanent
+                LicenseType = supportExpiration == null ? LicenseTypes.Yearly : LicenseTypes.Permanent
             };
             return customerData;
         }
 
         public static async Task ValidateMACsLicensing()
         {
-            var licensedMACs = (await LicenseAPIManager.GetMACsByLicenseIdAsync((await LicenseAPIManager.GetLicenseByKeyAsync(LicenseRegistryManager.GetLicenseRegistryRecord(SoftwareTypes.RENMEMEXServer).Split('|').FirstOrDefault())).Id)).Data
+            var licensedMACs = (await LicenseAPIManager.GetMACsByLicenseIdAsync((await LicenseAPIManager.GetLicenseByKeyAsync(LicenseRegistryManager.GetLicenseRegistryRecord(SoftwareTypes.Server).Split('|').FirstOrDefault())).Id)).Data
                                  .SelectMany(macRecord => macRecord.Split('|'));
 
             if (licensedMACs == null || !licensedMACs.Any())
@@ -340,9 +340,9 @@ namespace Zenlelin.Common.Licensing
             try
             {
 
-                if (IsLicensed(SoftwareTypes.RENMEMEXServer))
+                if (IsLicensed(SoftwareTypes.Server))
                 {
-                    LicenseInfo licenseData = LicenseRegistryManager.GetLicenseInfoData(SoftwareTypes.RENMEMEXServer);
+                    LicenseInfo licenseData = LicenseRegistryManager.GetLicenseInfoData(SoftwareTypes.Server);
                     if (licenseData.ExpirationDate != null)
                     {
                         isChecked = (int)(licenseData.ExpirationDate.Value.Date - DateTime.Today.Date).TotalDays > 0;

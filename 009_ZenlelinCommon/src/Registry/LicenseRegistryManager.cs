@@ -118,10 +118,10 @@ namespace Zenlelin.Common.Registry
             string licenseTypeConstValue = string.Empty;
             switch (licenseType)
             {
-                case LicenseTypes.Forever:
+                case LicenseTypes.Permanent:
                     licenseTypeConstValue = "hOGR4gG2LsRT5F3YoBw0TQ==";
                     break;
-                case LicenseTypes.Normal:
+                case LicenseTypes.Yearly:
                     licenseTypeConstValue = "DijN2ncwxk8=";
                     break;
                 case LicenseTypes.Temporary:
@@ -228,7 +228,7 @@ namespace Zenlelin.Common.Registry
                         string allowedFeaturesForReg = string.Empty;
 
                         // A missing date is stored as the literal text "null"; readers map that
-                        // text to LicenseTypes.Forever.
+                        // text to LicenseTypes.Permanent.
                         var expirationDateValue = customerProperties.ExpirationDate != null ? customerProperties.ExpirationDate.Value.ToString() : "null";
                         var supportExpirationDateValue = customerProperties.SupportExpirationDate != null ? customerProperties.SupportExpirationDate.Value.ToString() : "null";
 
@@ -360,7 +360,7 @@ namespace Zenlelin.Common.Registry
 
             try
             {
-                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\\\RenmeMex" + Enum.GetName(typeof(SoftwareTypes), SoftwareTypes.RenmeMexServer)))
+                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\\\RenmeMex" + Enum.GetName(typeof(SoftwareTypes), SoftwareTypes.Server)))
                 {
                     if (regKey != null)
                     {
@@ -415,7 +415,7 @@ namespace Zenlelin.Common.Registry
 
             try
             {
-                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\\\RenmeMex" + Enum.GetName(typeof(SoftwareTypes), SoftwareTypes.AldeLix)))
+                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\\\RenmeMex" + Enum.GetName(typeof(SoftwareTypes), SoftwareTypes.Client)))
                 {
                     if (regKey != null)
                     {
@@ -470,7 +470,7 @@ namespace Zenlelin.Common.Registry
 
                             // LicenseType is overwritten by each date that exists, so the last
                             // present one wins: previous support, then support, then expiration.
-                            licenseInfo.LicenseType = serverlicenseExpirationDate == "null" ? LicenseTypes.Forever : LicenseTypes.Temporary;
+                            licenseInfo.LicenseType = serverlicenseExpirationDate == "null" ? LicenseTypes.Permanent : LicenseTypes.Temporary;
 
                             // Text that is not a date, including "null", leaves the matching
                             // property null.
@@ -482,7 +482,7 @@ namespace Zenlelin.Common.Registry
                             var serverlicenseSupportExpirationDate = EncDec.Decrypt(supportExpirationDateValue, true,
                                 LicensingConstants.EncDecRenmeMexSecretKey);
 
-                            licenseInfo.LicenseType = serverlicenseSupportExpirationDate == "null" ? LicenseTypes.Forever : LicenseTypes.Temporary;
+                            licenseInfo.LicenseType = serverlicenseSupportExpirationDate == "null" ? LicenseTypes.Permanent : LicenseTypes.Temporary;
 
                             isUserGrantDateSupportExpirationDate = DateTime.TryParse(serverlicenseSupportExpirationDate, out grantedDateSupportExpirationDate);
                         }
@@ -492,7 +492,7 @@ namespace Zenlelin.Common.Registry
                             var serverLicensePreviousSupportEpireDate = EncDec.Decrypt(previousSupportExpirationDateValue, true,
                                 LicensingConstants.EncDecRenmeMexSecretKey);
 
-                            licenseInfo.LicenseType = serverLicensePreviousSupportEpireDate == "null" ? LicenseTypes.Forever : LicenseTypes.Temporary;
+                            licenseInfo.LicenseType = serverLicensePreviousSupportEpireDate == "null" ? LicenseTypes.Permanent : LicenseTypes.Temporary;
 
                             isUserGrantDatePreviousSupportExpirationDate = DateTime.TryParse(serverLicensePreviousSupportEpireDate, out grantedDatePreviousSupportExpirationDate);
                         }
@@ -581,7 +581,7 @@ namespace Zenlelin.Common.Registry
         /// </summary>
         public static bool IsFakeLicense(DateTime? supportEndDate, bool isVersionUpgrade)
         {
-            return (supportEndDate == null && !IsUserDeveloper(SoftwareTypes.RenmeMexServer)) && isVersionUpgrade;
+            return (supportEndDate == null && !IsUserDeveloper(SoftwareTypes.Server)) && isVersionUpgrade;
         }
 
         /// <summary>
@@ -775,17 +775,17 @@ namespace Zenlelin.Common.Registry
 
                     switch (licenseExpirationType)
                     {
-                        case LicenseExpirationTypes.Expiration:
+                        case LicenseExpirationTypes.ExpirationDate:
 
                             licenseExpirationDateValue = regKey.GetValue("ExpirationDate")?.ToString();
 
                             break;
-                        case LicenseExpirationTypes.Support:
+                        case LicenseExpirationTypes.SupportExpirationDate:
 
                             licenseExpirationDateValue = regKey.GetValue("SupportExpirationDate")?.ToString();
 
                             break;
-                        case LicenseExpirationTypes.PreviousSupport:
+                        case LicenseExpirationTypes.PreviousSupportExpirationDate:
 
                             licenseExpirationDateValue = regKey.GetValue("PreviousSupportExpirationDate")?.ToString();
 

@@ -28,6 +28,8 @@ namespace Zenlelin.Common.Domain.Models.Licensing
         /// </summary>
         public int NumberOfMonitors { get; set; } = 5;
 
+        public int NumberOfMigrations { get; set; }
+
         public LicenseTypes LicenseType { get; set; }
 
         public System.DateTime? ExpirationDate { get; set; }

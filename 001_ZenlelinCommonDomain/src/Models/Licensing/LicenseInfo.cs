@@ -16,6 +16,8 @@ namespace Zenlelin.Common.Domain.Models.Licensing
 
         public int NumberOfMonitors { get; set; }
 
+        public int NumberOfMigrations { get; set; }
+
         public DateTime? ExpirationDate { get; set; }
 
         public DateTime? SupportExpirationDate { get; set; }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using Zenlelin.Domain.Core.Enumerations;
+using ScheduleEnums = Zenlelin.Domain.Core.Enumerations.ScheduleEnums;
 using Zenlelin.Domain.Core.ViewModels.ScheduleViewModels;
 
 namespace Zenlelin.Domain.Core.Entities

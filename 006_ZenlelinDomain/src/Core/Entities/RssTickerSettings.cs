@@ -1,5 +1,6 @@
 using Zenlelin.Domain.Core.Common.Attributes;
 using Zenlelin.Domain.Core.Enumerations;
+using RssEnums = Zenlelin.Domain.Core.Enumerations.RssEnums;
 
 namespace Zenlelin.Domain.Core.Entities
 {

@@ -6,6 +6,7 @@ namespace Zenlelin.Domain.Core.Enumerations.ScheduleEnums
     public enum MachineScheduleType
     {
        Simple = 0,
-       Daily =1
+       Daily =1,
+       Monthly = 2
     }
 }

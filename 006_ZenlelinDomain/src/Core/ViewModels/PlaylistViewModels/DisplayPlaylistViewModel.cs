@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using Zenlelin.Domain.Core.Common.Interfaces;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.Enumerations;
 using Zenlelin.Domain.Core.ViewModels.AccountViewModels.UserModels;
