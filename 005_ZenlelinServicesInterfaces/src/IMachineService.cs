@@ -2,6 +2,7 @@ using Zenlelin.Domain.Core.RealtimeInteraction.Notifications;
 using Zenlelin.Domain.Core.ViewModels.LauncherViewModels;
 using Zenlelin.Domain.Core.ViewModels.MachineViewModels;
 using Zenlelin.Domain.Core.Entities;
+using Zenlelin.Common.Domain.Models.RealTimeInteraction;
 
 using System.Collections.Generic;
 using System.Threading.Tasks;

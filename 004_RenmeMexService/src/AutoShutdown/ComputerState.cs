@@ -56,7 +56,7 @@ namespace RenmeMex.Service.AutoShutdown
         /// <summary>
         /// Get the application path.
         /// </summary>
-        private static string GetApplicationPath()
+        internal static string GetApplicationPath()
         {
             return GetRootDirectoryPath(AppContext.BaseDirectory);
         }

@@ -127,61 +127,7 @@ namespace RenmeMex.Service.AutoShutdown
         {
             while (_runWorker)
             {
-                var schedules = GetSchedules();
-
-                var now = DateTime.Now.TimeOfDay;
-
-                if (schedules.ScheduleType == MachineScheduleType.Simple)
-                {
-                    if (schedules.ShutdownTimeHour.HasValue && schedules.ShutdownTimeMinute.HasValue)
-                        if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.ShutdownTimeHour.Value, schedules.ShutdownTimeMinute.Value))
-                            ComputerState.SetState(ComputerStateType.Shutdown);
-
-                    if (schedules.RestartTimeHour.HasValue && schedules.RestartTimeMinute.HasValue)
-                        if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.RestartTimeHour.Value, schedules.RestartTimeMinute.Value))
-                            ComputerState.SetState(ComputerStateType.Reboot);
-
-                    if (schedules.RestartAppTimeHour.HasValue && schedules.RestartAppTimeMinute.HasValue)
-                        if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.RestartAppTimeHour.Value, schedules.RestartAppTimeMinute.Value))
-                            ComputerState.SetState(ComputerStateType.RestartApp);
-
-                    if (!schedules.IsDisplaysStateOff && schedules.DisplaysOffTimeHour.HasValue && schedules.DisplaysOffTimeMinute.HasValue)
-                        if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.DisplaysOffTimeHour.Value, schedules.DisplaysOffTimeMinute.Value))
-                            SetMonitorsOff(schedules);
-
-                    if (schedules.IsDisplaysStateOff && schedules.DisplaysOnTimeHour.HasValue && schedules.DisplaysOnTimeMinute.HasValue)
-                        if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.DisplaysOnTimeHour.Value, schedules.DisplaysOnTimeMinute.Value))
-                            SetMonitorsOn(schedules);
-                }
-                else if (schedules.ScheduleType == MachineScheduleType.Advanced)
-                {
-                    if (schedules.MachineDailySchedules?.Any() == true)
-                    {
-                        var scheduleDay = schedules.MachineDailySchedules.FirstOrDefault(s => s.DayOfWeek == DateTime.Now.DayOfWeek);
-                        if (scheduleDay != null)
-                        {
-                            if (scheduleDay.ScheduleActions?.Any() == true)
-                            {
-                                foreach (var scheduleAction in scheduleDay.ScheduleActions)
-                                {
-                                    if (now.ToString(StaticData.TimeSpanFormat) == new TimeSpan(scheduleAction.ActionHour, scheduleAction.ActionMinute, 0).ToString(StaticData.TimeSpanFormat))
-                                    {
-                                        if (scheduleAction.ScheduleActionType == ScheduleActionType.Shutdown)
-                                            ComputerState.SetState(ComputerStateType.Shutdown);
-                                        else if (scheduleAction.ScheduleActionType == ScheduleActionType.Restart)
-                                            ComputerState.SetState(ComputerStateType.Reboot);
-                                        else if (scheduleAction.ScheduleActionType == ScheduleActionType.RestartApp)
-                                            ComputerState.SetState(ComputerStateType.RestartApp);
-                                        else if (scheduleAction.ScheduleActionType == ScheduleActionType.DisplaysOff && !schedules.IsDisplaysStateOff)
-                                            SetMonitorsOff(schedules);
-                                        else if (scheduleAction.ScheduleActionType == ScheduleActionType.DisplaysOn && schedules.IsDisplaysStateOff)
-                                            SetMonitorsOn(schedules);
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }
+                CheckSchedules(GetSchedules(), DateTime.Now);
 
                 if (RunClient)
                     if (!ClientControl.AldeLix.IsClientProcessRunning)
@@ -195,11 +141,71 @@ namespace RenmeMex.Service.AutoShutdown
         }
 
         /// <summary>
+        /// Runs the actions of the schedules that fall on the minute of the given time
+        /// </summary>
+        internal void CheckSchedules(Schedule schedules, DateTime dateTime)
+        {
+            var now = dateTime.TimeOfDay;
+
+            if (schedules.ScheduleType == MachineScheduleType.Simple)
+            {
+                if (schedules.ShutdownTimeHour.HasValue && schedules.ShutdownTimeMinute.HasValue)
+                    if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.ShutdownTimeHour.Value, schedules.ShutdownTimeMinute.Value))
+                        SetState(ComputerStateType.Shutdown);
+
+                if (schedules.RestartTimeHour.HasValue && schedules.RestartTimeMinute.HasValue)
+                    if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.RestartTimeHour.Value, schedules.RestartTimeMinute.Value))
+                        SetState(ComputerStateType.Reboot);
+
+                if (schedules.RestartAppTimeHour.HasValue && schedules.RestartAppTimeMinute.HasValue)
+                    if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.RestartAppTimeHour.Value, schedules.RestartAppTimeMinute.Value))
+                        SetState(ComputerStateType.RestartApp);
+
+                if (!schedules.IsDisplaysStateOff && schedules.DisplaysOffTimeHour.HasValue && schedules.DisplaysOffTimeMinute.HasValue)
+                    if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.DisplaysOffTimeHour.Value, schedules.DisplaysOffTimeMinute.Value))
+                        SetMonitorsOff(schedules);
+
+                if (schedules.IsDisplaysStateOff && schedules.DisplaysOnTimeHour.HasValue && schedules.DisplaysOnTimeMinute.HasValue)
+                    if (now.ToString(StaticData.TimeSpanFormat) == TimeSpanExtension.FormatToGeneralString(schedules.DisplaysOnTimeHour.Value, schedules.DisplaysOnTimeMinute.Value))
+                        SetMonitorsOn(schedules);
+            }
+            else if (schedules.ScheduleType == MachineScheduleType.Daily)
+            {
+                if (schedules.MachineDailySchedules?.Any() == true)
+                {
+                    var scheduleDay = schedules.MachineDailySchedules.FirstOrDefault(s => s.DayOfWeek == dateTime.DayOfWeek);
+                    if (scheduleDay != null)
+                    {
+                        if (scheduleDay.ScheduleActions?.Any() == true)
+                        {
+                            foreach (var scheduleAction in scheduleDay.ScheduleActions)
+                            {
+                                if (now.ToString(StaticData.TimeSpanFormat) == new TimeSpan(scheduleAction.ActionHour, scheduleAction.ActionMinute, 0).ToString(StaticData.TimeSpanFormat))
+                                {
+                                    if (scheduleAction.ScheduleActionType == ScheduleActionType.Shutdown)
+                                        SetState(ComputerStateType.Shutdown);
+                                    else if (scheduleAction.ScheduleActionType == ScheduleActionType.Restart)
+                                        SetState(ComputerStateType.Reboot);
+                                    else if (scheduleAction.ScheduleActionType == ScheduleActionType.RestartApp)
+                                        SetState(ComputerStateType.RestartApp);
+                                    else if (scheduleAction.ScheduleActionType == ScheduleActionType.MonitorsOff && !schedules.IsDisplaysStateOff)
+                                        SetMonitorsOff(schedules);
+                                    else if (scheduleAction.ScheduleActionType == ScheduleActionType.MonitorsOn && schedules.IsDisplaysStateOff)
+                                        SetMonitorsOn(schedules);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Sets the displays off
         /// </summary>
         private void SetMonitorsOff(Schedule schedule)
         {
-            ComputerState.SetState(ComputerStateType.MonitorsOff);
+            SetState(ComputerStateType.MonitorsOff);
             schedule.IsDisplaysStateOff = true;
             AddSchedule(schedule);
         }
@@ -209,9 +215,17 @@ namespace RenmeMex.Service.AutoShutdown
         /// </summary>
         private void SetMonitorsOn(Schedule schedule)
         {
-            ComputerState.SetState(ComputerStateType.MonitorsOn);
+            SetState(ComputerStateType.MonitorsOn);
             schedule.IsDisplaysStateOff = false;
             AddSchedule(schedule);
+        }
+
+        /// <summary>
+        /// Sets the computer state
+        /// </summary>
+        protected virtual void SetState(ComputerStateType computerState)
+        {
+            ComputerState.SetState(computerState);
         }
 
     }

@@ -20,7 +20,7 @@ namespace RenmeMex.Service.AutoShutdown
         /// <summary>
         /// The shutdown executable name.
         /// </summary>
-        public static readonly string ShutDownExeName = "shutdown.exe ";
+        public static readonly string ShutDownExeName = "shutdown.exe";
 
         /// <summary>
         /// The ok response
@@ -90,5 +90,15 @@ namespace RenmeMex.Service.AutoShutdown
         /// The path to BAT file that turns on the displays 
         /// </summary>
         public static readonly string DisplaysOnBatPath = @"\Desktop.Client\Common\TurnOnDisplays.bat";
+
+        /// <summary>
+        /// The path of the agent below the application folder
+        /// </summary>
+        public static readonly string ClientExePath = @"\Desktop.Client\AldeLix.exe";
+
+        /// <summary>
+        /// The arguments of the agent's installer: quiet, with the server it connects to
+        /// </summary>
+        public static readonly string UpdateClientArguments = "/quiet SERVER_DOMAIN=\"{0}\" SERVER_PORT={1}";
     }
 }

@@ -1,7 +1,6 @@
 using BRINENIA.CustomAction.Constants;
 using BRINENIA.CustomAction.Extensions;
 using BRINENIA.CustomAction.Helpers;
-using BRINENIA.CustomAction.Models;
 using BRINENIA.WPFWizard.Constants;
 using BRINENIA.WPFWizard.Helpers;
 using Microsoft.Web.Administration;

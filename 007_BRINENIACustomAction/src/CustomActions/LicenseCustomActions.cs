@@ -4,7 +4,6 @@ using Zenlelin.Common.Domain.Enums.Licensing;
 using Zenlelin.Common.Encryption;
 using Zenlelin.Common.Licensing;
 using Zenlelin.Common.Registry;
-using Zenlelin.Web.Configuration.WebConfigSection;
 using Microsoft.Deployment.WindowsInstaller;
 using Zenlelin.Domain.Core.Constants.Common;
 using BRINENIA.CustomAction.Extensions;
@@ -130,7 +129,7 @@ namespace BRINENIA.CustomAction.CustomActions
         {
             try
             {
-                var licenseExpDate = LicenseRegistryManager.GetLicenseExpirationDate(SoftwareTypes.Server, LicenseExpirationTypes.SupportPeriod);
+                var licenseExpDate = LicenseRegistryManager.GetLicenseExpirationDate(SoftwareTypes.Server, LicenseExpirationTypes.SupportExpirationDate);
 
                 // Nothing is done unless a support expiration date is stored. The key is opened
                 // writable and handed to RollbackSupportExpirationPeriod with the date as a

@@ -5,7 +5,6 @@ using Zenlelin.Common.Encryption;
 using Zenlelin.Common.Licensing;
 using Zenlelin.Common.Registry;
 using Zenlelin.Domain.Core.Constants.Common;
-using Zenlelin.Web.Configuration.WebConfigSection;
 using Microsoft.Deployment.WindowsInstaller;
 using BRINENIA.CustomAction.Constants;
 using BRINENIA.CustomAction.Extensions;

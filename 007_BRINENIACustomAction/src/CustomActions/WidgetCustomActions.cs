@@ -13,6 +13,7 @@ using Microsoft.SqlServer.Dac;
 using BRINENIA.CustomAction.Constants;
 using BRINENIA.CustomAction.Helpers;
 using Zenlelin.Domain.Core.ViewModels;
+using WidgetsViewModel = Zenlelin.Domain.Core.ViewModels.WidgetsViewModel;
 using Zenlelin.Common.Domain.Constants;
 
 namespace BRINENIA.CustomAction.CustomActions

@@ -2,7 +2,6 @@ using Dapper;
 using Ionic.Zip;
 using BRINENIA.CustomAction.Constants;
 using BRINENIA.CustomAction.ResourcesChecks;
-using BRINENIA.CustomAction.ResourcesChecks.Attributes;
 using BRINENIA.Utilities.Extensions;
 using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.Deployment.WindowsInstaller;

@@ -124,6 +124,13 @@ namespace Zenlelin.Common.Domain.Constants.Licensing
         public static readonly int UpdatedVersionLicenseExpirationDays = 15;
 
         public static readonly double EvaluationPeriod = 30;
+
+        /// <summary>
+        /// The message box the agent shows when the server refuses it for an expired licence.
+        /// </summary>
+        public static readonly string LicenseExpiredMessageCaption = "License expired";
+
+        public static readonly string LicenseExpiredMessageText = "The license has expired. Content keeps playing, but the server accepts no snapshots until the license is renewed.";
     }
 
 }

@@ -7,6 +7,7 @@ namespace Zenlelin.Common.Domain.Enums.Licensing
     {
         Yearly,
         Permanent,
-        Temporary
+        Temporary,
+        Evaluation
     }
 }

@@ -39,6 +39,9 @@ namespace Zenlelin.Common.Domain.Models.Licensing
         [JsonProperty("mac_count")]
         public int? MaxMACsCount { get; set; }
 
+        [JsonProperty("migrations")]
+        public int? MaxMigrationsCount { get; set; }
+
         [JsonProperty("api_functions")]
         public List<string> AllowedFeatures { get; set; }
 

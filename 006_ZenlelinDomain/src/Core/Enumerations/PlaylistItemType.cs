@@ -9,6 +9,7 @@ namespace Zenlelin.Domain.Core.Enumerations
         Url = 2,
         LocalFile = 3,
         Mixed = 4,
-        Foregroung = 5
+        Foregroung = 5,
+        App = 6
     }
 }

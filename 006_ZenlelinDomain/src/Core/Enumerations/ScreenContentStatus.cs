@@ -8,6 +8,8 @@ namespace Zenlelin.Domain.Core.Enumerations
         Waiting = 0,
         Pending = 1,
         Playing = 2,
-        Uploading = 3
+        Uploading = 3,
+        Running = 4,
+        Stopped = 5
     }
 }

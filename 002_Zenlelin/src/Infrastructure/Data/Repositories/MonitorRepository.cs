@@ -1,8 +1,9 @@
 using Dapper;
-using Zenlelin.Domain.Entities;
-using Zenlelin.Domain.Enumerations;
-using Zenlelin.Infrastructure.Data.Repositories.Base;
-using Zenlelin.Infrastructure.Repositories;
+using Zenlelin.Domain.Core.Entities;
+using Zenlelin.Domain.Core.Enumerations;
+using Zenlelin.Web.Data.Helpers;
+using Zenlelin.Web.Data.Repositories.Base;
+using Zenlelin.Infrastructure.Interfaces.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -18,7 +19,7 @@ namespace Zenlelin.Infrastructure.Data.Repositories
         {
         }
 
-        private async Task<IEnumerable<Monitor>> selectMonitors(DynamicParameters paramss)
+        private async Task<IEnumerable<Monitor>> selectMonitors(DynamicParameters paramss, string spName = "usp_Select_Monitors")
         {
             using (SqlConnection Connection = new SqlConnection(DbManager.ConnectionString))
             {
@@ -27,7 +28,7 @@ namespace Zenlelin.Infrastructure.Data.Repositories
                 // items arrives as several rows; the lookup folds them into one Monitor and only
                 // lookup.Values is returned, not Dapper's own per-row result.
                 await Connection.QueryAsync<Monitor, Machine, Playlist, PlaylistItem, File, Launcher, LauncherPath, Monitor>(
-                    "usp_Select_Monitors",
+                    spName,
                     (mo, ma, p, i, f, la, pth) =>
                     {
                         // A screen is identified by its machine's physical address plus its
@@ -57,7 +58,6 @@ namespace Zenlelin.Infrastructure.Data.Repositories
 
                         if (i != null)
                         {
-                            i.File = f;
                             // Items are appended in the order the stored procedure returns its
                             // rows, and each row adds its item again, so the list keeps whatever
                             // ordering and repetition the query produces.
@@ -90,12 +90,14 @@ namespace Zenlelin.Infrastructure.Data.Repositories
 
         /// <summary>
         /// Both flags default to true, returning screens the user owns together with those shared
-        /// with the user; passing false for either leaves that group out.
+        /// with the user; passing false for either leaves that group out. The full model is read
+        /// whatever isShortModel says.
         /// </summary>
         public async Task<IEnumerable<Monitor>> GetByUserAsync(
             string UserId,
             bool selectOwned = true,
-            bool selectShared = true)
+            bool selectShared = true,
+            bool isShortModel = false)
         {
             DynamicParameters param = new DynamicParameters();
             param.Add("@UserId", UserId);
@@ -269,7 +271,7 @@ namespace Zenlelin.Infrastructure.Data.Repositories
         {
             var param = new DynamicParameters();
             param.Add("@UserId", uid);
-            return await DbManager.DataSetAsync<UserMonitorRelation>(
+            return await DbManager.DataQueryAsync<UserMonitorRelation>(
                 "usp_Relation_Select_UserMonitors", param);
         }
 
@@ -280,7 +282,7 @@ namespace Zenlelin.Infrastructure.Data.Repositories
             var param = new DynamicParameters();
             param.Add("@MachineMacAddress", mac);
             param.Add("@MonitorHandle", mh);
-            return await DbManager.DataSetAsync<UserMonitorRelation>(
+            return await DbManager.DataQueryAsync<UserMonitorRelation>(
                 "usp_Relation_Select_UserMonitors", param);
         }
 
@@ -329,6 +331,157 @@ namespace Zenlelin.Infrastructure.Data.Repositories
                     "usp_Check_User_for_Monitor_Permission",
                     param, commandType: CommandType.StoredProcedure);
             }
+        }
+
+        /// <summary>
+        /// The monitors of every machine of the company.
+        /// </summary>
+        public async Task<IEnumerable<Monitor>> GetByCompanyAsync(int companyId)
+        {
+            var param = new DynamicParameters();
+            param.Add("@CompanyId", companyId);
+            return await selectMonitors(param, "usp_Select_Monitors_By_Company");
+        }
+
+        /// <summary>
+        /// The monitors whose assigned playlist plays files from the shared directory.
+        /// </summary>
+        public async Task<IEnumerable<Monitor>> GetByAssignedSharedPlaylistPathAsync(string directoryPath)
+        {
+            var param = new DynamicParameters();
+            param.Add("@SharedDirectoryPath", directoryPath);
+            return await selectMonitors(param, "usp_Select_Monitors_By_Shared_Playlist_Path");
+        }
+
+        public async Task<IEnumerable<Monitor>> GetFullscreenAsync()
+        {
+            return await selectMonitors(new DynamicParameters(), "usp_Select_Fullscreen_Monitors");
+        }
+
+        /// <summary>
+        /// Monitor columns only, without the machine and playlist that GetFullscreenAsync adds.
+        /// </summary>
+        public IEnumerable<Monitor> GetFullscreen()
+        {
+            return DbManager.DataQuery<Monitor>("usp_Select_Fullscreen_Monitors");
+        }
+
+        /// <summary>
+        /// Monitor columns only; null when no monitor matches the handler and address.
+        /// </summary>
+        public Monitor GetOne(string MonitorHandler, string MacAddress)
+        {
+            var param = new DynamicParameters();
+            param.Add("@UserId", null);
+            param.Add("@UserOwnedEnabled", true);
+            param.Add("@UserSharedEnabled", true);
+            param.Add("@MachineMacAddress", MacAddress);
+            param.Add("@IdAssignedPlaylist", null);
+            param.Add("@MonitorHandler", MonitorHandler);
+            return DbManager.DataQuery<Monitor>("usp_Select_Monitors", param).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// One row per monitor of the machines given; all the addresses go in one call, joined
+        /// into one string.
+        /// </summary>
+        public async Task<IEnumerable<MachineMonitorsRelation>> GetMonitorsByMachineAsync(IList<string> machineAddresses)
+        {
+            var param = new DynamicParameters();
+            param.Add("@MachineAddresses", ParametersPreprocess.JoinIds(machineAddresses));
+            return await DbManager.DataQueryAsync<MachineMonitorsRelation>("usp_Select_Monitors_By_Machines", param);
+        }
+
+        /// <summary>
+        /// Null when the monitor has no playlist assigned.
+        /// </summary>
+        public async Task<int?> GetAssignedPlaylistIdAsync(string MonitorHandler, string MacAddress)
+        {
+            var param = new DynamicParameters();
+            param.Add("@MonitorHandler", MonitorHandler);
+            param.Add("@MachinePhysicalAddress", MacAddress);
+            return await DbManager.DataSingleAsync<int?>("usp_Select_Monitor_AssignedPlaylistId", param);
+        }
+
+        /// <summary>
+        /// Records the position of a monitor the agent reports; returns what the procedure
+        /// returns for it.
+        /// </summary>
+        public async Task<int> AddActualMonitors(string monitorUniqueKey, string boundX, string boundY)
+        {
+            var param = new DynamicParameters();
+            param.Add("@MonitorUniqueKey", monitorUniqueKey);
+            param.Add("@BoundX", boundX);
+            param.Add("@BoundY", boundY);
+            return await DbManager.DataInsertAsync("usp_Set_Actual_Monitor", param);
+        }
+
+        public async Task SetFullscreenAsync(string macAddress, string MonitorHandler, bool isFullscreen)
+        {
+            var param = new DynamicParameters();
+            param.Add("@MachinePhysicalAddress", macAddress);
+            param.Add("@MonitorHandler", MonitorHandler);
+            param.Add("@IsFullscreen", isFullscreen);
+            await DbManager.DataExecAsync("usp_Set_Monitor_Fullscreen", param);
+        }
+
+        /// <summary>
+        /// True when the monitor may be watched without signing in.
+        /// </summary>
+        public async Task<bool> IsAllowedAnonymousHandlerAsync(string macAddress, string MonitorHandler)
+        {
+            return await DbManager.DataSingleAsync<bool>("usp_Check_Monitor_Anonymous_Handler", AnonymousHandlerParameters(macAddress, MonitorHandler));
+        }
+
+        public async Task SetAnonymousHandlerAsync(string macAddress, string MonitorHandler)
+        {
+            await DbManager.DataExecAsync("usp_Set_Monitor_Anonymous_Handler", AnonymousHandlerParameters(macAddress, MonitorHandler));
+        }
+
+        public async Task RemoveAnonymousHandlerAsync(string macAddress, string MonitorHandler)
+        {
+            await DbManager.DataExecAsync("usp_Remove_Monitor_Anonymous_Handler", AnonymousHandlerParameters(macAddress, MonitorHandler));
+        }
+
+        public async Task<IEnumerable<string>> SelectUsersRelatedToMonitorAsync(string macaddress, string MonitorHandler, bool includeOwner = true)
+        {
+            var param = new DynamicParameters();
+            param.Add("@MachineMacAddress", macaddress);
+            param.Add("@MonitorHandler", MonitorHandler);
+            param.Add("@IncludeOwner", includeOwner);
+            return await DbManager.DataQueryAsync<string>("usp_Select_Users_RelatedToMonitor", param);
+        }
+
+        /// <summary>
+        /// Users of the monitor together with the users of its machine; includeMachineUsers false
+        /// leaves the machine's users out.
+        /// </summary>
+        public IEnumerable<string> SelectUsersRelatedToMonitorAndMachine(string macaddress, string MonitorHandler, bool includeOwner, bool includeMachineUsers)
+        {
+            var param = new DynamicParameters();
+            param.Add("@MachinePhysicalAddress", macaddress);
+            param.Add("@MonitorHandler", MonitorHandler);
+            param.Add("@IncludeOwner", includeOwner);
+            param.Add("@IncludeMachineUsers", includeMachineUsers);
+            return DbManager.DataQuery<string>("usp_Select_Users_RelatedToMonitorAndMachine", param);
+        }
+
+        public async Task AddUserMonitorRelationAsync(UserMonitorRelation relationToAdd)
+        {
+            await AddUserMonitorRelationsAsync(new List<UserMonitorRelation> { relationToAdd });
+        }
+
+        public async Task RemoveUserMonitorRelationAsync(UserMonitorRelation relationToRemove)
+        {
+            await RemoveUserMonitorRelationsAsync(new List<UserMonitorRelation> { relationToRemove });
+        }
+
+        private static DynamicParameters AnonymousHandlerParameters(string macAddress, string MonitorHandler)
+        {
+            var param = new DynamicParameters();
+            param.Add("@MachinePhysicalAddress", macAddress);
+            param.Add("@MonitorHandler", MonitorHandler);
+            return param;
         }
     }
 }

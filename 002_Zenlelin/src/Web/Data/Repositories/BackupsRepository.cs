@@ -31,7 +31,7 @@ namespace Zenlelin.Web.Data.Repositories
             {
                 using (var sqlConnection = new SqlConnection(DbManager.ConnectionString))
                 {
-                    var serverConnection = new ServerConnection(sqlConnection);
+                    var serverConnection = new ServerConnection(sqlConnection.DataSource);
                     var server = new Server(serverConnection);
                     var database = server.Databases[sqlConnection.Database];
                     // Only INSERT statements for existing rows are produced; the schema is
@@ -115,7 +115,7 @@ namespace Zenlelin.Web.Data.Repositories
                 // The int is sent as VarChar, so the procedure receives its text form, for example
                 // 42 as "42".
                 sqlCommand.Parameters.Add($"@{nameof(companyId)}", SqlDbType.VarChar).Value = companyId;
-                sqlCommand.Parameters.Add("@InstallPath", SqlDbType.NVarChar).Value = installPath;
+                sqlCommand.Parameters.Add("@InstallPath", SqlDbType.VarChar).Value = installPath;
 
                 await sqlCommand.ExecuteNonQueryAsync();
             }

@@ -8,7 +8,6 @@ using Dapper;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using Zenlelin.Web.Data.Base;
 using System.Data;
 using System;
 using System.Reflection;

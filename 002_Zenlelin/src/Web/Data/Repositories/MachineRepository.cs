@@ -1,7 +1,6 @@
 using AutoMapper;
 using Dapper;
 using Zenlelin.Domain.Core.Common.Attributes;
-using Zenlelin.Domain.Core.Dtos.API.V4.Machine;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.Enumerations;
 using Zenlelin.Infrastructure.Interfaces.Repositories;
@@ -23,8 +22,8 @@ namespace Zenlelin.Web.Data.Repositories
         }
 
         /// <summary>
-        /// Sends all addresses in a single call as a table-valued parameter instead of one delete
-        /// per machine; an empty list still makes the call, with an empty table.
+        /// Sends all addresses in a single call, joined into one string, instead of one delete per
+        /// machine; an empty list still makes the call, with an empty string.
         /// </summary>
         public async Task DeleteRangeAsync(IList<string> physicalAddresses)
         {
@@ -53,9 +52,9 @@ namespace Zenlelin.Web.Data.Repositories
 
                     var paramss = new DynamicParameters();
 
-                    // "MachineAddressList" names the SQL Server table type and must match it
-                    // exactly.
-                    paramss.Add("@MachineAddresses", addressesTable.AsTableValuedParameter("MachineAddressList"));
+                    // MySqlConnector cannot send a table-valued parameter, so the addresses go
+                    // joined with DataConstants.DatabaseDelimiter.
+                    paramss.Add("@MachineAddresses", Helpers.ParametersPreprocess.JoinIds(physicalAddresses));
 
                     await connection.QueryAsync<MachineMonitorsRelation>(sql: "usp_Delete_Range_Machines", param: paramss, commandType: CommandType.StoredProcedure);
                 }

@@ -11,7 +11,6 @@ namespace Zenlelin.Web.Data.Repositories
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Data.SqlClient;
     using System.Linq;
     using System.Reflection;
     using System.Threading.Tasks;
@@ -65,8 +64,8 @@ namespace Zenlelin.Web.Data.Repositories
         }
 
         /// <summary>
-        /// The Ids go in one table-valued parameter of type [dbo].[UserKey], so any number of users
-        /// takes one call. An empty list sends an empty table.
+        /// The Ids go in one string joined with DataConstants.DatabaseDelimiter, so any number of
+        /// users takes one call. An empty list sends an empty string.
         /// </summary>
         public async Task<IEnumerable<EditUserPlaylistViewModel>> GetPlaylistsOwnedByUsersAsync(List<string> userIds)
         {
@@ -79,9 +78,9 @@ namespace Zenlelin.Web.Data.Repositories
             }
 
             var parms = new DynamicParameters();
-            // The table's single UserId column has to match the shape of the [dbo].[UserKey] table
-            // type.
-            parms.Add("@UserIds", table.AsTableValuedParameter("[dbo].[UserKey]"));
+            // MySqlConnector cannot send a table-valued parameter, so the ids go joined with
+            // DataConstants.DatabaseDelimiter.
+            parms.Add("@UserIds", ParametersPreprocess.JoinIds(userIds));
             // Shared off and owned on selects the playlists these users own. The shared-with
             // method flips both flags.
             parms.Add("@UserSharedEnabled", false);
@@ -120,7 +119,7 @@ namespace Zenlelin.Web.Data.Repositories
             }
 
             var parms = new DynamicParameters();
-            parms.Add("@UserIds", table.AsTableValuedParameter("[dbo].[UserKey]"));
+            parms.Add("@UserIds", ParametersPreprocess.JoinIds(userIds));
             parms.Add("@UserSharedEnabled", true);
             parms.Add("@UserOwnedEnabled", false);
 

@@ -48,7 +48,7 @@ namespace Zenlelin.Web.Data.Repositories
         {
             var dynamicParameters = new DynamicParameters();
             dynamicParameters.Add("@PresetId", presetId);
-            dynamicParameters.Add("@MonitorGroupType", MonitorGroupTypes.ExtendedGroup);
+            dynamicParameters.Add("@MonitorGroupType", MonitorGroupTypes.Extended);
 
             var monitorGroupId = await DbManager.DataInsertAsync("usp_Create_Extended_Group", dynamicParameters);
 
@@ -66,7 +66,7 @@ namespace Zenlelin.Web.Data.Repositories
             {
                 var dynamicParameters = new DynamicParameters();
                 dynamicParameters.Add("@PresetId", presetId);
-                dynamicParameters.Add("@MonitorGroupType", MonitorGroupTypes.Walls);
+                dynamicParameters.Add("@MonitorGroupType", MonitorGroupTypes.Wall);
 
                 dynamicParameters.Add("@GroupId", wall.GroupId);
                 dynamicParameters.Add("@WallIndex", wall.WallIndex);
@@ -121,7 +121,7 @@ namespace Zenlelin.Web.Data.Repositories
             {
                 var dynamicParameters = new DynamicParameters();
                 dynamicParameters.Add("@PresetId", presetId);
-                dynamicParameters.Add("@MonitorGroupType", MonitorGroupTypes.MirroredGroups);
+                dynamicParameters.Add("@MonitorGroupType", MonitorGroupTypes.Mirror);
 
                 dynamicParameters.Add("@GroupId", mirrorGroup.GroupId);
                 dynamicParameters.Add("@WallIndex", mirrorGroup.WallIndex);
@@ -214,7 +214,7 @@ namespace Zenlelin.Web.Data.Repositories
             dynamicParameters.Add("@Id", id);
 
             Preset mappedPreset = null;
-            using (var connection = new System.Data.SqlClient.SqlConnection(DbManager.ConnectionString))
+            using (var connection = new SqlConnection(DbManager.ConnectionString))
             {
                 // The six row types are split at each listed column in order: preset, monitor
                 // group, locked area (from WallId), then monitor, locked coordinates and custom
@@ -322,15 +322,15 @@ namespace Zenlelin.Web.Data.Repositories
         {
             switch (type)
             {
-                case MonitorGroupTypes.ExtendedGroup:
+                case MonitorGroupTypes.Extended:
                     preset.ExtendedGroup.Monitors.Add(wallMonitor);
                     break;
-                case MonitorGroupTypes.MirroredGroups:
+                case MonitorGroupTypes.Mirror:
                     // Mirror groups and walls are found by the group Id read from the row, which
                     // AddMonitorGroup stored when the group was first added.
                     preset.MirrorGroups.SingleOrDefault(mirror => mirror.Id == monitorGroupId).Monitors.Add(wallMonitor);
                     break;
-                case MonitorGroupTypes.Walls:
+                case MonitorGroupTypes.Wall:
                     preset.Walls.SingleOrDefault(wall => wall.Id == monitorGroupId).Monitors.Add(wallMonitor);
                     break;
             }
@@ -343,17 +343,17 @@ namespace Zenlelin.Web.Data.Repositories
         /// </summary>
         private bool WasMonitorGroupAdded(Preset preset, MapMonitorGroup mapMonitorGroup)
         {
-            if (mapMonitorGroup.MonitorGroupType == MonitorGroupTypes.ExtendedGroup)
+            if (mapMonitorGroup.MonitorGroupType == MonitorGroupTypes.Extended)
             {
                 return preset.ExtendedGroup.Id == mapMonitorGroup.Id;
             }
 
-            if (mapMonitorGroup.MonitorGroupType == MonitorGroupTypes.MirroredGroups)
+            if (mapMonitorGroup.MonitorGroupType == MonitorGroupTypes.Mirror)
             {
                 return preset.MirrorGroups.Any(addedMirrors => addedMirrors.Id == mapMonitorGroup.Id);
             }
 
-            if (mapMonitorGroup.MonitorGroupType == MonitorGroupTypes.Walls)
+            if (mapMonitorGroup.MonitorGroupType == MonitorGroupTypes.Wall)
             {
                 return preset.Walls.Any(addedWalls => addedWalls.Id == mapMonitorGroup.Id);
             }
@@ -365,19 +365,19 @@ namespace Zenlelin.Web.Data.Repositories
         {
             switch (mapMonitorGroup.MonitorGroupType)
             {
-                case MonitorGroupTypes.ExtendedGroup:
+                case MonitorGroupTypes.Extended:
                     var extendedGroup = _mapper.Map<ExtendedGroup>(mapMonitorGroup);
 
                     preset.ExtendedGroup = extendedGroup;
 
                     break;
-                case MonitorGroupTypes.MirroredGroups:
+                case MonitorGroupTypes.Mirror:
                     var mirrorGroup = _mapper.Map<MirrorGroup>(mapMonitorGroup);
 
                     preset.MirrorGroups.Add(mirrorGroup);
 
                     break;
-                case MonitorGroupTypes.Walls:
+                case MonitorGroupTypes.Wall:
                     var wall = _mapper.Map<Wall>(mapMonitorGroup);
 
                     // Only walls carry a locked area; it is read from the row that first
@@ -396,7 +396,7 @@ namespace Zenlelin.Web.Data.Repositories
             dynamicParameters.Add("@MachinePhysicalAddress", physicalAddress);
 
             var presets = new List<Preset>();
-            using (var connection = new System.Data.SqlClient.SqlConnection(DbManager.ConnectionString))
+            using (var connection = new SqlConnection(DbManager.ConnectionString))
             {
                 await connection.QueryAsync<Preset, MapMonitorGroup, LockedArea, WallMonitor, LockedCoordinates, ArtisticOwnSize, Preset>(
                     "usp_Select_Presets_By_Physical_Address",

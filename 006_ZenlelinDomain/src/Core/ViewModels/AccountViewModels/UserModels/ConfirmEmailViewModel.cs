@@ -1,0 +1,7 @@
+namespace Zenlelin.Domain.Core.ViewModels.AccountViewModels.UserModels
+{
+    public class ConfirmEmailViewModel
+    {
+        public string UserId { get; set; }
+    }
+}
