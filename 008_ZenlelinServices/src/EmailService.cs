@@ -27,7 +27,7 @@ namespace Zenlelin.Services
     {
       MimeMessage msg = new MimeMessage();
       msg.From.Add(new MailboxAddress("RenmeMex (Monitors AnyWhere)", "no-reply@display-vendor.example"));
-      msg.To.Add(new MailboxAddress(message.Destination));
+      msg.To.Add(new MailboxAddress(string.Empty, message.Destination));
       msg.Subject = message.Subject;
       msg.Body = new TextPart("html")
       {

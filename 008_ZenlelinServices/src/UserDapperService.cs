@@ -2,7 +2,6 @@ using Zenlelin.Services.Interfaces;
 using System;
 using System.Threading.Tasks;
 using log4net;
-using Zenlelin.Common.Domain.Constants.Controller;
 using Zenlelin.Infrastructure.Interfaces;
 using Zenlelin.Services.Constants;
 

@@ -28,6 +28,7 @@ using Zenlelin.Common.Helpers;
 using System.IO;
 using System.Data;
 using Zenlelin.Common;
+using File = System.IO.File;
 
 namespace Zenlelin.Services.Business
 {

@@ -20,6 +20,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
+using File = System.IO.File;
 
 namespace Zenlelin.Services.Business
 {
@@ -783,11 +784,11 @@ namespace Zenlelin.Services.Business
                 _log.Info($"SwitchDeviceState - switching {ipAddress} to {deviceState} state");
 
                 // A state other than Active or Inactive connects the device but changes nothing.
-                if (deviceState == DeviceState.Active)
+                if (deviceState == DeviceState.TurnOn)
                 {
                     AdbHelper.SetWakeUpState(ipAddress);
                 }
-                else if (deviceState == DeviceState.Inactive)
+                else if (deviceState == DeviceState.TurnOff)
                 {
                     AdbHelper.SetSleepState(ipAddress);
                 }

@@ -9,13 +9,14 @@ using log4net;
 using Newtonsoft.Json;
 using Microsoft.AspNet.SignalR;
 using Zenlelin.Common.Domain;
-using Zenlelin.Common.ShouldBeRemovedAfter354Merge;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Infrastructure.Interfaces;
 using Zenlelin.Services.Constants;
 using Zenlelin.Services.Helpers;
 using Zenlelin.Services.Interfaces;
+using File = System.IO.File;
+using Zenlelin.Common.Registry;
 
 namespace Zenlelin.Services.Business
 {
@@ -285,7 +286,7 @@ namespace Zenlelin.Services.Business
         /// </summary>
         private async Task<VersionControl> GetVersionModel()
         {
-            if (!Version.TryParse(VersionHelper.GetAppVersion(), out Version currentVersion))
+            if (!Version.TryParse(LicenseRegistryManager.GetAppVersion(), out Version currentVersion))
             {
                 throw new ArgumentException(ExceptionMessages.CurrentVersionParseError);
             }

@@ -27,6 +27,7 @@ using Zenlelin.Domain.Core.ViewModels.AndroidViewModels;
 using Zenlelin.Domain.Core.ViewModels.MachineViewModels;
 using Zenlelin.Domain.Core.ViewModels.ScheduleViewModels;
 using System.Web;
+using File = System.IO.File;
 
 namespace Zenlelin.Services.Business
 {
@@ -103,7 +104,7 @@ namespace Zenlelin.Services.Business
             {
                 var isMachineActiveFromCache = activeMachines.Contains(machine);
 
-                var monitorStatus = isMachineActiveFromCache ? MachineStatusEnum.Active : MachineStatusEnum.NotActive;
+                var monitorStatus = isMachineActiveFromCache ? MachineStatusEnum.Online : MachineStatusEnum.Offline;
                 var lastSeenDate = isMachineActiveFromCache ? DateTime.Now : machine.LastSeen;
 
                 machineStatusList.Add(new MachineStatus
@@ -557,12 +558,12 @@ namespace Zenlelin.Services.Business
 
         private ClientInstallerSources CheckClientInstallerFileSource(string source, string serverVersion)
         {
-            var sourceType = ClientInstallerSources.Server;
+            var sourceType = ClientInstallerSources.Remote;
 
             if (!source.ToLower().StartsWith(CommonConstants.HttpUriSchema.ToLower()))
             {
                 bool isFilePath = File.Exists(source);
-                sourceType = ClientInstallerSources.File;
+                sourceType = ClientInstallerSources.RenmemexAPIServer;
 
                 if (!isFilePath)
                 {
@@ -581,7 +582,7 @@ namespace Zenlelin.Services.Business
                                 "~/Content/Installers/RenmeMex-Setup-v" + serverVersion + ".exe"));
                     }
 
-                    sourceType = ClientInstallerSources.File;
+                    sourceType = ClientInstallerSources.RenmemexAPIServer;
 
                     if (!isServerInstallerFilePath)
                     {
@@ -632,7 +633,7 @@ namespace Zenlelin.Services.Business
                 var machine = await _unitOfWork.MachinesRepository.GetOneAsync(machineAddress);
                 if (machine.UserId == _currentUserDataService.UserId.Value)
                 {
-                    var adminId = (await _unitOfWork.UserRepository.GetUsersByRoleAsync(Convert.ToInt32(UserRole.Admin), _currentUserDataService.CompanyId.Value, true)).FirstOrDefault();
+                    var adminId = (await _unitOfWork.UserRepository.GetUsersByRoleAsync(Convert.ToInt32(UserRole.Administrator), _currentUserDataService.CompanyId.Value, true)).FirstOrDefault();
                     await _unitOfWork.MachinesRepository.UpdateUserAsync(machineAddress, adminId);
                 }
 

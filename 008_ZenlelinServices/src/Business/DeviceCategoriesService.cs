@@ -51,7 +51,7 @@ namespace Zenlelin.Services.Business
 
             var deviceCategoryId = (await _unitOfWork.DeviceCategoryRepository.AddAsync(deviceCategory)).Id;
 
-            var admins = await _unitOfWork.UserRepository.GetUsersByRoleAsync(Convert.ToInt32(UserRole.Admin), _currentUserDataService.CompanyId.Value, true);
+            var admins = await _unitOfWork.UserRepository.GetUsersByRoleAsync(Convert.ToInt32(UserRole.Administrator), _currentUserDataService.CompanyId.Value, true);
             if (!admins.Contains(_currentUserDataService.UserId.Value))
             {
                 admins.Add(_currentUserDataService.UserId.Value);

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
+using File = System.IO.File;
 
 namespace Zenlelin.Services.Business
 {

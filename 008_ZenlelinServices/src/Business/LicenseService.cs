@@ -14,7 +14,6 @@ using Zenlelin.Common.Domain.Enums.Licensing;
 using Zenlelin.Common.Licensing;
 using Zenlelin.Common.Registry;
 using Zenlelin.Common.Domain.Models;
-using Zenlelin.Common.Utilities;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.ViewModels.LicenseViewModels;
 using AutoMapper;
@@ -59,19 +58,19 @@ namespace Zenlelin.Services.Business
                 bool isValid = true;
                 bool isPasswordExpired = false;
 
-                var isLicensed = LicenseManager.IsLicensed(SoftwareTypes.RENMEMEX);
+                var isLicensed = LicenseManager.IsLicensed(SoftwareTypes.Server);
 
                 if (isLicensed)
                 {               
-                    if (LicenseManager.IsAppVersionLessThenLicenseVersion(SoftwareTypes.RENMEMEX))
+                    if (LicenseManager.IsAppVersionLessThenLicenseVersion(SoftwareTypes.Server))
                     {
                         isValid = false;
                     }
 
-                    DateTime? licenseSupportExpirationDate = LicenseRegistryManager.GetLicenseExpirationDate(SoftwareTypes.RENMEMEX, LicenseExpirationTypes.LicenseExpirationDate);
+                    DateTime? licenseSupportExpirationDate = LicenseRegistryManager.GetLicenseExpirationDate(SoftwareTypes.Server, LicenseExpirationTypes.SupportExpirationDate);
                     // A developer user never counts as a version upgrade, so the expired-support
                     // and ExpiresAt checks below treat developers as if no upgrade occurred.
-                    isVersionUpgrade = LicenseManager.IsLicenseVersionLessThenAppVersion(SoftwareTypes.RENMEMEX) && !LicenseRegistryManager.IsUserDeveloper(SoftwareTypes.RENMEMEX);
+                    isVersionUpgrade = LicenseManager.IsLicenseVersionLessThenAppVersion(SoftwareTypes.Server) && !LicenseRegistryManager.IsUserDeveloper(SoftwareTypes.Server);
                     if (licenseSupportExpirationDate != null)
                     {
                         // Whole days from today to the support expiry date, using dates only.
@@ -79,7 +78,7 @@ namespace Zenlelin.Services.Business
                         // a past date gives a negative count.
                         licenseSupportDaysLeft = (int)(licenseSupportExpirationDate.Value.Date - DateTime.Today.Date).TotalDays;
 
-                        DateTime? previousLicenseSupportExpDate = LicenseRegistryManager.GetLicenseExpirationDate(SoftwareTypes.RENMEMEX, LicenseExpirationTypes.UpgradeLicenseExpirationDate);
+                        DateTime? previousLicenseSupportExpDate = LicenseRegistryManager.GetLicenseExpirationDate(SoftwareTypes.Server, LicenseExpirationTypes.PreviousSupportExpirationDate);
                         if (previousLicenseSupportExpDate != null)
                         {
                             previousLicenseSupportDaysLeft = (int)(previousLicenseSupportExpDate.Value.Date - DateTime.Today.Date).TotalDays;
@@ -105,7 +104,7 @@ namespace Zenlelin.Services.Business
                 }
 
                 var isForceLicense = LicenseRegistryManager.GetExpirationDateRegistryRecord();
-                int? daysLeft = LicenseManager.GetEvaluationDaysLeft(SoftwareTypes.RENMEMEX, LicensingConstants.EncDecRenmeMexSecretKey, dateFromWeb);
+                int? daysLeft = LicenseManager.GetEvaluationDaysLeft(SoftwareTypes.Server, LicensingConstants.EncDecRenmeMexSecretKey, dateFromWeb);
                 // A null expiration-date record means no force-license record exists; in that case
                 // an unlicensed machine with no evaluation days is invalid.
                 bool isForce = isForceLicense == null ? true : false;
@@ -114,7 +113,7 @@ namespace Zenlelin.Services.Business
                 // as invalid.
                 if (!isVersionUpgrade && isForceLicense != null)
                 {
-                    DateTime? EXpiresAT = LicenseRegistryManager.GetLicenseExpirationDate(SoftwareTypes.RENMEMEX, LicenseExpirationTypes.ExpiresAt);
+                    DateTime? EXpiresAT = LicenseRegistryManager.GetLicenseExpirationDate(SoftwareTypes.Server, LicenseExpirationTypes.ExpirationDate);
 
                     if (EXpiresAT != null && EXpiresAT.Value.Date <= DateTime.Today.Date)
                     {
@@ -182,7 +181,7 @@ namespace Zenlelin.Services.Business
                 }
 
                 //Throw exception if license key status is NOT_ACTIVE
-                if (license.Status != null && license.Status == (int) LicenseKeyStatuses.NOT_ACTIVE)
+                if (license.Status != null && license.Status == (int) LicenseStatuses.Inactive)
                 {
                     throw new Exception(ErrorMessages.LicenseKeyNotActive);
                 }
@@ -226,22 +225,22 @@ namespace Zenlelin.Services.Business
                 // makes it a Subscription.
                 var licenseType = license.SupportExpiresAt == null
                     ? Common.Domain.Enums.Licensing.LicenseTypes.Evaluation
-                    : Common.Domain.Enums.Licensing.LicenseTypes.Subscription;
+                    : Common.Domain.Enums.Licensing.LicenseTypes.Yearly;
 
-                LicenseRegistryManager.SetLicense(licenseKey, SoftwareTypes.RENMEMEX, licenseType, license.SupportExpiresAt);
+                LicenseRegistryManager.SetLicense(licenseKey, SoftwareTypes.Server, licenseType, license.SupportExpiresAt);
 
                 //Server returns ids as strings
                 int.TryParse(license.UserId, out int userId);
                 int.TryParse(license.OrderId, out int orderId);
 
                 //Model for registry persist
-                var licenseInfoModel = LicenseManager.GetCustomerProperties(userId, orderId, license.ExpiresAt, license.SupportExpiresAt, SoftwareTypes.RENMEMEX);
+                var licenseInfoModel = LicenseManager.GetCustomerProperties(userId, orderId, license.ExpiresAt, license.SupportExpiresAt, SoftwareTypes.Server);
                 // Missing server limits are stored as 0.
                 licenseInfoModel.NumberOfMonitors = MACResponse.MaxDisplaysCount ?? 0;
                 licenseInfoModel.NumberOfMigrations = MACResponse.MaxMigrationsCount ?? 0;
                 licenseInfoModel.ProductName = MACResponse.ProductName;
                 licenseInfoModel.AllowedFeatures = MACResponse.AllowedFeatures;
-                LicenseRegistryManager.SetLicenseInfoToRegistry(licenseInfoModel, SoftwareTypes.RENMEMEX);
+                LicenseRegistryManager.SetLicenseInfoToRegistry(licenseInfoModel, SoftwareTypes.Server);
                 // Desktop clients are notified only when the MAC was registered.
                 if (macAddedSuccess)
                 {
@@ -297,7 +296,7 @@ namespace Zenlelin.Services.Business
                 }
             }
 
-            var success = LicenseManager.Activate(fileName, SoftwareTypes.RENMEMEX);
+            var success = LicenseManager.Activate(fileName, SoftwareTypes.Server);
 
             if (success)
             {
@@ -318,7 +317,7 @@ namespace Zenlelin.Services.Business
 
         public LicenseInfoViewModel GetLicenseInfo()
         {
-            var licenseInfo = LicenseRegistryManager.GetLicenseInfoData(SoftwareTypes.RENMEMEX);
+            var licenseInfo = LicenseRegistryManager.GetLicenseInfoData(SoftwareTypes.Server);
             return _mapper.Map<LicenseInfoViewModel>(licenseInfo);
         }
 

@@ -1,3 +1,4 @@
+using Zenlelin.Common.Domain.Models.RealTimeInteraction;
 using Zenlelin.Domain.Core.Common.MonitorKey;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.Entities;
@@ -206,7 +207,7 @@ namespace Zenlelin.Services.Business
 
                 if (differentUsers != null && differentUsers.Any())
                 {
-                    var admins = await _unitOfWork.UserRepository.GetUsersByRoleAsync(Convert.ToInt32(UserRole.Admin),
+                    var admins = await _unitOfWork.UserRepository.GetUsersByRoleAsync(Convert.ToInt32(UserRole.Administrator),
                                                                                       _currentUserDataService.CompanyId.Value,
                                                                                       true);
 

@@ -21,13 +21,10 @@ using Zenlelin.Domain.Core.Enumerations;
 using Zenlelin.Common.Domain.Enums.Licensing;
 using Zenlelin.Common.Extensions;
 using Zenlelin.Common.ScheduleTasks;
-using Zenlelin.Common.DatabaseAccess.Enums;
 using Zenlelin.Services.Helpers;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Services.Enums;
 using Zenlelin.Domain.Core.Common.MonitorKey;
-using Zenlelin.Domain.Core.Entities.Files;
-using Zenlelin.Domain.Core.Enumerations.FilesTypes;
 using Zenlelin.Domain.Core.Exceptions;
 using Zenlelin.Domain.Core.RealtimeInteraction.Enumerations;
 
@@ -84,7 +81,7 @@ namespace Zenlelin.Services.Business
 			{
 				ScheduleTaskManager.IntervalInDays(21, 18, 1, () =>
 				{
-					LicenseManager.DailyEvaluationValidation(SoftwareTypes.WebControlManager, new Action[]
+					LicenseManager.DailyEvaluationValidation(SoftwareTypes.Server, new Action[]
 					{
 						async () => await _gatewayHubContext.Clients.Group("Web").TriggerEvaluationRestriction()
 					});
@@ -539,7 +536,7 @@ namespace Zenlelin.Services.Business
 							NotifyIconText = playlist.PlaylistDescription ?? playlist.PlaylistTitle,
 							ScreenId = target.MonitorHandler,
 							Playlist = playlist,
-							PlayerHandlingType = PlayerHandlingType.PlayFromCurrent
+							PlayerHandlingType = PlayerHandlingType.Start
 						};
 
 					await _gatewayHubContext.Clients

@@ -14,6 +14,7 @@ using log4net;
 using Zenlelin.Domain.Core.Common.MonitorKey;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.Entities;
+using Zenlelin.Domain.Core.Enumerations;
 using Zenlelin.Domain.Core.Exceptions;
 using Zenlelin.Domain.Core.ViewModels.MonitorTagViewModels;
 using Zenlelin.Domain.Core.ViewModels.MonitorViewModels;
@@ -473,7 +474,7 @@ namespace Zenlelin.Services.Business
                 item.PlaylistItemLinks.Add(playlistItemLink);
                 item.CustomParameters = customParameters;
 
-                item.PlaylistItemType = (int)FileTypeEnum.PDF;
+                item.PlaylistItemType = (int)PlaylistItemType.File;
                 item.PlaylistFileName = await GetFileTitleByFileIdAsync(pdfPlaylist.FileId);
             }
             else if (pdfPlaylist.Path != null)
@@ -487,7 +488,7 @@ namespace Zenlelin.Services.Business
 
                 item.PlaylistItemLinks.Add(playlistItemLink);
 
-                item.PlaylistItemType = (int)FileTypeEnum.HDMI;
+                item.PlaylistItemType = (int)PlaylistItemType.LocalFile;
                 item.PlaylistFileName = Path.GetFileName(pdfPlaylist.Path);
             }
 

@@ -3,9 +3,7 @@ using Zenlelin.Common;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.Exceptions;
-using Zenlelin.Domain.Core.Logger;
 using Zenlelin.Domain.Core.RealtimeInteraction.Enumerations;
-using Zenlelin.DomainModel.ViewModels;
 using Zenlelin.Infrastructure.Interfaces.Repositories;
 using Zenlelin.Models.RealTimeInteraction.CommandPackages;
 using Zenlelin.Services.Interfaces;
@@ -14,8 +12,6 @@ using Microsoft.AspNet.SignalR.Hubs;
 using Zenlelin.Services.Enums;
 using System.Threading.Tasks;
 using Zenlelin.Domain.Core.ViewModels.MonitorControlViewModels;
-using Zenlelin.Services.Pocos;
-using Museum.DomainLogic.Business.RealtimeInteraction;
 
 namespace Zenlelin.Services.Business
 {
@@ -60,7 +56,7 @@ namespace Zenlelin.Services.Business
             }
 
             // ShouldWaitUntilAssigned picks StartPlaylist; otherwise PlayNow plays at once.
-            PlayerHandlingType handlingType = model.ShouldWaitUntilAssigned ? PlayerHandlingType.StartPlaylist : PlayerHandlingType.PlayNow;
+            PlayerHandlingType handlingType = model.ShouldWaitUntilAssigned ? PlayerHandlingType.DelayedStart : PlayerHandlingType.Start;
 
             var command = new PlayerActionsCommandPackage
             {

@@ -1,22 +1,12 @@
 using Zenlelin.Common;
-using Zenlelin.Domain.Core.Common.Device;
 using Zenlelin.Domain.Core.Common.MonitorKey;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.Entities;
-using Zenlelin.Domain.Core.Enums;
 using Zenlelin.Domain.Core.Exceptions;
 using Zenlelin.Domain.Core.RealtimeInteraction.Enumerations;
-using Zenlelin.Domain.Core.Repositories;
-using Zenlelin.Domain.Core.Roles;
-using Zenlelin.Domain.Repositories;
-using Zenlelin.Extensions;
 using Zenlelin.Models.RealTimeInteraction.CommandPackages;
 using Zenlelin.Services.Enums;
-using Zenlelin.Services.Hubs;
 using Zenlelin.Services.Interfaces;
-using Zenlelin.Services.Model.Business.Playlist;
-using Zenlelin.Services.Model.Business.Player;
-using Zenlelin.Services.Model.Business.PlaylistItem;
 using System;
 using System.Data.Entity;
 using System.Linq;
@@ -65,7 +55,7 @@ namespace Zenlelin.Services.Business
                 }
             }
 
-            var playerHandlingType = startLeadItem ? PlayerHandlingType.StartLeadItems : PlayerHandlingType.StartPlaylist;
+            var playerHandlingType = startLeadItem ? PlayerHandlingType.OneTimeLead : PlayerHandlingType.OneTimeNonLead;
 
             PlayerActionsCommandPackage playerActionsCommandPackage = new PlayerActionsCommandPackage()
             {
@@ -84,71 +74,6 @@ namespace Zenlelin.Services.Business
             await _gatewayHubContext.Clients.Group(machinePhysicalAddress).SetTemporarySnapshotInterval(((int)SnapshotIntervalTrigger.Playlist).ToString());
 
             _log.Info($"StartItemsOnMonitorFromButtonAsync - Playlist {playlist.Id} started on the {machinePhysicalAddress} machine");
-        }
-
-        /// <summary>
-        /// Tag-based variant. It runs once per monitor key assigned to the user's current company.
-        /// With no assigned keys it sends nothing, runs none of the checks, and only logs.
-        /// </summary>
-        public async Task StartItemsOnMonitorFromButtonAsync(int monitorTagId, string apiKey, bool startLeadItem = false)
-        {
-            _log.Info($"StartItemsOnMonitorFromButtonAsync - Playlist is starting on the {monitorTagId} screen");
-
-            var user = await GetUserByApiKey(apiKey);
-
-            var allAssignedMonitorKeys = await _unitOfWork.MonitorKeysRepository.GetCompanyAssignedMonitorKeysAsync(user.CurrentCompanyId, withMonitor: true);
-            //check if monitor key exists and company relation exists
-            foreach (var monitorKey in allAssignedMonitorKeys)
-            {
-                // SingleOrDefaultAsync throws if more than one screen shares this tag id. It
-                // returns null, and so MonitorNotFound, when none does.
-                var monitor = await _unitOfWork.MonitorsRepository.SingleOrDefaultAsync(x => x.TagId == monitorTagId);
-                if (monitor == null)
-                {
-                    throw new RecordNotFoundException(ExceptionMessagesWebConstants.MonitorNotFound);
-                }
-                // Access is checked against the screen's own machine, not against the monitor
-                // key's address.
-                if (!await _unitOfWork.MachinesRepository.CheckUserMachineAccessAsync(user.Id, monitor.MachinePhysicalAddress))
-                {
-                    throw new AccessRestrictedException(ExceptionMessagesWebConstants.NoAccessToScreen);
-                }
-
-                var playlist = monitor.AssignedPlaylist;
-                if (playlist == null)
-                {
-                    throw new RecordNotFoundException(ExceptionMessagesWebConstants.PlaylistNotFound);
-                }
-                if (playlist.MachinePhysicalAddress != null)
-                {
-                    if (monitor.MachinePhysicalAddress != playlist.MachinePhysicalAddress)
-                    {
-                        throw new ArgumentException(ExceptionMessagesWebConstants.StartLocalPlaylistOnWrongLocation);
-                    }
-                }
-
-                var playerHandlingType = startLeadItem ? PlayerHandlingType.StartLeadItems : PlayerHandlingType.StartPlaylist;
-
-                PlayerActionsCommandPackage playerActionsCommandPackage = new PlayerActionsCommandPackage()
-                {
-                    NotifyIconTitle = $"'{playlist.PlaylistTitle}' starts on screen #{monitor.MonitorTitle}",
-                    NotifyIconText = playlist.PlaylistDescription ?? playlist.PlaylistTitle,
-                    ScreenId = monitor.MonitorHandler,
-                    Playlist = playlist,
-                    PlayerHandlingType = playerHandlingType
-                };
-
-                // The command goes to the monitor key's address group rather than the screen's
-                // machine, once for each key.
-                _gatewayHubContext.Clients.Group(monitorKey.PhysicalAddress).HandlePlaylist(playerActionsCommandPackage);
-
-                //notify all the screen users about fast snapshots
-                await _gatewayHubContext.Clients
-                            .Group(monitorKey.PhysicalAddress)
-                            .SetTemporarySnapshotInterval(((int)SnapshotIntervalTrigger.Playlist).ToString());
-            }
-
-            _log.Info($"StartItemsOnMonitorFromButtonAsync - Playlist {monitorTagId} started on the {monitorTagId} screen");
         }
     }
 }

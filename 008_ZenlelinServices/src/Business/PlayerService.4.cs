@@ -9,8 +9,6 @@ using Zenlelin.Common;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
 using Zenlelin.Infrastructure.Interfaces;
-using Zenlelin.Infrastructure.Interfaces.Business;
-using Zenlelin.Infrastructure.Interfaces.Utils;
 using Zenlelin.Domain.Core.Exceptions;
 using Zenlelin.Models;
 using Zenlelin.Services.Interfaces;
@@ -63,7 +61,7 @@ namespace Zenlelin.Services.Business
                         throw new ArgumentException(ExceptionMessagesWebConstants
                             .StartLocalPlaylistOnWrongLocation);
                     }
-                    var handlingType = startLeadItem ? PlayerHandlingType.HandlePlaylistFromLead : PlayerHandlingType.HandlePlaylistFromBeginning;
+                    var handlingType = startLeadItem ? PlayerHandlingType.OneTimeLead : PlayerHandlingType.OneTimeNonLead;
                     var package = new PlayerActionsCommandPackage
                     {
                         NotifyIconTitle = $"'{playlist.PlaylistTitle}' starts on screen #{monitor.MonitorTitle}",
@@ -142,7 +140,7 @@ namespace Zenlelin.Services.Business
                         // the full playlist with its items; the copy hung off the monitor is
                         // replaced.
                         monitor.AssignedPlaylist = await _unitOfWork.PlaylistsRepository.GetOneAsync(monitor.AssignedPlaylist.Id);
-                        var handlingType = shouldWaitUntilAssigned ? PlayerHandlingType.HandlePlaylistAndWaitUntilAssigned : PlayerHandlingType.HandlePlaylist;
+                        var handlingType = shouldWaitUntilAssigned ? PlayerHandlingType.DelayedStart : PlayerHandlingType.Start;
 
                         // A null interval keeps each lead item's stored timer; only a lead item
                         // that already has a timer config gets the override.

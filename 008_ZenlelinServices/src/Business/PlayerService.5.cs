@@ -1,22 +1,12 @@
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Zenlelin.Common;
-using Zenlelin.Domain.Constants.Resources;
 using Zenlelin.Domain.Core.Common.MonitorKey;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.Entities;
-using Zenlelin.Domain.Core.Entities.Base;
 using Zenlelin.Domain.Core.Exceptions;
-using Zenlelin.Domain.Core.RealtimeInteraction.Commands;
 using Zenlelin.Domain.Core.RealtimeInteraction.Enumerations;
-using Zenlelin.Domain.Identity;
-using Zenlelin.Domain.Models;
-using Zenlelin.Domain.Repositories.UnitOfWork;
-using Zenlelin.DomainService.Identity;
-using Zenlelin.DomainService.Identity.Managers;
 using Zenlelin.Models.RealTimeInteraction.CommandPackages;
-using Zenlelin.ModelServices.Implementations.Media;
-using Zenlelin.ModelServices.Interfaces.Media;
 using Zenlelin.Services.Enums;
 using Zenlelin.Services.Interfaces;
 using Microsoft.AspNet.SignalR;
@@ -53,7 +43,7 @@ namespace Zenlelin.Services.Business
                     NotifyIconText = $"Screen Id: {key.MonitorHandler}.",
                     ScreenId = key.MonitorHandler,
                     Playlist = playlist,
-                    PlayerHandlingType = PlayerHandlingType.InitializeAndHandle
+                    PlayerHandlingType = PlayerHandlingType.Refresh
                 };
 
                 // HandlePlaylist is dispatched without awaiting, so the "was refreshed" log only
@@ -101,7 +91,7 @@ namespace Zenlelin.Services.Business
                     NotifyIconTitle = "Forwards",
                     NotifyIconText = $"Screen Id: {monitorKey.MonitorHandler}.",
                     ScreenId = monitorKey.MonitorHandler,
-                    PlayerHandlingType = PlayerHandlingType.HandleGoForwardsProtocol
+                    PlayerHandlingType = PlayerHandlingType.Forwards
                 };
                 // The whole machine group receives it; ScreenId selects which screen acts.
                 _gatewayHubContext.Clients.Group(monitorKey.MachinePhysicalAddress).HandlePlaylist(command);

@@ -2,20 +2,11 @@ using Zenlelin.Common;
 using Zenlelin.Domain.Core;
 using Zenlelin.Domain.Core.Common.MonitorKey;
 using Zenlelin.Domain.Core.Entities;
-using Zenlelin.Domain.Core.Entities.Playlists.PlayListItems;
 using Zenlelin.Domain.Core.Exceptions;
-using Zenlelin.Domain.Core.Identity;
 using Zenlelin.Domain.Core.RealtimeInteraction.Enumerations;
-using Zenlelin.Infrastructure.Interfaces.UnitOfWork;
 using Zenlelin.Models.RealTimeInteraction.CommandPackages;
-using Zenlelin.Services.Constants.Monitor.Hardware;
-using Zenlelin.Services.Constants.Playlist;
-using Zenlelin.Services.Constants.Sql;
 using Zenlelin.Services.Enums;
-using Zenlelin.Services.Factories;
 using Zenlelin.Services.Interfaces;
-using Zenlelin.Services.Providers;
-using Zenlelin.Services.Providers.QueryProviders;
 using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
 using System;
@@ -47,7 +38,7 @@ namespace Zenlelin.Services.Business
                 NotifyIconTitle = $"Backwards",
                 NotifyIconText = $"Screen Id: {monitorKey.MonitorHandler}.",
                 ScreenId = monitorKey.MonitorHandler,
-                PlayerHandlingType = Domain.Core.RealtimeInteraction.Enumerations.PlayerHandlingType.PlaylistBackward
+                PlayerHandlingType = Domain.Core.RealtimeInteraction.Enumerations.PlayerHandlingType.Backwards
             };
 
             // The hub group is keyed by the machine's physical address, so every client on that
@@ -83,7 +74,7 @@ namespace Zenlelin.Services.Business
                         NotifyIconText = monitor.AssignedPlaylist.PlaylistDescription ?? monitor.AssignedPlaylist.PlaylistTitle,
                         ScreenId = monitor.MonitorHandler,
                         Playlist = monitor.AssignedPlaylist,
-                        PlayerHandlingType = PlayerHandlingType.PlaylistStart
+                        PlayerHandlingType = PlayerHandlingType.Start
                     };
 
                     _gatewayHubContext.Clients.Group(monitor.MachinePhysicalAddress).HandlePlaylist(commandPackage);

@@ -17,6 +17,7 @@ using Zenlelin.Services.Interfaces;
 using log4net;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.SignalR;
+using File = System.IO.File;
 
 namespace Zenlelin.Services.Business
 {
@@ -245,7 +246,7 @@ namespace Zenlelin.Services.Business
             await DeleteUserPlaylistsFilesAsync(id);
 
             var relatedUsers = await _unitOfWork.PlaylistsRepository.SelectUsersRelatedToPlaylistSharingConsideredAsync(id, true);
-            await _unitOfWork.PlaylistsRepository.DeleteAsync(id);
+            await _unitOfWork.PlaylistsRepository.DeleteAsync(new[] { id });
 
             _log.Info($"DeletePlaylistAsync - Deleted playlist {id} by user {_currentUserDataService.UserName.Value}");
 

@@ -11,7 +11,6 @@ using Zenlelin.Domain.Core.Enumerations;
 using Zenlelin.Domain.Core.Exceptions;
 using Zenlelin.Domain.Core.RealtimeInteraction.Enumerations;
 using Zenlelin.Domain.Core.ViewModels.ScheduleViewModels;
-using Zenlelin.Infrastructure.Common.RealtimeInteraction;
 using Zenlelin.Infrastructure.Interfaces;
 using Zenlelin.Models.RealTimeInteraction.CommandPackages;
 using Zenlelin.Services.Helpers;
@@ -80,14 +79,14 @@ namespace Zenlelin.Services.Business
             {
                 var schedules = await _unitOfWork.SchedulesRepository.SelectByMonitorAsync(key.MonitorHandler, key.MachinePhysicalAddress);
 
-                var daySchedules = schedules.Where(x => x.ScheduleType == (int)ScheduleTypes.Day).ToList();
+                var daySchedules = schedules.Where(x => x.ScheduleType == (int)ScheduleType.Daily).ToList();
 
                 foreach (var scheduleRequestItem in result.ScheduleRequestItems)
                     scheduleRequestItem
                         .MonitorSchedulesItems.First(x => key.BelongsToMonitor(x.Monitor))
                         .ScheduleItems.AddRange(daySchedules);
 
-                var weekSchedules = schedules.Where(x => x.ScheduleType == (int)ScheduleTypes.Week).ToList();
+                var weekSchedules = schedules.Where(x => x.ScheduleType == (int)ScheduleType.Weekly).ToList();
                 foreach (var dateItem in result.ScheduleRequestItems)
                 {
                     var schedulesForDateItem = weekSchedules.Where(x => x.GetDaysOfWeek().Contains((int)dateItem.Date.Date.DayOfWeek)).ToList();
@@ -96,7 +95,7 @@ namespace Zenlelin.Services.Business
                         .ScheduleItems.AddRange(schedulesForDateItem);
                 }
 
-                var monthSchedules = schedules.Where(x => x.ScheduleType == (int)ScheduleTypes.Month).ToList();
+                var monthSchedules = schedules.Where(x => x.ScheduleType == (int)ScheduleType.ByDate).ToList();
                 foreach (var dateItem in result.ScheduleRequestItems)
                 {
                     var schedulesForDateItem = monthSchedules.Where(x => x.StartDate.Value.Date <= dateItem.Date.Date && x.EndDate.Value >= dateItem.Date.Date);
@@ -202,7 +201,7 @@ namespace Zenlelin.Services.Business
                 NotifyIconTitle = $"'{ target.Playlist.PlaylistTitle }' scheduled on screen #{ target.MonitorHandler }",
                 NotifyIconText = target.Playlist.PlaylistDescription ?? target.Playlist.PlaylistTitle,
                 Schedule = target,
-                ScheduleActionType = ScheduleActionType.Add,
+                ScheduleActionType = ScheduleActionType.Created,
                 ScreenId = target.MonitorHandler
             };
             _hubContext.Clients.Group(target.MachinePhysicalAddress)
@@ -263,7 +262,7 @@ namespace Zenlelin.Services.Business
                     NotifyIconTitle = $"'{ target.Playlist.PlaylistTitle }' scheduled on screen #{ target.MonitorHandler }",
                     NotifyIconText = target.Playlist.PlaylistDescription ?? target.Playlist.PlaylistTitle,
                     Schedule = target,
-                    ScheduleActionType = ScheduleActionType.Add,
+                    ScheduleActionType = ScheduleActionType.Created,
                     ScreenId = target.MonitorHandler
                 };
                 _hubContext.Clients.Group(target.MachinePhysicalAddress)
@@ -315,7 +314,7 @@ namespace Zenlelin.Services.Business
                 NotifyIconTitle = $"'{target.Playlist.PlaylistTitle}' schedule changed on screen #{target.MonitorHandler}",
                 NotifyIconText = target.Playlist.PlaylistDescription ?? target.Playlist.PlaylistTitle,
                 Schedule = target,
-                ScheduleActionType = ScheduleActionType.Update,
+                ScheduleActionType = ScheduleActionType.Updated,
                 ScreenId = target.MonitorHandler
             };
             _hubContext.Clients.Group(target.MachinePhysicalAddress)
@@ -352,7 +351,7 @@ namespace Zenlelin.Services.Business
                 NotifyIconTitle = $"'{ target.Playlist.PlaylistTitle }' scheduled on screen #{ target.MonitorHandler }",
                 NotifyIconText = target.Playlist.PlaylistDescription ?? target.Playlist.PlaylistTitle,
                 Schedule = target,
-                ScheduleActionType = ScheduleActionType.TurnOn,
+                ScheduleActionType = ScheduleActionType.TurnedOn,
                 ScreenId = target.MonitorHandler
             };
             _hubContext.Clients.Group(target.MachinePhysicalAddress)
@@ -380,7 +379,7 @@ namespace Zenlelin.Services.Business
                 NotifyIconTitle = $"'{ target.Playlist.PlaylistTitle }' schedule removed from screen #{ target.MonitorHandler }",
                 NotifyIconText = target.Playlist.PlaylistDescription ?? target.Playlist.PlaylistTitle,
                 Schedule = target,
-                ScheduleActionType = ScheduleActionType.TurnOff,
+                ScheduleActionType = ScheduleActionType.TurnedOff,
                 ScreenId = target.MonitorHandler
             };
             _hubContext.Clients.Group(target.MachinePhysicalAddress)
@@ -403,7 +402,7 @@ namespace Zenlelin.Services.Business
                 NotifyIconTitle = $"'{ target.Playlist.PlaylistTitle }' schedule removed from screen #{ target.MonitorHandler }",
                 NotifyIconText = target.Playlist.PlaylistDescription ?? target.Playlist.PlaylistTitle,
                 Schedule = target,
-                ScheduleActionType = ScheduleActionType.TurnOff,
+                ScheduleActionType = ScheduleActionType.TurnedOff,
                 ScreenId = target.MonitorHandler
             };
 
@@ -435,7 +434,7 @@ namespace Zenlelin.Services.Business
             if (currentSchedules == null || !currentSchedules.Any()) return;
 
             var obsolateSchedules = currentSchedules
-                .Where(e => e.ScheduleType == (int)ScheduleTypes.Month && e.EndDate < DateTime.Now.Date)
+                .Where(e => e.ScheduleType == (int)ScheduleType.ByDate && e.EndDate < DateTime.Now.Date)
                 .Select(e => e?.Id).ToArray();
             if (obsolateSchedules == null || !obsolateSchedules.Any()) return;
 

@@ -76,7 +76,7 @@ namespace Zenlelin.Services.Business
             var doesObsRecordAbsent = allowedFeatures == null || !allowedFeatures.Any() || !allowedFeatures.Select(x => x.ToLower()).Contains(WebConstants.ObsFeatureKey);
             // Evaluation is read synchronously here, so this async method never awaits anything; a
             // null day count is treated as zero.
-            var isIEvaluationModeStarted = (!LicenseManager.IsLicensed(SoftwareTypes.RenmeMex) && LicenseManager.GetEvaluationDaysLeft(SoftwareTypes.RenmeMex, LicensingConstants.EncDecRenmeMexSecretKey, false).GetValueOrDefault() > 0);
+            var isIEvaluationModeStarted = (!LicenseManager.IsLicensed(SoftwareTypes.Server) && LicenseManager.GetEvaluationDaysLeft(SoftwareTypes.Server, LicensingConstants.EncDecRenmeMexSecretKey, false).GetValueOrDefault() > 0);
             if (doesObsRecordAbsent && !isIEvaluationModeStarted)
             {
                 throw new Exception(ExceptionMessagesWebConstants.FeatureNotAllowed);
@@ -92,7 +92,7 @@ namespace Zenlelin.Services.Business
             if (!doesFeatureRecordPresent)
             {
                 // Evaluation is consulted only when no record grants the feature.
-                var isIEvaluationModeStarted = (!LicenseManager.IsLicensed(SoftwareTypes.RenmeMex) && LicenseManager.GetEvaluationDaysLeft(SoftwareTypes.RenmeMex, LicensingConstants.EncDecRenmeMexSecretKey, false).GetValueOrDefault() > 0);
+                var isIEvaluationModeStarted = (!LicenseManager.IsLicensed(SoftwareTypes.Server) && LicenseManager.GetEvaluationDaysLeft(SoftwareTypes.Server, LicensingConstants.EncDecRenmeMexSecretKey, false).GetValueOrDefault() > 0);
                 if (!isIEvaluationModeStarted)
                 {
                     throw new Exception(ExceptionMessagesWebConstants.FeatureNotAllowed);

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Caching;
 using Zenlelin.Services.Constants;
-using Zenlelin.Services.Realtime.Hubs;
 using Zenlelin.Domain.Core.Common.MonitorKey;
 using Zenlelin.Domain.Core.RealtimeInteraction.ReceivedDataModels;
 using Zenlelin.Domain.Core.Enumerations;

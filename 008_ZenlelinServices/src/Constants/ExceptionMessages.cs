@@ -49,5 +49,10 @@ namespace Zenlelin.Services.Constants
         public static readonly string MonitorsNotFound = "Monitor(s) was not found";
         public static readonly string MachineIsNotActive = "The machine is currently unavailable. Try to re-connect desktop agent.";
         public static readonly string RemovingRegistryKeyError = "Error during removing registry keys";
+        public static readonly string ApplicationTablesMissing = "The application has no tables.";
+        public static readonly string ApplicationTableInvalid = "'{0}' is not a CREATE TABLE statement with columns.";
+        public static readonly string ApplicationFrontEndArchiveNotFound = "The front-end archive of the application was not found.";
+        public static readonly string ApplicationAlreadyExists = "Application {0} already exists.";
+        public static readonly string ApplicationNotFound = "Application with id {0} was not found.";
     }
 }

@@ -149,7 +149,7 @@ namespace Zenlelin.Services.Helpers
             var result = GetOutput(command);
             // Any "true" in the grep output counts as on; empty output or a failed command reads
             // as Offline.
-            return result.Contains("true") ? DeviceState.Online : DeviceState.Offline;
+            return result.Contains("true") ? DeviceState.TurnOn : DeviceState.TurnOff;
         }
 
         public static void SetSleepState(string ipadress)

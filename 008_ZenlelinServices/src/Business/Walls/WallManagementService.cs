@@ -6,7 +6,6 @@ using Zenlelin.Infrastructure.Interfaces;
 using Zenlelin.Services.Enums;
 using Zenlelin.Services.Interfaces;
 using Zenlelin.Services.Interfaces.Walls;
-using Zenlelin.Services.Interfaces.Walls.Abstract;
 
 using Microsoft.AspNet.SignalR;
 
