@@ -26,7 +26,7 @@ BEGIN
   DELETE FROM _ArtisticOwnSizes; DELETE FROM _LockedCoordinates; DELETE FROM _WallMonitors; DELETE FROM _LockedAreas;
   DELETE FROM _MonitorGroups; DELETE FROM _Presets; DELETE FROM _UserMonitorTags; DELETE FROM _MonitorTagMonitors;
   DELETE FROM _MonitorTags; DELETE FROM _PdfAssignerSettings; DELETE FROM _PdfPlaylists; DELETE FROM _Schedules;
-  DELETE FROM _UserMonitors; DELETE FROM _Monitors; DELETE FROM _AllPlaylistsShared;
+  DELETE FROM _UserMonitors; DELETE FROM _AnonymousHandlers; DELETE FROM _Monitors; DELETE FROM _AllPlaylistsShared;
   DELETE FROM _UserPlaylists; DELETE FROM _LauncherFeatures; DELETE FROM _TimerConfigs; DELETE FROM _BordersSettings;
   DELETE FROM _RssTickerSettings; DELETE FROM _InnerItemLinks; DELETE FROM _PlaylistItemLinks; DELETE FROM _PlaylistItems;
   DELETE FROM _Playlists; DELETE FROM _LauncherPaths; DELETE FROM _Launchers; DELETE FROM _Files; DELETE FROM _UserLocations;
@@ -44,6 +44,10 @@ CREATE OR REPLACE PROCEDURE usp_Select_Last_Version_Without_Changes()
   SELECT COALESCE((SELECT v.LastVersionWithoutDatabaseChanges FROM _DatabaseVersionControl v ORDER BY v.Id DESC LIMIT 1), '1.0.0.0') AS LastVersionWithoutDatabaseChanges$$
 CREATE OR REPLACE PROCEDURE _internal_use_sp_InsertDefaultLaunchers(IN CompanyId VARCHAR(16), IN InstallPath TEXT) DO 0$$
 CREATE OR REPLACE PROCEDURE _internal_use_sp_DefaultLaunchersNormalization(IN companyId VARCHAR(16), IN InstallPath TEXT) DO 0$$
+CREATE OR REPLACE PROCEDURE usp_Select_Widgets()
+BEGIN
+  SELECT w.Id, w.Title FROM _Widgets w ORDER BY w.Id;
+END$$
 CREATE OR REPLACE PROCEDURE usp_Set_Widget(IN Id INT, IN Title TEXT)
 BEGIN
   IF EXISTS (SELECT 1 FROM _Widgets w WHERE w.Id = Id) THEN
@@ -164,7 +168,7 @@ CREATE OR REPLACE PROCEDURE usp_Select_Launcher_Features_by_LauncherId(IN launch
   SELECT lf.* FROM _LauncherFeatures lf WHERE lf.LauncherId = launcherId AND lf.PlaylistItemId = playlistItemId ORDER BY lf.Id$$
 CREATE OR REPLACE PROCEDURE set_Launcher_Features(IN launcherId INT, IN featureValue TEXT, IN featureKey VARCHAR(256), IN playlistItemId INT)
   INSERT INTO _LauncherFeatures (FeatureKey, FeatureValue, LauncherId, PlaylistItemId) VALUES (featureKey, featureValue, launcherId, playlistItemId)
-  ON DUPLICATE KEY UPDATE FeatureValue = featureValue$$
+  ON DUPLICATE KEY UPDATE FeatureValue = VALUES(FeatureValue)$$
 
 CREATE OR REPLACE PROCEDURE usp_Select_Machines(IN UserId VARCHAR(128), IN UserSharedEnabled BOOLEAN, IN UserOwnedEnabled BOOLEAN,
   IN CompanyId INT, IN PhysicalAddress VARCHAR(64))
@@ -237,10 +241,15 @@ CREATE OR REPLACE PROCEDURE usp_Select_User_Location(IN UserId VARCHAR(128))
   SELECT m.* FROM _UserLocations ul JOIN _Machines m ON m.PhysicalAddress = ul.PhysicalAddress WHERE ul.UserId = UserId$$
 CREATE OR REPLACE PROCEDURE usp_Select_Last_Machine_User(IN MachinePhysicalAddress VARCHAR(64))
   SELECT ul.UserId FROM _UserLocations ul WHERE ul.PhysicalAddress = MachinePhysicalAddress$$
-CREATE OR REPLACE PROCEDURE usp_Select_Users_RelatedToMachine(IN MachinePhysicalAddress VARCHAR(64), IN IncludeOwner BOOLEAN)
-  SELECT m.UserId FROM _Machines m WHERE m.PhysicalAddress = MachinePhysicalAddress AND IFNULL(IncludeOwner, 0) AND m.UserId IS NOT NULL
-  UNION SELECT um.UserId FROM _UserMachines um WHERE um.MachinePhysicalAddress = MachinePhysicalAddress
-  UNION SELECT umo.UserId FROM _UserMonitors umo WHERE umo.MachinePhysicalAddress = MachinePhysicalAddress$$
+-- MachineRepository sends the address as MachinePhysicalAddress, MonitorRepository as MachineMacAddress.
+CREATE OR REPLACE PROCEDURE usp_Select_Users_RelatedToMachine(IN MachinePhysicalAddress VARCHAR(64), IN MachineMacAddress VARCHAR(64),
+  IN IncludeOwner BOOLEAN)
+BEGIN
+  DECLARE a VARCHAR(64) DEFAULT COALESCE(MachinePhysicalAddress, MachineMacAddress);
+  SELECT m.UserId FROM _Machines m WHERE m.PhysicalAddress = a AND IFNULL(IncludeOwner, 0) AND m.UserId IS NOT NULL
+  UNION SELECT um.UserId FROM _UserMachines um WHERE um.MachinePhysicalAddress = a
+  UNION SELECT umo.UserId FROM _UserMonitors umo WHERE umo.MachinePhysicalAddress = a;
+END$$
 CREATE OR REPLACE PROCEDURE usp_Relation_Select_UserMachines(IN UserId VARCHAR(128), IN MachinePhysicalAddress VARCHAR(64))
   SELECT um.UserId, um.MachinePhysicalAddress FROM _UserMachines um
   WHERE (UserId IS NULL OR um.UserId = UserId) AND (MachinePhysicalAddress IS NULL OR um.MachinePhysicalAddress = MachinePhysicalAddress)$$
@@ -249,22 +258,99 @@ CREATE OR REPLACE PROCEDURE usp_Relation_Set_UserMachine(IN UserId VARCHAR(128),
 CREATE OR REPLACE PROCEDURE usp_Relation_Remove_UserMachine(IN UserId VARCHAR(128), IN MachinePhysicalAddress VARCHAR(64))
   DELETE um FROM _UserMachines um WHERE um.UserId = UserId AND um.MachinePhysicalAddress = MachinePhysicalAddress$$
 
-CREATE OR REPLACE PROCEDURE usp_Select_Monitors(IN UserId VARCHAR(128), IN UserOwnedEnabled BOOLEAN, IN UserSharedEnabled BOOLEAN,
-  IN MachineMacAddress VARCHAR(64), IN IdAssignedPlaylist INT, IN MonitorHandler VARCHAR(128))
-  SELECT mo.*, m.*, p.*, i.*, f.*, la.*, lp.* FROM _Monitors mo
+-- The monitor readers fill tmp_SelectedMonitors with the keys they select, then share this row shape:
+-- monitor, machine, playlist, item, file, launcher, launcher path (MonitorRepository's splitOn).
+CREATE OR REPLACE PROCEDURE zl_Select_Monitor_Rows()
+BEGIN
+  SELECT mo.*, m.*, p.*, i.*, f.*, la.*, lp.* FROM tmp_SelectedMonitors t
+  JOIN _Monitors mo ON mo.MachinePhysicalAddress = t.MachinePhysicalAddress AND mo.MonitorHandler = t.MonitorHandler
   JOIN _Machines m ON m.PhysicalAddress = mo.MachinePhysicalAddress
   LEFT JOIN _Playlists p ON p.Id = mo.IdAssignedPlaylist
   LEFT JOIN _PlaylistItems i ON i.PlaylistId = p.Id
   LEFT JOIN _Files f ON f.Id = (SELECT l.FileId FROM _PlaylistItemLinks l WHERE l.PlaylistItemId = i.Id AND l.FileId IS NOT NULL ORDER BY l.Id LIMIT 1)
   LEFT JOIN _Launchers la ON la.Id = i.LauncherId
   LEFT JOIN _LauncherPaths lp ON lp.LauncherId = la.Id
+  ORDER BY mo.MachinePhysicalAddress, mo.MonitorHandler, i.Position, i.Id, lp.Id;
+  DROP TEMPORARY TABLE tmp_SelectedMonitors;
+END$$
+CREATE OR REPLACE PROCEDURE zl_Create_Selected_Monitors()
+  CREATE OR REPLACE TEMPORARY TABLE tmp_SelectedMonitors (MachinePhysicalAddress VARCHAR(64) NOT NULL, MonitorHandler VARCHAR(128) NOT NULL,
+    PRIMARY KEY (MachinePhysicalAddress, MonitorHandler))$$
+CREATE OR REPLACE PROCEDURE usp_Select_Monitors(IN UserId VARCHAR(128), IN UserOwnedEnabled BOOLEAN, IN UserSharedEnabled BOOLEAN,
+  IN MachineMacAddress VARCHAR(64), IN IdAssignedPlaylist INT, IN MonitorHandler VARCHAR(128))
+BEGIN
+  CALL zl_Create_Selected_Monitors();
+  INSERT INTO tmp_SelectedMonitors SELECT mo.MachinePhysicalAddress, mo.MonitorHandler FROM _Monitors mo
+  JOIN _Machines m ON m.PhysicalAddress = mo.MachinePhysicalAddress
   WHERE (MachineMacAddress IS NULL OR mo.MachinePhysicalAddress = MachineMacAddress)
     AND (MonitorHandler IS NULL OR mo.MonitorHandler = MonitorHandler)
     AND (IdAssignedPlaylist IS NULL OR mo.IdAssignedPlaylist = IdAssignedPlaylist)
     AND (UserId IS NULL OR (IFNULL(UserOwnedEnabled, 1) AND m.UserId = UserId)
       OR (IFNULL(UserSharedEnabled, 1) AND (EXISTS (SELECT 1 FROM _UserMachines um WHERE um.MachinePhysicalAddress = mo.MachinePhysicalAddress AND um.UserId = UserId)
-        OR EXISTS (SELECT 1 FROM _UserMonitors umo WHERE umo.MachinePhysicalAddress = mo.MachinePhysicalAddress AND umo.MonitorHandler = mo.MonitorHandler AND umo.UserId = UserId))))
-  ORDER BY mo.MachinePhysicalAddress, mo.MonitorHandler, i.Position, i.Id, lp.Id$$
+        OR EXISTS (SELECT 1 FROM _UserMonitors umo WHERE umo.MachinePhysicalAddress = mo.MachinePhysicalAddress AND umo.MonitorHandler = mo.MonitorHandler AND umo.UserId = UserId))));
+  CALL zl_Select_Monitor_Rows();
+END$$
+CREATE OR REPLACE PROCEDURE usp_Select_Monitors_By_Company(IN CompanyId INT)
+BEGIN
+  CALL zl_Create_Selected_Monitors();
+  INSERT INTO tmp_SelectedMonitors SELECT mo.MachinePhysicalAddress, mo.MonitorHandler FROM _Monitors mo
+  JOIN _Machines m ON m.PhysicalAddress = mo.MachinePhysicalAddress JOIN `User` u ON u.Id = m.UserId WHERE u.CompanyId = CompanyId;
+  CALL zl_Select_Monitor_Rows();
+END$$
+-- A shared folder is a playlist link that is not a file and names the directory.
+CREATE OR REPLACE PROCEDURE usp_Select_Monitors_By_Shared_Playlist_Path(IN SharedDirectoryPath VARCHAR(1024))
+BEGIN
+  CALL zl_Create_Selected_Monitors();
+  INSERT INTO tmp_SelectedMonitors SELECT mo.MachinePhysicalAddress, mo.MonitorHandler FROM _Monitors mo
+  WHERE EXISTS (SELECT 1 FROM _PlaylistItems i JOIN _PlaylistItemLinks l ON l.PlaylistItemId = i.Id
+    WHERE i.PlaylistId = mo.IdAssignedPlaylist AND NOT l.IsFile AND l.Link = SharedDirectoryPath);
+  CALL zl_Select_Monitor_Rows();
+END$$
+CREATE OR REPLACE PROCEDURE usp_Select_Fullscreen_Monitors()
+BEGIN
+  CALL zl_Create_Selected_Monitors();
+  INSERT INTO tmp_SelectedMonitors SELECT mo.MachinePhysicalAddress, mo.MonitorHandler FROM _Monitors mo WHERE mo.IsFullscreen;
+  CALL zl_Select_Monitor_Rows();
+END$$
+CREATE OR REPLACE PROCEDURE usp_Select_Monitors_By_Machines(IN MachineAddresses LONGTEXT)
+  SELECT mo.MachinePhysicalAddress, mo.MonitorHandler FROM _Monitors mo WHERE FIND_IN_SET(mo.MachinePhysicalAddress, fn_IdList(MachineAddresses))
+  ORDER BY mo.MachinePhysicalAddress, mo.MonitorHandler$$
+CREATE OR REPLACE PROCEDURE usp_Select_Monitor_AssignedPlaylistId(IN MonitorHandler VARCHAR(128), IN MachinePhysicalAddress VARCHAR(64))
+  SELECT mo.IdAssignedPlaylist FROM _Monitors mo WHERE mo.MonitorHandler = MonitorHandler AND mo.MachinePhysicalAddress = MachinePhysicalAddress$$
+-- The agent reports each screen's position by its unique id; 1 when a registered monitor took it, 0 otherwise.
+CREATE OR REPLACE PROCEDURE usp_Set_Actual_Monitor(IN MonitorUniqueKey VARCHAR(256), IN BoundX VARCHAR(32), IN BoundY VARCHAR(32))
+BEGIN
+  UPDATE _Monitors mo SET mo.BoundX = BoundX, mo.BoundY = BoundY WHERE mo.ScreenUniqueId = MonitorUniqueKey;
+  SELECT IF(EXISTS (SELECT 1 FROM _Monitors mo WHERE mo.ScreenUniqueId = MonitorUniqueKey), 1, 0) AS Result;
+END$$
+CREATE OR REPLACE PROCEDURE usp_Set_Monitor_Fullscreen(IN MachinePhysicalAddress VARCHAR(64), IN MonitorHandler VARCHAR(128), IN IsFullscreen BOOLEAN)
+  UPDATE _Monitors mo SET mo.IsFullscreen = IFNULL(IsFullscreen, 0)
+  WHERE mo.MachinePhysicalAddress = MachinePhysicalAddress AND mo.MonitorHandler = MonitorHandler$$
+-- The handler need not be a registered monitor (a whole machine's handler is allowed too).
+CREATE OR REPLACE PROCEDURE usp_Check_Monitor_Anonymous_Handler(IN MachinePhysicalAddress VARCHAR(64), IN MonitorHandler VARCHAR(128))
+BEGIN
+  DECLARE r BOOLEAN DEFAULT EXISTS (SELECT 1 FROM _AnonymousHandlers ah
+    WHERE ah.MachinePhysicalAddress = MachinePhysicalAddress AND ah.MonitorHandler = MonitorHandler);
+  SELECT r AS IsAllowed;
+END$$
+CREATE OR REPLACE PROCEDURE usp_Set_Monitor_Anonymous_Handler(IN MachinePhysicalAddress VARCHAR(64), IN MonitorHandler VARCHAR(128))
+  INSERT IGNORE INTO _AnonymousHandlers (MachinePhysicalAddress, MonitorHandler) VALUES (MachinePhysicalAddress, MonitorHandler)$$
+CREATE OR REPLACE PROCEDURE usp_Remove_Monitor_Anonymous_Handler(IN MachinePhysicalAddress VARCHAR(64), IN MonitorHandler VARCHAR(128))
+  DELETE ah FROM _AnonymousHandlers ah WHERE ah.MachinePhysicalAddress = MachinePhysicalAddress AND ah.MonitorHandler = MonitorHandler$$
+CREATE OR REPLACE PROCEDURE usp_Select_Users_RelatedToMonitorAndMachine(IN MachinePhysicalAddress VARCHAR(64), IN MonitorHandler VARCHAR(128),
+  IN IncludeOwner BOOLEAN, IN IncludeMachineUsers BOOLEAN)
+  SELECT m.UserId FROM _Machines m WHERE m.PhysicalAddress = MachinePhysicalAddress AND IFNULL(IncludeOwner, 0) AND m.UserId IS NOT NULL
+  UNION SELECT um.UserId FROM _UserMachines um WHERE um.MachinePhysicalAddress = MachinePhysicalAddress AND IFNULL(IncludeMachineUsers, 0)
+  UNION SELECT umo.UserId FROM _UserMonitors umo WHERE umo.MachinePhysicalAddress = MachinePhysicalAddress AND umo.MonitorHandler = MonitorHandler$$
+-- Monitors showing a playlist of the company, assigned directly or by a schedule; with WithMonitor only
+-- those still registered (the foreign keys already remove the others with their monitor).
+CREATE OR REPLACE PROCEDURE usp_Select_Company_Assigned_MonitorKeys(IN CompanyId INT, IN WithMonitor BOOLEAN)
+  SELECT k.MachinePhysicalAddress, k.MonitorHandler FROM (
+    SELECT mo.MachinePhysicalAddress, mo.MonitorHandler FROM _Monitors mo JOIN _Playlists p ON p.Id = mo.IdAssignedPlaylist WHERE p.CompanyId = CompanyId
+    UNION SELECT s.MachinePhysicalAddress, s.MonitorHandler FROM _Schedules s JOIN _Playlists p ON p.Id = s.PlaylistId WHERE p.CompanyId = CompanyId) k
+  WHERE NOT IFNULL(WithMonitor, 0)
+    OR EXISTS (SELECT 1 FROM _Monitors mo WHERE mo.MachinePhysicalAddress = k.MachinePhysicalAddress AND mo.MonitorHandler = k.MonitorHandler)
+  ORDER BY k.MachinePhysicalAddress, k.MonitorHandler$$
 CREATE OR REPLACE PROCEDURE usp_Select_Monitors_By_User(IN MachineMacAddress VARCHAR(64))
   SELECT DISTINCT umo.UserId FROM _UserMonitors umo WHERE umo.MachinePhysicalAddress = MachineMacAddress$$
 CREATE OR REPLACE PROCEDURE update_Monitor_assigned_playlist(IN MonitorHandler VARCHAR(128), IN MachinePhysicalAddress VARCHAR(64), IN IdPlaylist INT)
@@ -720,7 +806,8 @@ BEGIN
   DECLARE v INT DEFAULT Id;
   IF EXISTS (SELECT 1 FROM _MonitorTags t WHERE t.Id = Id) THEN
     UPDATE _MonitorTags t SET t.Title = Title, t.Description = Description, t.Color = Color, t.IsShared = IFNULL(IsShared, 0),
-      t.CreatorUserId = IFNULL(CreatorUserId, t.CreatorUserId), t.IdAssignedPdfPlaylist = IdAssignedPdfPlaylist, t.StartDelay = StartDelay WHERE t.Id = Id;
+      t.CreatorUserId = IFNULL(CreatorUserId, t.CreatorUserId), t.IdAssignedPdfPlaylist = IFNULL(IdAssignedPdfPlaylist, t.IdAssignedPdfPlaylist),
+      t.StartDelay = IFNULL(StartDelay, t.StartDelay) WHERE t.Id = Id;
   ELSE
     INSERT INTO _MonitorTags (Title, Description, Color, IsShared, CreatorUserId, IdAssignedPdfPlaylist, StartDelay)
     VALUES (Title, Description, Color, IFNULL(IsShared, 0), CreatorUserId, IdAssignedPdfPlaylist, StartDelay);

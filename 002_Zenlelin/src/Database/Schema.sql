@@ -106,12 +106,16 @@ CREATE TABLE _Monitors (
   MonitorHandler VARCHAR(128) NOT NULL, MonitorTitle VARCHAR(256) NULL, IdAssignedPlaylist INT NULL,
   MachinePhysicalAddress VARCHAR(64) NOT NULL, IsPrimary BOOLEAN NOT NULL DEFAULT 0, StartOptions INT NOT NULL DEFAULT 0,
   ScreenUniqueId VARCHAR(256) NULL, DuplicatedDeviceId VARCHAR(256) NULL, DesktopVersion VARCHAR(64) NULL,
-  BoundX VARCHAR(32) NULL, BoundY VARCHAR(32) NULL, PRIMARY KEY (MachinePhysicalAddress, MonitorHandler),
+  BoundX VARCHAR(32) NULL, BoundY VARCHAR(32) NULL, IsFullscreen BOOLEAN NOT NULL DEFAULT 0, PRIMARY KEY (MachinePhysicalAddress, MonitorHandler),
   FOREIGN KEY (MachinePhysicalAddress) REFERENCES _Machines (PhysicalAddress) ON DELETE CASCADE ON UPDATE CASCADE,
   FOREIGN KEY (IdAssignedPlaylist) REFERENCES _Playlists (Id) ON DELETE SET NULL);
 CREATE TABLE _UserMonitors (UserId VARCHAR(128) NOT NULL, MachinePhysicalAddress VARCHAR(64) NOT NULL, MonitorHandler VARCHAR(128) NOT NULL,
   PRIMARY KEY (UserId, MachinePhysicalAddress, MonitorHandler), FOREIGN KEY (UserId) REFERENCES `User` (Id) ON DELETE CASCADE,
   FOREIGN KEY (MachinePhysicalAddress, MonitorHandler) REFERENCES _Monitors (MachinePhysicalAddress, MonitorHandler) ON DELETE CASCADE ON UPDATE CASCADE);
+-- Screens (or whole machines) that may be watched without signing in.
+CREATE TABLE _AnonymousHandlers (MachinePhysicalAddress VARCHAR(64) NOT NULL, MonitorHandler VARCHAR(128) NOT NULL,
+  PRIMARY KEY (MachinePhysicalAddress, MonitorHandler),
+  FOREIGN KEY (MachinePhysicalAddress) REFERENCES _Machines (PhysicalAddress) ON DELETE CASCADE ON UPDATE CASCADE);
 CREATE TABLE _Schedules (
   Id INT AUTO_INCREMENT PRIMARY KEY, MonitorHandler VARCHAR(128) NOT NULL, MachinePhysicalAddress VARCHAR(64) NOT NULL,
   DateCreated DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP, PlaylistId INT NOT NULL, ScheduleType INT NOT NULL DEFAULT 0,

@@ -28,7 +28,7 @@ namespace Zenlelin.Web.Data.Repositories
             var parameters = new DynamicParameters();
             parameters.Add("@launcherId", launcherId);
             parameters.Add("@playlistItemId", playlistItemId);
-            return await SelectLauncherFeaturesByLauncherId("[dbo].usp_Select_Launcher_Features_by_LauncherId", parameters);
+            return await SelectLauncherFeaturesByLauncherId("usp_Select_Launcher_Features_by_LauncherId", parameters);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Zenlelin.Web.Data.Repositories
             parameters.Add("@featureKey", featureKey);
             parameters.Add("@playlistItemId", playlistItemId);
 
-            await SetLauncherFeatureToLauncher("[dbo].set_Launcher_Features", parameters);
+            await SetLauncherFeatureToLauncher("set_Launcher_Features", parameters);
         }
 
         #endregion

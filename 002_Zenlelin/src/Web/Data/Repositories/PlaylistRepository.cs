@@ -8,6 +8,7 @@ namespace Zenlelin.Web.Data.Repositories
     using global::Zenlelin.Web.Data.Helpers;
     using global::Zenlelin.Web.Data.Repositories.Base;
     using Dapper;
+    using DynamicParameters = global::Zenlelin.Web.Data.DapperCore.ProcedureParameters;
     using System;
     using System.Collections.Generic;
     using System.Data;
