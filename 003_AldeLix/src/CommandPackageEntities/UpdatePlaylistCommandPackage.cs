@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Zenlelin.Common.Comparers;
-using Zenlelin.Common.Entities;
 using Zenlelin.Domain.Core.Constants.Desktop;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.Enumerations;

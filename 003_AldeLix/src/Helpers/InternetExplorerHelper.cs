@@ -3,7 +3,6 @@ using Zenlelin.Domain.Core.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AldeLix.Services.Desktop.DesktopManager;
 using AldeLix.DraroLio.Util;
 
 namespace AldeLix.Helpers

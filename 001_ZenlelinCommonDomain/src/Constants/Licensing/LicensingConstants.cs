@@ -130,7 +130,7 @@ namespace Zenlelin.Common.Domain.Constants.Licensing
         /// </summary>
         public static readonly string LicenseExpiredMessageCaption = "License expired";
 
-        public static readonly string LicenseExpiredMessageText = "The license has expired. Content keeps playing, but the server accepts no snapshots until the license is renewed.";
+        public static readonly string LicenseExpiredMessageText = "The license has expired. Please contact your administrator to renew it.";
     }
 
 }

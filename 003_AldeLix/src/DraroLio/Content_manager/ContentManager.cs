@@ -3,21 +3,16 @@ using Zenlelin.Domain.Core.Constants.Desktop;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.Enumerations;
 using Zenlelin.Domain.Core.Exceptions;
-using Zenlelin.Domain.Core.ViewModels.ErrorViewModel;
-using Zenlelin.Domain.Core.ViewModels.PlaylistViewModels.PlaylistItemViewModels;
+using Zenlelin.Domain.Core.ViewModels.PlaylistViewModels.PlaylistItemViewModels.PlaylistItemLinkViewModel;
 using AldeLix.Constants;
-using AldeLix.Extensions;
 using AldeLix.Helpers;
-using AldeLix.Locking;
 using AldeLix.DraroLio.Content_manager.ScheduleFactory;
 using AldeLix.DraroLio.Content_manager.ScheduleFactory.Interfaces;
 using AldeLix.DraroLio.Data_management;
-using AldeLix.DraroLio.Extensions;
 using AldeLix.DraroLio.Info_classes;
 using AldeLix.DraroLio.ScreenManager;
 using AldeLix.DraroLio.Util;
 using AldeLix.DraroLio.Util.Enums;
-using AldeLix.DraroLio.Util.NativizeProvider;
 using AldeLix.Services;
 using AldeLix.Services.Singletones;
 using AldeLix.Services.UIworkers;
@@ -35,6 +30,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Timers;
 using static AldeLix.DraroLio.Util.Win32ApiHelper;
+using File = System.IO.File;
 
 namespace AldeLix.DraroLio.Content_manager
 {
@@ -491,11 +487,11 @@ namespace AldeLix.DraroLio.Content_manager
             try
             {
                 log.Info("Starting to write url for next app");
-                var fileFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.GreenwareFolderName, DesktopConstants.ChromeLauncherFilesFolderName);
+                var fileFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.BravavanFolderName, DesktopConstants.ChromeLauncherFilesFolderName);
                 // Links are paired with Parameters by position, so Parameters needs at least as
                 // many entries as PlaylistItemLinks. Surrounding quotes are removed from each
                 // link.
-                var subLinks = nextApplicationInfo.PlaylistItemLinks.Select((link, index) => new PlaylistItemLinkViewModel.ItemLinkViewModel
+                var subLinks = nextApplicationInfo.PlaylistItemLinks.Select((link, index) => new ItemLinkViewModel
                 {
                     Link = nextApplicationInfo.Parameters[index].Trim('"'),
                     ZoomLevel = link.ZoomLevel,
@@ -858,7 +854,7 @@ namespace AldeLix.DraroLio.Content_manager
                 {
                     MclHelper.FixChromeLauncherProcess(ref app, screen.ScreenID);
 
-                    var fileFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.GreenwareFolderName, DesktopConstants.ChromeLauncherFilesFolderName);
+                    var fileFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.BravavanFolderName, DesktopConstants.ChromeLauncherFilesFolderName);
 
                     if (!Directory.Exists(fileFolderPath))
                     {
@@ -1048,7 +1044,7 @@ namespace AldeLix.DraroLio.Content_manager
         {
             try
             {
-                var fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.GreenwareFolderName, DesktopConstants.ChromeLauncherFilesFolderName, screen.ScreenID);
+                var fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.BravavanFolderName, DesktopConstants.ChromeLauncherFilesFolderName, screen.ScreenID);
 
                 var readText = File.ReadAllText(fileName);
 
@@ -1128,7 +1124,7 @@ namespace AldeLix.DraroLio.Content_manager
                     log.Info("Chrome launcher process INFO: Call fix process in make sure app on screen.");
                     var validParameters = ScreenManager.ScreenManager.ParametersValidate(myapp.Parameters);
 
-                    var subLinks = myapp.PlaylistItemLinks.Select(((link, index) => new PlaylistItemLinkViewModel.ItemLinkViewModel
+                    var subLinks = myapp.PlaylistItemLinks.Select(((link, index) => new ItemLinkViewModel
                     {
                         Link = validParameters[index].Trim('"'),
                         ZoomLevel = link.ZoomLevel,
@@ -2267,7 +2263,7 @@ namespace AldeLix.DraroLio.Content_manager
             // we need to indicate the hot folder to grab the next file of the queue.
             if (appInfo.UseExactFolderDuration)
             {
-                var fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.GreenwareFolderName, DesktopConstants.ChromeLauncherFilesFolderName, screen.ScreenID);
+                var fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.BravavanFolderName, DesktopConstants.ChromeLauncherFilesFolderName, screen.ScreenID);
                 // Apps timed by their folder ignore the clock and switch only when the screen's
                 // launcher file reads "FolderEnded", so this write forces the same early switch
                 // for them.

@@ -27,10 +27,13 @@ namespace AldeLix.DraroLio.Info_classes
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
+        [JsonIgnore]
         public BackgroundImageForm BckgImageFrm;
+        [JsonIgnore]
         public SplashNameId Splash { get; set; }
         public bool SplashIsOpen { get; set; }
         public bool SimplifiedSplashIsOpen { get; set; }
+        [JsonIgnore]
         public Thread SplashThread { get; set; }
 
         private Point containerLocation;
@@ -166,6 +169,30 @@ namespace AldeLix.DraroLio.Info_classes
         public Rectangle ScaledBounds { get; set; }
         public string ScreenUniqueID { get; set; }
         public string ScreenClientIp { get; set; }
+
+        /// <summary>
+        /// True while the screen's identification splash is open, so that a refresh of the screen
+        /// list carries the open splash over to the new entry.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsSynchronized => SplashIsOpen;
+
+        /// <summary>
+        /// The screen starts its assigned playlist when the agent starts.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsPlaylist => StartOptions == StartOptions.Playlist && AssignedPlaylist != null;
+
+        [JsonIgnore]
+        public string ScreenName => Name;
+
+        /// <summary>
+        /// The id the server knows the screen by, its monitor handler.
+        /// </summary>
+        public string GetScreenId()
+        {
+            return ScreenID;
+        }
         ///<summary>
         ///Gets or sets BackgroundImage
         ///</summary>

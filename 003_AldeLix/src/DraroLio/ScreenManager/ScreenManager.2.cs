@@ -4,9 +4,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using AldeLix.Helpers;
 using AldeLix.Services.Singletones;
-using AldeLix.DraroLio.Cache;
 using AldeLix.DraroLio.Info_classes;
-using AldeLix.Visual_Classes;
 using System.Timers;
 using System.Net.NetworkInformation;
 
@@ -20,7 +18,7 @@ namespace AldeLix.DraroLio.ScreenManager {
             // On a machine up for two minutes or less, sleep for StartPlayingDelay seconds, e.g.
             // 30 gives 30000 ms, blocking this thread before anything loads.
             if (UpTimeMinutes() <= 2) {
-                Thread.Sleep(SettingsService.SettingsService.Instance.Config.StartPlayingDelay * 1000);
+                Thread.Sleep(Services.Singletones.SettingsService.SettingsService.Instance.Config.StartPlayingDelay * 1000);
             }
 
 

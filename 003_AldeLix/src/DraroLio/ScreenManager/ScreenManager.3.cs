@@ -10,32 +10,24 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DisplayDevInformation;
-using Zenlelin.Common.Domain.CommandsAndEvents.Events;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.Enumerations;
 using Zenlelin.Domain.Core.ViewModels.PlaylistViewModels;
 using Zenlelin.Domain.Core.ViewModels.PlaylistViewModels.PlaylistItemViewModels.PlaylistItemLinkViewModel;
 using AldeLix.Constants;
-using AldeLix.Enumerations;
 using AldeLix.Helpers;
-using AldeLix.DraroLio.ContentManager;
 using AldeLix.DraroLio.Data_management;
 using AldeLix.DraroLio.Info_classes;
 using AldeLix.DraroLio.Util;
 using AldeLix.Services.Singletones;
 using AldeLix.Services.UIworkers;
-using AldeLix.Windows;
 using Zenlelin.Domain.Core.Constants.Desktop;
-using AldeLix.DraroLio.Util.Extensions;
 using Newtonsoft.Json;
-using AldeLix.Services.DTOs;
 using Process = System.Diagnostics.Process;
 using Monitor = Zenlelin.Domain.Core.Entities.Monitor;
 using SHDocVw;
 using Zenlelin.Domain.Core.Constants;
-using AldeLix.DraroLio.CommandLine;
-using Zenlelin.Domain.Core.Repositories.Interfaces;
-using AldeLix.Services.DTOs.Results;
+using File = System.IO.File;
 
 namespace AldeLix.DraroLio.ScreenManager
 {
@@ -321,7 +313,7 @@ namespace AldeLix.DraroLio.ScreenManager
 
                 if (!createAppProcess)
                 {
-                    var confFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.GreenwareFolderName, DesktopConstants.ChromeLauncherStartConfigsFolderName);
+                    var confFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DesktopConstants.BravavanFolderName, DesktopConstants.ChromeLauncherStartConfigsFolderName);
 
                     if (!Directory.Exists(confFilesPath))
                     {

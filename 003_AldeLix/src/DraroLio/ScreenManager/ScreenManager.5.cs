@@ -215,7 +215,7 @@ namespace AldeLix.DraroLio.ScreenManager
             foreach (var screenToBeAdded in screenInfos)
             {
                 var screenFromClientBackup = dbScreensBackup.Find(savedScreen => savedScreen.ScreenUniqueID == screenToBeAdded.ScreenUniqueID);
-                var screenSynchronizedWithServer = synchData?.Find(screen => screen.ScreenUniqueID == screenToBeAdded.ScreenUniqueID);
+                var screenSynchronizedWithServer = synchData?.Find(screen => screen.ScreenUniqueId == screenToBeAdded.ScreenUniqueID);
 
                 SetScreenName(screenFromClientBackup, screenSynchronizedWithServer, screenToBeAdded);
 

@@ -1,26 +1,16 @@
 using log4net;
-using AldeLix.InfrastructureServices.SOAPWebServiceCommunication;
-using AldeLix.Services.API;
-using AldeLix.Services.API.DataController;
 using AldeLix.Services.Singletones;
 using AldeLix.Services.UIworkers;
-using AldeLix.WindowMsgServices;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.Management;
 using System.Threading;
-using AldeLix.DraroLio.DraroLioHelpers;
 using AldeLix.DraroLio.Data_management;
-using AldeLix.DraroLio.QueueMng;
 using AldeLix.DraroLio.Info_classes;
-using AldeLix.DraroLio.Input_operations;
-using AldeLix.UI;
 using AldeLix.DraroLio.Util.Enums;
-using AldeLix.DraroLio.SplashScreen;
 using AldeLix.DraroLio.Util;
-using AldeLix.DraroLio.Communication;
-using Zenlelin.Data.DataControllers;
 using DataSource = AldeLix.DraroLio.Data_management.DataSource;
 using Zenlelin.Domain.Core.Constants.Desktop;
 using Zenlelin.Domain.Core.Enumerations;
@@ -28,8 +18,6 @@ using Zenlelin.Common.Domain.Models.MonitorModels;
 using Zenlelin.Domain.Core.Entities;
 using DisplayDevInformation;
 using System.Collections.Concurrent;
-using Zenlelin.Constants;
-using AldeLix.Services.UIworkers.Splash;
 
 namespace AldeLix.DraroLio.ScreenManager
 {
@@ -177,7 +165,7 @@ namespace AldeLix.DraroLio.ScreenManager
 
                     TrayIconService.Instance.ShowNotification(TrayIconNotificationConstants.SomethingWentWrong, "Cannot kill process with PID:" + pid, 5, System.Windows.Forms.ToolTipIcon.Error);
 
-                    ServerInteractionProvider.ReportErrorAsync(Zenlelin.Domain.Core.Constants.Desktop.ReportErrorMessages.UnknownError, type: ErrorType.ClientError);
+                    ServerInteractionProvider.ReportErrorAsync(Zenlelin.Domain.Core.Constants.Desktop.ReportErrorMessages.UnknownError, errorType: ErrorType.ClientError);
 
                     break;
                 }
@@ -364,7 +352,7 @@ namespace AldeLix.DraroLio.ScreenManager
 
 namespace AldeLix.DraroLio.Models
 {
-    using AldeLix.DraroLio.Util.Enums;
+    using Zenlelin.Common.Domain.Enums.Walls;
 
     public class MonitorVideoWall
     {

@@ -1,15 +1,10 @@
 using log4net;
-using Zenlelin.Common.Domain.Models.ScheduleModels;
-using Zenlelin.Common.Enums.Schedules;
 using Zenlelin.Domain.Core.Constants.Desktop;
 using Zenlelin.Domain.Core.Entities;
-using Zenlelin.Domain.Core.ViewModels.ApplicationModels;
-using Zenlelin.Domain.Core.ViewModels.Screen;
 using AldeLix.Constants;
 using AldeLix.DraroLio.HttpManagement;
 using AldeLix.DraroLio.Info_classes;
 using AldeLix.DraroLio.Util;
-using AldeLix.Settings;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -20,23 +15,18 @@ using System.Threading.Tasks;
 using AldeLix.Services.Singletones.SettingsService;
 using Zenlelin.Domain.Core.ViewModels.ScheduleViewModels;
 using Zenlelin.Common.Extensions;
-using Zenlelin.Common.Extensions.IEnumerableExtensions;
 
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using Zenlelin.Common.Extensions.StringExtensions;
-using Zenlelin.Domain.Core.Enums.Schedules;
 using Zenlelin.Common.Domain.Models.MonitorModels;
-using AldeLix.DraroLio.Util.Chrome;
 using AldeLix.Services.Singletones;
 using AldeLix.Helpers;
-using Zenlelin.Domain.Core.Enums.Application;
 using AldeLix.Walls.Helpers;
 using static AldeLix.DraroLio.Util.Win32ApiHelper;
 using WindowsDisplayAPI;
-using AldeLix.Services.Classes;
+using File = System.IO.File;
 
 namespace AldeLix.DraroLio.ScreenManager
 {
@@ -434,23 +424,18 @@ namespace AldeLix.DraroLio.ScreenManager
             {
                 screenInfo.AssignedPlaylist.PlaylistItems.ForEach(playlistItem =>
                 {
-                    var fullPathScreenFile = Path.Combine(filesPath, playlistItem.FileName);
-                    if (File.Exists(fullPathScreenFile))
+                    var fullPathScreenFile = Path.Combine(filesPath, playlistItem.PlaylistFileName ?? string.Empty);
+                    if (!File.Exists(fullPathScreenFile))
                     {
-                       playlistItem.ActualFullFilePath = fullPathScreenFile;
-                    }
-                    else
-                    {
-                        var errorMsg = $"File doesn't exist [screen = {screenInfo.ScreenName}, playlist = {screenInfo.AssignedPlaylist.PlaylistName}, item = {playlistItem.OriginalFileName}]";
+                        var errorMsg = $"File doesn't exist [screen = {screenInfo.ScreenName}, playlist = {screenInfo.AssignedPlaylist.PlaylistTitle}, item = {playlistItem.PlaylistFileName}]";
 
                         _log.Debug(errorMsg);
                     }
                 });
 
-                // Items whose file was not found still have no ActualFullFilePath. File.Exists
-                // returns false for those, so only items backed by a local file stay in the
-                // playlist.
-                screenInfo.AssignedPlaylist.PlaylistItems.RemoveAll(x => !File.Exists(x.ActualFullFilePath));
+                // Only items backed by a local file stay in the playlist; an item without a file
+                // name points at the folder itself, which File.Exists rejects.
+                screenInfo.AssignedPlaylist.PlaylistItems.RemoveAll(x => !File.Exists(Path.Combine(filesPath, x.PlaylistFileName ?? string.Empty)));
 
                 // On restart the playlist is emptied instead of started.
                 if (isRestart)

@@ -14,7 +14,7 @@ namespace AldeLix.DraroLio.ScreenManager
 {
     public static partial class ScreenManager
     {
-	    public static object Splash { get; set; }
+	    public static AldeLix.Forms.LoadingSplash Splash { get; set; }
 	    public static bool IsSplashFinished { get; set; }
 		public static Dictionary<int, int> AppToProcIDMapping { get; set; }
 		public static Dictionary<int, string> ProcScreenOverride { get; set; }

@@ -20,9 +20,9 @@ using AldeLix.Forms;
 using AldeLix.Services.ClientControl;
 #region Proj
 using Zenlelin.Domain.Core;
+using Zenlelin.Domain.Core.Common.MonitorKey;
 using Zenlelin.Domain.Core.Constants.Desktop;
 using Zenlelin.Domain.Core.Entities;
-using Zenlelin.Domain.Core.PublicModelsBitmap;
 using Zenlelin.Domain.Core.RealtimeInteraction.ReceivedDataModels;
 using Zenlelin.Services.Constants;
 using Zenlelin.Services.Helpers;
@@ -736,7 +736,7 @@ namespace AldeLix.Services.Singletones
                         ScheduleId = contentManager._Schedule?.Id,
                         PlaylistId = playlist?.Id,
                         PdfPlaylistId = playlist?.PdfPlaylistId,
-                        PlaylistItemType = playlistItem?.PlaylistItemType ?? PlaylistItemType.App,
+                        PlaylistItemType = (PlaylistItemType?)playlistItem?.PlaylistItemType ?? PlaylistItemType.App,
                         ApplicationId = app?.ID,
                         ApplicationTitle = app?.Title,
                         PlaylistTitle = playlist?.PlaylistTitle,
@@ -774,7 +774,7 @@ namespace AldeLix.Services.Singletones
             {
                 foreach (var screen in ScreenManager.ScreenInfoList)
                 {
-                    var groupName = ConnectedMonitorsHelper.CreateFormattedString(physicalAddress, screen.ScreenID);
+                    var groupName = MonitorKey.CreateFormattedString(physicalAddress, screen.ScreenID);
 
                     groupNames.Add(groupName);
 

@@ -37,7 +37,6 @@ using System.Net.Http;
 using System.Text;
 using Zenlelin.Common.Domain.Enums;
 using AldeLix.DraroLio.SystemManagement;
-using Zenlelin.Infrastructure.Interfaces.RealTimeInteraction;
 
 namespace AldeLix.Services.Singletones
 {
@@ -200,7 +199,7 @@ namespace AldeLix.Services.Singletones
                 Title = loc ?? "Untitled",
                 HostName = System.Net.Dns.GetHostName(),
                 IpAddress = GetIpAddress(),
-                Monitors = ScreenManager.ScreenManager.ScreenInfoList.Select(screen => new Monitor
+                Monitors = ScreenManager.ScreenInfoList.Select(screen => new Monitor
                 {
                     MachinePhysicalAddress = PhysicalAddressHelper.GetLocalPhysicalAddress(),
                     MonitorHandler = screen.ScreenID,
@@ -248,11 +247,11 @@ namespace AldeLix.Services.Singletones
                 StartCommand(c);
             });
 
-            proxy.On<string>(SignalRApiConstants.StopContent, ScreenManager.ScreenManager.StopContentOnScreen);
+            proxy.On<string>(SignalRApiConstants.StopContent, ScreenManager.StopContentOnScreen);
 
             proxy.On<string[]>(SignalRApiConstants.CleanMonitors, CleanAllScreens);
 
-            proxy.On<string>(SignalRApiConstants.CleanMonitor, ScreenManager.ScreenManager.StopAllAppsOnScreen);
+            proxy.On<string>(SignalRApiConstants.CleanMonitor, ScreenManager.StopAllAppsOnScreen);
 
             proxy.On<string>(SignalRApiConstants.FetchLocalData, SendLocalDataAsync);
 
@@ -363,15 +362,15 @@ namespace AldeLix.Services.Singletones
                 }
             });
 
-            proxy.On<UpdateMonitorImageResolution, bool>(SignalRApiConstants.ChangeScreenImageResolution, ScreenManager.ScreenManager.ChangeScreenImageResolution);
-            proxy.On<IEnumerable<string>>(SignalRApiConstants.ResetScreensImageResolution, ScreenManager.ScreenManager.ResetScreensImageResolution);
+            proxy.On<UpdateMonitorImageResolution, bool>(SignalRApiConstants.ChangeScreenImageResolution, ScreenManager.ChangeScreenImageResolution);
+            proxy.On<IEnumerable<string>>(SignalRApiConstants.ResetScreensImageResolution, ScreenManager.ResetScreensImageResolution);
 
             proxy.On(SignalRApiConstants.LicenseActivated, ServerInteractionProvider.CloseMessageBox);
 
             proxy.On<string, 
                 int?, 
                 int?, 
-                int?>(SignalRApiConstants.SetRefreshRate, ScreenManager.ScreenManager.ChangeImageRefreshRateInterval);
+                int?>(SignalRApiConstants.SetRefreshRate, ScreenManager.ChangeImageRefreshRateInterval);
 
             proxy.On<string>(SignalRApiConstants.GetWindowsPreviewInfoAsync, async (userId) =>
             {
@@ -394,7 +393,7 @@ namespace AldeLix.Services.Singletones
         {
             foreach (var monitorHandler in monitorHandlers)
             {
-                ScreenManager.ScreenManager.StopAllAppsOnScreen(monitorHandler);
+                ScreenManager.StopAllAppsOnScreen(monitorHandler);
             }
         }
 
@@ -410,7 +409,7 @@ namespace AldeLix.Services.Singletones
         {
             lock (_splashLock)
             {
-                foreach (var screenInfo in ScreenManager.ScreenManager.ScreenInfoList)
+                foreach (var screenInfo in ScreenManager.ScreenInfoList)
                 {
                     if (!screens.Contains(screenInfo.ScreenID))
                     {
@@ -433,7 +432,7 @@ namespace AldeLix.Services.Singletones
         {
             lock (_splashLock)
             {
-                foreach (var screenInfo in ScreenManager.ScreenManager.ScreenInfoList)
+                foreach (var screenInfo in ScreenManager.ScreenInfoList)
                 {
                     if (screenInfo.SplashIsOpen)
                     {
@@ -698,7 +697,7 @@ namespace AldeLix.Services.Singletones
             //commands are used to indetify duplicated device screens
             if (command is AbstractCommandPackage abstractCommand)
             {
-                bool isCurrentMonitor = ScreenManager.ScreenManager.ScreenInfoList.Exists(screen => screen.ScreenID == abstractCommand.ScreenId);
+                bool isCurrentMonitor = ScreenManager.ScreenInfoList.Exists(screen => screen.ScreenID == abstractCommand.ScreenId);
 
                 if (!isCurrentMonitor)
                 {

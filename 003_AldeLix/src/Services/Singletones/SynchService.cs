@@ -1,4 +1,3 @@
-using Zenlelin.Common.Util;
 using Zenlelin.Domain.Core;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.ViewModels.MachineViewModels;
@@ -11,6 +10,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using log4net;
 using System.Reflection;
+using File = System.IO.File;
 
 namespace AldeLix.Services.Singletones
 {

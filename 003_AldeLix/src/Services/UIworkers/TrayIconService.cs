@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Zenlelin.Domain.Core.Constants;
 using Zenlelin.Domain.Core.Constants.Desktop;
-using AldeLix.Forms.Forms;
+using AldeLix.Forms;
 using AldeLix.Helpers;
 using AldeLix.DraroLio.Util;
 using AldeLix.Services.Singletones;
@@ -77,8 +77,27 @@ namespace AldeLix.Services.UIworkers
         {
             // While m_showUntil is still in the future, a closed balloon is shown again, so a
             // notification stays up for its full requested time.
-            if (m_showUntil > DateTime.Now)
-                notifyIcon.ShowBalloonTip(60000);
+            if (m_showUntil > DateTime.Now && !m_isShowingBalloon)
+                ShowBalloon(60000);
+        }
+
+        private bool m_isShowingBalloon;
+
+        /// <summary>
+        /// Mono closes the balloon on screen inside ShowBalloonTip and raises BalloonTipClosed there;
+        /// the flag keeps that event from showing the balloon again, which would recurse.
+        /// </summary>
+        private void ShowBalloon(int timeout)
+        {
+            m_isShowingBalloon = true;
+            try
+            {
+                notifyIcon.ShowBalloonTip(timeout);
+            }
+            finally
+            {
+                m_isShowingBalloon = false;
+            }
         }
 
         private DateTime m_showUntil = DateTime.MinValue;
@@ -91,7 +110,7 @@ namespace AldeLix.Services.UIworkers
             notifyIcon.BalloonTipTitle = title;
             notifyIcon.BalloonTipText = text;
             notifyIcon.BalloonTipIcon = icon;
-            notifyIcon.ShowBalloonTip(seconds*1000);
+            ShowBalloon(seconds*1000);
             m_showUntil = DateTime.Now.AddSeconds(seconds);
         }
 

@@ -60,6 +60,8 @@ namespace AldeLix.Walls.Constants
         /// </summary>
         public static readonly int MinimalMacAddressLengthFromSystem = 12;
 
+        public static readonly int AsciiCodeForA = 65;
+
         /// <summary>
         /// The name of the application for licensing
         /// </summary>

@@ -14,6 +14,7 @@ using AldeLix.DraroLio.Util.Exceptions;
 using AldeLix.Services.Auth;
 using AldeLix.Services.Singletones;
 
+using Zenlelin.Common.Domain.Models.RealTimeInteraction;
 using Zenlelin.Common.Domain.Models.WallsModels;
 using Zenlelin.Domain.Core.Constants.Common;
 using Zenlelin.Domain.Core.Constants.Desktop;

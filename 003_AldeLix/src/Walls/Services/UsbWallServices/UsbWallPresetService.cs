@@ -10,8 +10,6 @@ using AldeLix.Walls.Interfaces;
 using AldeLix.Walls.WinApi.Implementations;
 using Zenlelin.Common.Domain.Models.WallsModels;
 using AldeLix.Walls.Constants;
-using AldeLix.Walls.Exceptions;
-using AldeLix.Walls.WinApi.Interfaces;
 using Zenlelin.Common.Domain.Enums.Walls;
 
 namespace AldeLix.Walls.Services.UsbWallServices

@@ -1,0 +1,12 @@
+namespace AldeLix.Constants
+{
+    /// <summary>
+    /// What "adb connect" answered.
+    /// </summary>
+    public enum ConnectAdbStatus
+    {
+        InvalidCommand,
+        Connected,
+        AlreadyConnected
+    }
+}
