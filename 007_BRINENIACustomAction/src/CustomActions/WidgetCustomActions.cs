@@ -539,31 +539,7 @@ namespace BRINENIA.CustomAction.CustomActions
         {
             session.Log("HandleFrontEnd - creating frontend for widget: " + schemaDeployment.DbName);
 
-            ZipHelper.ExtractArchive(frontEndFilePath, schemaDeployment.PathToFrontEndZipDirectory);
-
-            Base44Helper.AddFrontEndHelperFile(frontEndFilePath);
-            Base44Helper.AddEnvFile(schemaDeployment, frontEndFilePath);
-            Base44Helper.HandleBase44Functions(frontEndFilePath);
-            Base44Helper.ReplaceConstantsToValues(frontEndFilePath);
-            Base44Helper.UpdateRequestsInDirectory(frontEndFilePath, frontEndFilePath);
-            Base44Helper.SetAuthToFalse(frontEndFilePath);
-            Base44Helper.UpdateSiteTitle(frontEndFilePath, WidgetsConstants.ObsRemoteSiteTitle);
-            Base44Helper.UpdateSiteIcon(frontEndFilePath, installFolder);
-            Base44Helper.ExecuteNpmInstall(frontEndFilePath, session.Log);
-            Base44Helper.BuildSite(frontEndFilePath, session.Log);
-
-            var distWebConfigPath = frontEndFilePath + "\\dist\\web.config";
-            // A default web.config is added only when the build did not output one into dist.
-            if (!File.Exists(distWebConfigPath))
-            {
-                Base44Helper.AddFrontEndWebConfig(distWebConfigPath);
-            }
-
-            // A WebPort of 0 means no port is applied globally.
-            if (schemaDeployment.WebPort != 0)
-            {
-                Base44Helper.SetPortGlobally(schemaDeployment.WebPort);
-            }
+            Base44Helper.DeployFrontEnd(schemaDeployment, frontEndFilePath, WidgetsConstants.ObsRemoteSiteTitle, installFolder, session.Log);
             session.Log("HandleFrontEnd - created frontend for widget: " + schemaDeployment.DbName);
         }
 

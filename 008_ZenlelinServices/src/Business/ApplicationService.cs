@@ -266,29 +266,7 @@ namespace Zenlelin.Services.Business
             var frontEndPath = string.Format(WidgetsConstants.WidgetFrontEndDirectoryPath, schemaDeployment.DbName);
             var installFolder = Path.GetDirectoryName(WidgetsConstants.MonitorsAnywhereApplicationPath) + "\\";
 
-            ZipHelper.ExtractArchive(frontEndPath, schemaDeployment.PathToFrontEndZipDirectory);
-
-            Base44Helper.AddFrontEndHelperFile(frontEndPath);
-            Base44Helper.AddEnvFile(schemaDeployment, frontEndPath);
-            Base44Helper.HandleBase44Functions(frontEndPath);
-            Base44Helper.ReplaceConstantsToValues(frontEndPath);
-            Base44Helper.UpdateRequestsInDirectory(frontEndPath, frontEndPath);
-            Base44Helper.SetAuthToFalse(frontEndPath);
-            Base44Helper.UpdateSiteTitle(frontEndPath, schemaDeployment.DbName);
-            Base44Helper.UpdateSiteIcon(frontEndPath, installFolder);
-            Base44Helper.ExecuteNpmInstall(frontEndPath, message => _log.Info(message));
-            Base44Helper.BuildSite(frontEndPath, message => _log.Info(message));
-
-            var distWebConfigPath = frontEndPath + "\\dist\\web.config";
-            if (!File.Exists(distWebConfigPath))
-            {
-                Base44Helper.AddFrontEndWebConfig(distWebConfigPath);
-            }
-
-            if (schemaDeployment.WebPort != 0)
-            {
-                Base44Helper.SetPortGlobally(schemaDeployment.WebPort);
-            }
+            Base44Helper.DeployFrontEnd(schemaDeployment, frontEndPath, schemaDeployment.DbName, installFolder, message => _log.Info(message));
         }
     }
 }

@@ -721,6 +721,39 @@ namespace Zenlelin.Common.Helpers
             return text;
         }
 
+        /// <summary>
+        /// Unpacks the front-end archive into frontEndPath, adapts it to the generated back end,
+        /// builds it and sets its port.
+        /// </summary>
+        public static void DeployFrontEnd(WidgetsViewModel.SchemaDeploymentViewModel schemaDeployment, string frontEndPath, string siteTitle, string installFolder, Action<string> log)
+        {
+            ZipHelper.ExtractArchive(frontEndPath, schemaDeployment.PathToFrontEndZipDirectory);
+
+            AddFrontEndHelperFile(frontEndPath);
+            AddEnvFile(schemaDeployment, frontEndPath);
+            HandleBase44Functions(frontEndPath);
+            ReplaceConstantsToValues(frontEndPath);
+            UpdateRequestsInDirectory(frontEndPath, frontEndPath);
+            SetAuthToFalse(frontEndPath);
+            UpdateSiteTitle(frontEndPath, siteTitle);
+            UpdateSiteIcon(frontEndPath, installFolder);
+            ExecuteNpmInstall(frontEndPath, log);
+            BuildSite(frontEndPath, log);
+
+            var distWebConfigPath = frontEndPath + "\\dist\\web.config";
+            // A default web.config is added only when the build did not output one into dist.
+            if (!File.Exists(distWebConfigPath))
+            {
+                AddFrontEndWebConfig(distWebConfigPath);
+            }
+
+            // A WebPort of 0 means no port is applied globally.
+            if (schemaDeployment.WebPort != 0)
+            {
+                SetPortGlobally(schemaDeployment.WebPort);
+            }
+        }
+
         public static void ExecuteNpmInstall(string projectPath, Action<string> log)
         {
             const string cmd = "cmd.exe";
