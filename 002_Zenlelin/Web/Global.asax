@@ -1,0 +1,1 @@
+<%@ Application Inherits="Zenlelin.Web.WebApiApplication" Language="C#" %>
