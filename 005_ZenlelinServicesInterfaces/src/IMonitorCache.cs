@@ -32,5 +32,15 @@ namespace Zenlelin.Services.Interfaces
         /// </summary>
         void SetAnonymous(string key, bool isAnonymousAllowed);
         Task<bool> IsAnonymousAllowedAsync(string key);
+    
+        /// <summary>
+        /// Takes the screens an agent reports (ImageCache/Post): marks them online and keeps each
+        /// screen's snapshot.
+        /// </summary>
+        void CacheScreens(ScreenFramesContainer screensInfo);
+        /// <summary>Keeps one snapshot an agent sends (ImageCache/PostImage).</summary>
+        void CacheScreenImage(ClientScreenImage screenImage);
+        /// <summary>The last snapshot of a screen as JPEG bytes; null when none was sent.</summary>
+        byte[] GetScreenImage(string physicalAddress, string screenId, int screenIndex);
     }
 }

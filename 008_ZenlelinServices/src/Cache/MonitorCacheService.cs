@@ -143,6 +143,27 @@ namespace Zenlelin.Services.Cache
 
         }
 
+        public void CacheScreens(ScreenFramesContainer screensInfo)
+        {
+            SetAll(screensInfo.Screens, screensInfo.MachinePhysicalAddress);
+            foreach (var screen in screensInfo.Screens.Where(screen => !string.IsNullOrEmpty(screen.Image)))
+            {
+                ImageCacheService.Instance.SetImage(screensInfo.MachinePhysicalAddress, screen.ScreenId, screen.ScreenIndex, Convert.FromBase64String(screen.Image));
+            }
+        }
+
+        public void CacheScreenImage(ClientScreenImage screenImage)
+        {
+            Set(screenImage.Handler, screenImage.MachinePhysicalAddress);
+            ImageCacheService.Instance.SetImage(screenImage.MachinePhysicalAddress, screenImage.Handler, 0,
+                string.IsNullOrEmpty(screenImage.Image) ? null : Convert.FromBase64String(screenImage.Image));
+        }
+
+        public byte[] GetScreenImage(string physicalAddress, string screenId, int screenIndex)
+        {
+            return ImageCacheService.Instance.GetImage($"{physicalAddress}_{screenId}_{screenIndex}");
+        }
+
         public List<Monitor> FilterActiveMonitors(List<Monitor> rawList)
         {
             var monitors = new List<Monitor>();
