@@ -11,9 +11,10 @@ FASTCGI="${ZENLELIN_FASTCGI_PORT:-9081}"
 mkdir -p "$RUN_DIR"
 sed -e "s|@RUN@|$RUN_DIR|g" -e "s|@APP@|$APP_DIR|g" -e "s|@PORT@|$PORT|g" -e "s|@FASTCGI@|$FASTCGI|g" \
     "$HOST_DIR/nginx.conf" > "$RUN_DIR/nginx.conf"
-(cd "$APP_DIR" && MONO_IOMAP=all setsid fastcgi-mono-server4 /applications=/:"$APP_DIR" \
+(cd "$APP_DIR" && MONO_IOMAP=all exec fastcgi-mono-server4 /applications=/:"$APP_DIR" \
     /socket=tcp:127.0.0.1:"$FASTCGI" /logfile="$RUN_DIR/fastcgi.log" /loglevels=Standard \
-    > "$RUN_DIR/fastcgi.out" 2>&1 < /dev/null & echo $! > "$RUN_DIR/fastcgi.pid")
+    > "$RUN_DIR/fastcgi.out" 2>&1 < /dev/null) &
+echo $! > "$RUN_DIR/fastcgi.pid"
 nginx -c "$RUN_DIR/nginx.conf"
 # The first request compiles Global.asax and runs Application_Start.
 for _ in $(seq 60); do
