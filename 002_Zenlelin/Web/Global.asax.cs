@@ -14,6 +14,7 @@ using Zenlelin.RealtimeGatewayHub.SignalR;
 using Zenlelin.Services;
 using Zenlelin.Services.Cache;
 using Zenlelin.Web.Data;
+using Zenlelin.Web.Filters;
 using Zenlelin.Web.Providers;
 
 namespace Zenlelin.Web
@@ -41,8 +42,15 @@ namespace Zenlelin.Web
 
             SignalRHost.MapHubs(RouteTable.Routes, WebConstants.GatewaySignalREndpoint.TrimStart('/') + "/{*operation}", new HubConfiguration { Resolver = GlobalHost.DependencyResolver });
             ServiceFactory.MonitorCache = new MonitorCacheService(new UnitOfWork(ServiceFactory.ConnectionString), GlobalHost.ConnectionManager.GetHubContext<GatewayHub>());
+            // One shared-folder watcher for the application: its constructor starts the polling.
+            ServiceFactory.DirectoriesChecker = new DirectoriesCheckerService(LogManager.GetLogger(typeof(DirectoriesCheckerService)),
+                new UnitOfWork(ServiceFactory.ConnectionString), GlobalHost.ConnectionManager.GetHubContext<GatewayHub>());
 
-            GlobalConfiguration.Configure(configuration => configuration.MapHttpAttributeRoutes());
+            GlobalConfiguration.Configure(configuration =>
+            {
+                configuration.MapHttpAttributeRoutes();
+                configuration.Filters.Add(new ServiceExceptionFilterAttribute());
+            });
             _log.Info("Back end started");
         }
 

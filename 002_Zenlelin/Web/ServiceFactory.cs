@@ -35,6 +35,11 @@ namespace Zenlelin.Web
         /// </summary>
         public static IMonitorCache MonitorCache { get; set; }
 
+        /// <summary>
+        /// One shared-folder watcher for the application, started by Application_Start.
+        /// </summary>
+        public static IDirectoriesCheckerService DirectoriesChecker { get; set; }
+
         private IMachineService _machineService;
         private IMonitorService _monitorService;
         private IPlaylistService _playlistService;
@@ -47,7 +52,6 @@ namespace Zenlelin.Web
         private IMonitorTagService _monitorTagService;
         private IPlayerService _playerService;
         private IApplicationService _applicationService;
-        private IDirectoriesCheckerService _directoriesCheckerService;
         private IUserDapperService _userDapperService;
 
         private readonly HttpContext _context;
@@ -115,8 +119,7 @@ namespace Zenlelin.Web
         public IApplicationService ApplicationService => Build(ref _applicationService, () =>
             new ApplicationService(HubContext, CurrentUser));
 
-        public IDirectoriesCheckerService DirectoriesCheckerService => Build(ref _directoriesCheckerService, () =>
-            new DirectoriesCheckerService(Log<DirectoriesCheckerService>(), UnitOfWork, HubContext));
+        public IDirectoriesCheckerService DirectoriesCheckerService => DirectoriesChecker;
 
         public IUserDapperService UserDapperService => Build(ref _userDapperService, () =>
             new UserDapperService(UnitOfWork, Log<UserDapperService>()));
