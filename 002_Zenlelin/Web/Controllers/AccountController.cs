@@ -12,6 +12,23 @@ namespace Zenlelin.Web.Controllers
     {
         private readonly ServiceFactory _services = new ServiceFactory();
 
+        [AllowAnonymous]
+        [HttpPost]
+        [Route("Register")]
+        public async Task<IHttpActionResult> Register([FromBody] RegisterAccountViewModel model)
+        {
+            await _services.AccountService.RegisterUserAsync(model);
+            return Ok();
+        }
+
+        [AllowAnonymous]
+        [HttpPost]
+        [Route("IsTwoFactorEnabledForUser")]
+        public async Task<IHttpActionResult> IsTwoFactorEnabledForUser([FromBody] UserCredentialsViewModel userCredentials)
+        {
+            return Ok(await _services.AccountService.IsTwoFactorEnabledForUserAsync(userCredentials));
+        }
+
         [HttpPost]
         [Route("ChangePassword")]
         public async Task<IHttpActionResult> ChangePassword([FromBody] ChangePasswordViewModel model)
@@ -20,6 +37,7 @@ namespace Zenlelin.Web.Controllers
             return Ok();
         }
 
+        [AllowAnonymous]
         [HttpPost]
         [Route("ChangeExpiredPassword")]
         public async Task<IHttpActionResult> ChangeExpiredPassword([FromBody] ChangeExpiredPasswordViewModel model)
@@ -57,6 +75,7 @@ namespace Zenlelin.Web.Controllers
             return Ok(await _services.AccountService.ValidateTwoFactorAuthenticationCodeAsync(validateTwoFactorAuthenticationModel));
         }
 
+        [AllowAnonymous]
         [HttpPost]
         [Route("ConfirmEmail")]
         public async Task<IHttpActionResult> ConfirmEmail([FromBody] ConfirmEmailViewModel model)
@@ -73,6 +92,7 @@ namespace Zenlelin.Web.Controllers
             return Ok();
         }
 
+        [AllowAnonymous]
         [HttpPost]
         [Route("ForgotPassword")]
         public async Task<IHttpActionResult> ForgotPassword([FromBody] ForgotPasswordViewModel model)
@@ -116,6 +136,7 @@ namespace Zenlelin.Web.Controllers
             return Ok(await _services.AccountService.GetUserPersonalDataViewModelsFilteredByEmail(emailFilter));
         }
 
+        [AllowAnonymous]
         [HttpPost]
         [Route("ResetPassword")]
         public async Task<IHttpActionResult> ResetPassword([FromBody] ResetPasswordViewModel model)

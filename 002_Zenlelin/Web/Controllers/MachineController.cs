@@ -1,13 +1,17 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Zenlelin.Common.Domain.Models.RealTimeInteraction;
 using Zenlelin.Domain.Core.Entities;
+using Zenlelin.Domain.Core.RealtimeInteraction.LocalDataModels;
 using Zenlelin.Domain.Core.RealtimeInteraction.Notifications;
+using Zenlelin.Domain.Core.ViewModels.LauncherViewModels;
 using Zenlelin.Domain.Core.ViewModels.MachineViewModels;
 using Zenlelin.Services.Interfaces;
 
 namespace Zenlelin.Web.Controllers
 {
+    /// <summary>What the agent asks of and reports to the back end about its machine.</summary>
     [Authorize]
     [RoutePrefix("api/Machine")]
     public class MachineController : ApiController
@@ -19,6 +23,54 @@ namespace Zenlelin.Web.Controllers
         public async Task<IHttpActionResult> GetSynchDataAsync(string physicalAddress)
         {
             return Ok(await _services.MachineService.GetSynchDataAsync(physicalAddress));
+        }
+
+        [HttpPost]
+        [Route("PostLocalData/{contextId}")]
+        public async Task<IHttpActionResult> PostLocalData(string contextId, [FromBody] LocalData localData)
+        {
+            await _services.MachineService.NotifyWebLocalDataFetchedAsync(contextId, localData.LocalLaunchers);
+            return Ok();
+        }
+
+        [HttpPost]
+        [Route("UpdateMachineTitle")]
+        public async Task<IHttpActionResult> UpdateMachineTitle([FromBody] MachineTitleReportViewModel model)
+        {
+            await _services.MachineService.UpdateMachineTitleAsync(model);
+            return Ok();
+        }
+
+        [HttpPost]
+        [Route("AssignToCategory")]
+        public async Task<IHttpActionResult> AssignToCategory([FromBody] AssignDeviceToCategoryViewModel model)
+        {
+            await _services.MachineService.AssignDevicesToCategoryAsync(model);
+            return Ok();
+        }
+
+        [HttpPost]
+        [Route("ReportMachineError")]
+        public async Task<IHttpActionResult> ReportMachineError([FromBody] ErrorReport errorReport)
+        {
+            await _services.MachineService.NotifyWebAboutMachineErrorOnDesktopAsync(errorReport.PhysicalAddress, errorReport);
+            return Ok();
+        }
+
+        [HttpPost]
+        [Route("SendActiveWindows")]
+        public IHttpActionResult SendActiveWindows([FromBody] MachineWindowsInfoViewModel machineWindowsInfo)
+        {
+            _services.MachineService.SendActiveWindows(machineWindowsInfo);
+            return Ok();
+        }
+
+        [HttpPost]
+        [Route("notify-user-with-info")]
+        public async Task<IHttpActionResult> NotifyUserWithInfo([FromBody] Notification notification)
+        {
+            await _services.MachineService.NotifyWebUserWithInfoAsync(notification);
+            return Ok();
         }
 
         [HttpGet]
@@ -37,10 +89,10 @@ namespace Zenlelin.Web.Controllers
         }
 
         [HttpPost]
-        [Route("AssignDevicesToCategory")]
-        public async Task<IHttpActionResult> AssignDevicesToCategory([FromBody] AssignDeviceToCategoryViewModel assignDeviceToCategoryModel)
+        [Route("AssignDeviceToCategory")]
+        public async Task<IHttpActionResult> AssignDeviceToCategory(string machineAddress, int? categoryId)
         {
-            await _services.MachineService.AssignDevicesToCategoryAsync(assignDeviceToCategoryModel);
+            await _services.MachineService.AssignDeviceToCategoryAsync(machineAddress, categoryId);
             return Ok();
         }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Zenlelin.Domain.Core.Common.MonitorKey;
+using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.ViewModels.MonitorViewModels;
 
 namespace Zenlelin.Web.Controllers
@@ -11,6 +12,14 @@ namespace Zenlelin.Web.Controllers
     public class MonitorController : ApiController
     {
         private readonly ServiceFactory _services = new ServiceFactory();
+
+        [HttpPost]
+        [Route("RegisterMonitors")]
+        public async Task<IHttpActionResult> RegisterMonitors([FromBody] Machine machine)
+        {
+            await _services.MonitorService.RegisterNewMonitorsAsync(machine);
+            return Ok();
+        }
 
         [HttpPost]
         [Route("AssignPlaylistToMonitorsAndPlay")]

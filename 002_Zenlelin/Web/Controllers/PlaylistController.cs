@@ -11,6 +11,13 @@ namespace Zenlelin.Web.Controllers
     {
         private readonly ServiceFactory _services = new ServiceFactory();
 
+        [HttpGet]
+        [Route("{id:int}")]
+        public async Task<IHttpActionResult> Get(int id)
+        {
+            return Ok(await _services.PlaylistService.GetPlaylistByIdAsync(id));
+        }
+
         [HttpPost]
         [Route("AddPlaylist")]
         public async Task<IHttpActionResult> AddPlaylist([FromBody] CreatePlaylistViewModel createPlaylistViewModel)
