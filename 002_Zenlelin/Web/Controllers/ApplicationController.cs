@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Zenlelin.Common.Domain.Enums;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.ViewModels.WidgetsViewModel;
 
@@ -11,6 +12,14 @@ namespace Zenlelin.Web.Controllers
     public class ApplicationController : ApiController
     {
         private readonly ServiceFactory _services = new ServiceFactory();
+
+        [HttpPost]
+        [Route("notify-user-with-message")]
+        public async Task<IHttpActionResult> NotifyUserWithMessage(string message, ApplicationNotificationTypes type)
+        {
+            await _services.ApplicationService.NotifyUserWithMessageAsync(message, type);
+            return Ok();
+        }
 
         [HttpPost]
         [Route("RelaunchAldeLix")]

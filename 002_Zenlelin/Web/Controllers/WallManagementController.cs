@@ -9,6 +9,30 @@ namespace Zenlelin.Web.Controllers
     {
         private readonly ServiceFactory _services = new ServiceFactory();
 
+        [HttpGet]
+        [Route("~/api/walls/wall-management/notify-user-with-client-rights/{userId}")]
+        public async Task<IHttpActionResult> NotifyUserWithClientRights(string userId, bool isRunningAsAdmin)
+        {
+            await _services.WallManagementService.NotifyUserIsRunningAsAdminAsync(userId, isRunningAsAdmin);
+            return Ok();
+        }
+
+        [HttpGet]
+        [Route("~/api/walls/wall-management/notify-user-with-client-availability/{userId}")]
+        public async Task<IHttpActionResult> NotifyUserWithClientAvailability(string userId, bool isContentRunning)
+        {
+            await _services.WallManagementService.NotifyUserIsClientReadyToUsageAsync(userId, isContentRunning);
+            return Ok();
+        }
+
+        [HttpGet]
+        [Route("~/api/walls/wall-management/notify-user-with-restarting-status/{userId}")]
+        public async Task<IHttpActionResult> NotifyUserWithRestartingStatus(string userId, bool isRestarted)
+        {
+            await _services.WallManagementService.NotifyUserIsClientRestartedAsync(userId, isRestarted);
+            return Ok();
+        }
+
         [HttpPost]
         [Route("TurnOnScreensIdentification")]
         public async Task<IHttpActionResult> TurnOnScreensIdentification(string physicalAddress)

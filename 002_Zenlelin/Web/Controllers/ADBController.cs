@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Zenlelin.Domain.Core.Enumerations;
@@ -9,10 +11,27 @@ using Zenlelin.Domain.Core.ViewModels.AdbViewModels;
 namespace Zenlelin.Web.Controllers
 {
     [Authorize]
-    [RoutePrefix("api/Adb")]
-    public class AdbController : ApiController
+    [RoutePrefix("api/ADB")]
+    public class ADBController : ApiController
     {
         private readonly ServiceFactory _services = new ServiceFactory();
+
+        [HttpPost]
+        [Route("notify-user-adb")]
+        public IHttpActionResult NotifyUserAdb([FromBody] AdbNotification notification)
+        {
+            _services.AdbService.NotifyUser(notification);
+            return Ok();
+        }
+
+        [HttpGet]
+        [Route("download-spacedesk-file")]
+        public HttpResponseMessage DownloadSpacedeskFile(bool isLatestVersion)
+        {
+            var response = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(_services.AdbService.DownloadSpacedeskFile(isLatestVersion)) };
+            response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            return response;
+        }
 
         [HttpPost]
         [Route("EnableWirelessAccess")]
