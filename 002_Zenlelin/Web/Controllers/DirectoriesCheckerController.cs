@@ -12,7 +12,7 @@ namespace Zenlelin.Web.Controllers
 
         [HttpPost]
         [Route("UpdatePaths")]
-        public async Task<IHttpActionResult> UpdatePaths(bool isAssignment = false, [FromBody] MonitorKey[] monitorKeys = null)
+        public async Task<IHttpActionResult> UpdatePaths([FromBody] MonitorKey[] monitorKeys, bool isAssignment = false)
         {
             await _services.DirectoriesCheckerService.UpdatePathsAsync(isAssignment, monitorKeys);
             return Ok();

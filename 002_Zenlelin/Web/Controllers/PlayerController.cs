@@ -56,7 +56,7 @@ namespace Zenlelin.Web.Controllers
 
         [HttpPost]
         [Route("StartAssignedPlaylist")]
-        public async Task<IHttpActionResult> StartAssignedPlaylist(int delay = 0, int? monitorTagId = null, bool shouldWaitUntilAssigned = false, TimeSpan? timerInterval = null, [FromBody] MonitorKey[] keys = null)
+        public async Task<IHttpActionResult> StartAssignedPlaylist([FromBody] MonitorKey[] keys, int delay = 0, int? monitorTagId = null, bool shouldWaitUntilAssigned = false, TimeSpan? timerInterval = null)
         {
             await _services.PlayerService.StartAssignedPlaylistAsync(delay, monitorTagId, shouldWaitUntilAssigned, timerInterval, keys);
             return Ok();
