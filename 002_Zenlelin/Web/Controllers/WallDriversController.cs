@@ -4,13 +4,13 @@ using System.Web.Http;
 namespace Zenlelin.Web.Controllers
 {
     [Authorize]
-    [RoutePrefix("api/walls/wall-drivers")]
+    [RoutePrefix("api/WallDrivers")]
     public class WallDriversController : ApiController
     {
         private readonly ServiceFactory _services = new ServiceFactory();
 
         [HttpGet]
-        [Route("notify-user-with-application-name/{userId}")]
+        [Route("~/api/walls/wall-drivers/notify-user-with-application-name/{userId}")]
         public async Task<IHttpActionResult> NotifyUserWithApplicationName(string userId, string applicationName)
         {
             await _services.WallDriversService.NotifyUserWithApplicationNameAsync(applicationName, userId);
@@ -18,10 +18,18 @@ namespace Zenlelin.Web.Controllers
         }
 
         [HttpGet]
-        [Route("notify-user-osbase-state/{userId}")]
+        [Route("~/api/walls/wall-drivers/notify-user-osbase-state/{userId}")]
         public async Task<IHttpActionResult> NotifyUserOSBaseState(string userId, bool isRunning)
         {
             await _services.WallDriversService.NotifyUserOSBaseStateAsync(userId, isRunning);
+            return Ok();
+        }
+
+        [HttpPost]
+        [Route("StartWallsApplicationNameRecognition")]
+        public async Task<IHttpActionResult> StartWallsApplicationNameRecognition(string physicalAddress)
+        {
+            await _services.WallDriversService.StartWallsApplicationNameRecognitionAsync(physicalAddress);
             return Ok();
         }
     }
