@@ -633,8 +633,9 @@ namespace AldeLix.DraroLio.Info_classes
             Resolution = bitsPerPixel;
             IsPrimaryScreen = isPrimary;
 
+            // Cut at the first NUL of the padding; a space belongs to the name ("Display 1" under Mono).
             int trimPos = 0;
-            while (trimPos < screenName.Length && screenName[trimPos] != (char)32 && screenName[trimPos] != (char)0)
+            while (trimPos < screenName.Length && screenName[trimPos] != (char)0)
                 trimPos++;
             string systemName = screenName.Substring(0, trimPos);
 

@@ -239,7 +239,8 @@ namespace AldeLix.DraroLio.ScreenManager
             ProcessStartInfo info;
 
             string execFilePath = appInfo.FullPath.ToLower();
-            string safeFullPath = GetSafeFullPath(appInfo.FullPath);
+            // ProcessStartInfo takes the file name itself, unquoted (Mono finds no quoted name).
+            string safeFullPath = appInfo.FullPath.Trim('"');
 
             var validParameters = ParametersValidate(appInfo.Parameters);
             string sParameters = validParameters.FirstOrDefault();
