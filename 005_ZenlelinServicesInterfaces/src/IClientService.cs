@@ -36,6 +36,10 @@ namespace Zenlelin.Services.Interfaces
         FileStream DownloadClient();
         FileStream DownloadAndroidClient(string apkFileName);
         Task UploadClientInstallerFile();
+        /// <summary>
+        /// Keeps the log archive that an agent posts (the request's first file) in Content/Logs.
+        /// </summary>
+        void SaveMachineLogs();
         string GetServerVersion();
 
         Task NotifyWebClient(string message);

@@ -3,6 +3,7 @@ using Zenlelin.Domain.Core.ViewModels.MonitorViewModels;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Zenlelin.Domain.Core.Entities;
+using Zenlelin.Common.Domain.Models.MonitorModels;
 
 namespace Zenlelin.Services.Interfaces
 {
@@ -34,6 +35,10 @@ namespace Zenlelin.Services.Interfaces
         Task EnableIdentifyScreensAsync(MonitorKey[] uncheckedKeys, bool showScreenNameOnly);
         Task DisableIdentifyScreensAsync();
         Task RegisterNewMonitorsAsync(Machine machine);
+        /// <summary>
+        /// Records each screen's bounds as the agent reports them; 1 when every screen was known, otherwise 0.
+        /// </summary>
+        Task<int> AddActualMonitors(IEnumerable<AddActualMonitorsInput> input);
         /// <summary>
         /// The flag defaults to true, so by default resolution also drops on screens that are not
         /// fullscreen.

@@ -1,6 +1,7 @@
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.ViewModels.PlaylistViewModels;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 
 namespace Zenlelin.Services.Interfaces
@@ -30,5 +31,9 @@ namespace Zenlelin.Services.Interfaces
         /// Takes a string id, unlike DeletePlaylistAsync, which takes an int playlist id.
         /// </summary>
         Task DeletePlaylistByUserAsync(string id);
+        /// <summary>
+        /// Opens a playlist file where the server keeps it (its shared folder or Files); the caller disposes it.
+        /// </summary>
+        Task<FileStream> GetFileAsync(string fileId);
     }
 }

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Zenlelin.Domain.Core.ViewModels.WallsViewModels.OSBaseViewModels;
@@ -15,6 +18,15 @@ namespace Zenlelin.Web.Controllers
         public async Task<IHttpActionResult> GenerateOSBaseLicenseKeysFile([FromBody] GenerateOSBaseLicenseFileViewModel model)
         {
             return Ok(await _services.OSBaseLicenseService.GenerateOsBaseLicenseFileAsync(model));
+        }
+
+        [HttpGet]
+        [Route("download-osbase-file")]
+        public HttpResponseMessage DownloadOSBaseFile(string fileName)
+        {
+            var response = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(_services.OSBaseLicenseService.DownloadOsBaseLicenseFile(fileName)) };
+            response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            return response;
         }
     }
 }

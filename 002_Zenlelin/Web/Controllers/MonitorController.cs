@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Zenlelin.Common.Domain.Models.MonitorModels;
 using Zenlelin.Domain.Core.Entities;
 
 namespace Zenlelin.Web.Controllers
@@ -16,6 +18,13 @@ namespace Zenlelin.Web.Controllers
         {
             await _services.MonitorService.RegisterNewMonitorsAsync(machine);
             return Ok();
+        }
+
+        [HttpPost]
+        [Route("add-actual-monitors")]
+        public async Task<IHttpActionResult> AddActualMonitors([FromBody] IEnumerable<AddActualMonitorsInput> input)
+        {
+            return Ok(await _services.MonitorService.AddActualMonitors(input));
         }
     }
 }

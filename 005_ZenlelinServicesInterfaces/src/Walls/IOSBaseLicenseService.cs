@@ -1,4 +1,5 @@
 using Zenlelin.Domain.Core.ViewModels.WallsViewModels.OSBaseViewModels;
+using System.IO;
 using System.Threading.Tasks;
 
 namespace Zenlelin.Services.Interfaces.Walls
@@ -10,6 +11,10 @@ namespace Zenlelin.Services.Interfaces.Walls
     public interface IOSBaseLicenseService
     {
         Task GenerateOsBaseKeysAsync(string physicalAddress);
+        /// <summary>
+        /// Opens a licence keys file of the OSBase folder by its bare name; the caller disposes it.
+        /// </summary>
+        FileStream DownloadOsBaseLicenseFile(string fileName);
         /// <summary>
         /// Returns a string that CallFrontEndToDownloadLicenseFileAsync can take as its fileName.
         /// </summary>

@@ -11,6 +11,7 @@ using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.AspNet.SignalR;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Infrastructure.Interfaces;
+using Zenlelin.Services.Constants;
 using Zenlelin.Services.Interfaces;
 using log4net;
 using Zenlelin.Common;
@@ -359,6 +360,19 @@ namespace Zenlelin.Services.Business
             }
 
             return serverVersion;
+        }
+
+        public void SaveMachineLogs()
+        {
+            var httpRequest = HttpContext.Current.Request;
+            var postedFile = httpRequest.Files.Count > 0 ? httpRequest.Files.Get(0) : throw new ArgumentException(ExceptionMessages.FileNotFound);
+            string path = HttpContext.Current.Server.MapPath("~/Content/Logs/");
+            Directory.CreateDirectory(path);
+            // Path.GetFileName keeps the agent's name from leaving the folder.
+            if (IsSaved(postedFile, path + Path.GetFileName(postedFile.FileName)))
+            {
+                _log.Info($"SaveMachineLogs - saved logs {postedFile.FileName} of machine {httpRequest.Form["machinePhysicalAddress"]}");
+            }
         }
 
         public void DownloadLogsFromAllMachines(List<string> physicalAddresses)

@@ -264,6 +264,14 @@ namespace Zenlelin.Services.Business
             await NotifyRelatedWebUsersPlaylistChangedAsync(relatedUsers.ToArray());
         }
 
+        public async Task<FileStream> GetFileAsync(string fileId)
+        {
+            var file = await _unitOfWork.FilesRepository.GetFilePathAndNameByIdAsync(fileId)
+                ?? throw new FileNotFoundException(string.Format(ExceptionMessagesWebConstants.FileNotFoundMessage, fileId));
+
+            return new FileStream(Path.Combine(file.SharedDirectoryPath ?? _root, file.FileName), FileMode.Open, FileAccess.Read);
+        }
+
         public async Task SharePlaylistWithUserAsync(UserPlaylistRelation target)
         {
             _log.Info($"SharePlaylistWithUserAsync - Sharing playlist {target?.PlaylistId} with user {target?.UserId} "

@@ -67,6 +67,12 @@ namespace Zenlelin.Services.Business.Walls
 			return fileName;
 		}
 
+		public FileStream DownloadOsBaseLicenseFile(string fileName)
+		{
+			// Path.GetFileName keeps the read inside the OSBase folder, as the write above does.
+			return new FileStream(Path.Combine(PathHelper.GetPathToOSBaseFolder(), Path.GetFileName(fileName)), FileMode.Open, FileAccess.Read);
+		}
+
 		public async Task CallFrontEndToDownloadLicenseFileAsync(string fileName)
 		{
 			dynamic notifyUserWithLicenseKeysDownloadTask =
