@@ -10,7 +10,8 @@ namespace Zenlelin.Web.Controllers
     {
         private readonly ServiceFactory _services = new ServiceFactory();
 
-        [AllowAnonymous]
+        /// <summary>A signed-in user registers a user of the same company (the service needs one).</summary>
+        [Authorize]
         [HttpPost]
         [Route("Register")]
         public async Task<IHttpActionResult> Register([FromBody] RegisterAccountViewModel model)

@@ -4,7 +4,7 @@ namespace Zenlelin.Domain.Core.ViewModels.AccountViewModels.UserModels
 {
     /// <summary>
     /// A new user and what the user may reach. Each nullable flag counts as false when left
-    /// null.
+    /// null; a list left out (as the agent's registration leaves them) is empty.
     /// </summary>
     public class RegisterAccountViewModel
     {
@@ -34,24 +34,24 @@ namespace Zenlelin.Domain.Core.ViewModels.AccountViewModels.UserModels
 
         public bool? HasAccessToDisconnectAgents { get; set; }
 
-        public string[] Roles { get; set; }
+        public string[] Roles { get; set; } = new string[0];
 
-        public MonitorKey[] AvailableScreenKeys { get; set; }
+        public MonitorKey[] AvailableScreenKeys { get; set; } = new MonitorKey[0];
 
         /// <summary>
         /// Physical addresses of the machines the user may reach.
         /// </summary>
-        public string[] AvailableMachines { get; set; }
+        public string[] AvailableMachines { get; set; } = new string[0];
 
-        public int[] AvailableCategories { get; set; }
+        public int[] AvailableCategories { get; set; } = new int[0];
 
-        public int[] SharedPlaylistsIds { get; set; }
+        public int[] SharedPlaylistsIds { get; set; } = new int[0];
 
-        public int[] SharedMonitorTagsIds { get; set; }
+        public int[] SharedMonitorTagsIds { get; set; } = new int[0];
 
         /// <summary>
         /// Ids of the users whose playlists are all shared with this user.
         /// </summary>
-        public string[] UserIdsSharedAllPlaylists { get; set; }
+        public string[] UserIdsSharedAllPlaylists { get; set; } = new string[0];
     }
 }
