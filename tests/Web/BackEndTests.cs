@@ -44,6 +44,15 @@ namespace Backend.Tests.Web
             return JToken.Parse(await response.Content.ReadAsStringAsync());
         }
 
+        private static async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string token, HttpContent content = null)
+        {
+            var request = new HttpRequestMessage(method, path) { Content = content };
+            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return await Http.SendAsync(request);
+        }
+
+        private static StringContent Json(JToken body) => new StringContent(body.ToString(), System.Text.Encoding.UTF8, "application/json");
+
         [Fact]
         public async Task DesktopTokenIsGivenForThePasswordAndRefusedWithTheAgentsErrorShape()
         {
@@ -69,10 +78,17 @@ namespace Backend.Tests.Web
                 Monitors = new List<Monitor> { new Monitor { MachinePhysicalAddress = mac, MonitorHandler = "7", MonitorTitle = "Screen 7", ScreenUniqueId = Db.Unique("screen") } }
             });
             connection.Stop();
+            var unitOfWork = Db.NewUnitOfWork();
+            int playlistId = await Db.NewPlaylistAsync(unitOfWork, user);
+            await unitOfWork.MonitorsRepository.AssignPlaylistAsync("7", mac, playlistId);
+            await unitOfWork.SchedulesRepository.AddAsync(new Schedule { MonitorHandler = "7", MachinePhysicalAddress = mac, PlaylistId = playlistId, On = true,
+                StartTime = TimeSpan.FromHours(9), EndTime = TimeSpan.FromHours(17), StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(1) });
 
             var synch = await GetAsync("api/Machine/GetSynchDataAsync/" + mac, token);
             Assert.Equal("7", (string)synch["MonitorProfiles"][0]["MonitorHandler"]);
             Assert.Equal("127.0.0.1", (string)synch["MonitorProfiles"][0]["Machine"]["IpAddress"]);
+            Assert.Equal(playlistId, (int)synch["MonitorProfiles"][0]["AssignedPlaylist"]["Id"]);
+            Assert.Equal(playlistId, (int)synch["ActiveSchedules"][0]["Playlist"]["Id"]);
         }
 
         [Fact]
@@ -115,6 +131,66 @@ namespace Backend.Tests.Web
             var get = new HttpRequestMessage(HttpMethod.Get, $"ImageCache/Get?physicalAddress={mac}&screenId=1&screenIndex=0");
             get.Headers.Authorization = request.Headers.Authorization;
             Assert.Equal(new byte[] { 1, 2, 3 }, await (await Http.SendAsync(get)).Content.ReadAsByteArrayAsync());
+        }
+
+        [Fact]
+        public async Task AgentRegistrationIsRefusedAnonymouslyAndDoneForASignedInUser()
+        {
+            var token = await TokenAsync("desktopToken", await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator"));
+            var body = new JObject { ["Email"] = Db.Unique("mail") + "@example.org", ["Password"] = "Secret-123", ["PasswordRepeat"] = "Secret-123" };
+
+            Assert.Equal(System.Net.HttpStatusCode.Unauthorized, (await Http.PostAsync("api/Account/Register", Json(body))).StatusCode);
+            Assert.True((await SendAsync(HttpMethod.Post, "api/Account/Register", token, Json(body))).IsSuccessStatusCode);
+            Assert.NotNull(await Db.NewUserManager().FindByEmailAsync((string)body["Email"]));
+        }
+
+        [Fact]
+        public async Task PlaylistFileIsServedFromWhereTheServerKeepsIt()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
+            var folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Db.Unique("shared"))).FullName;
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "a.png"), new byte[] { 4, 5 });
+            var file = await Db.NewUnitOfWork().FilesRepository.AddAsync(new File { Id = Guid.NewGuid().ToString(), FileName = "a.png", Title = "a.png", UserId = user.Id, SharedDirectoryPath = folder });
+
+            var response = await SendAsync(HttpMethod.Get, "api/File/GetFile/" + file.Id, await TokenAsync("desktopToken", user));
+            Assert.Equal(new byte[] { 4, 5 }, await response.Content.ReadAsByteArrayAsync());
+        }
+
+        [Fact]
+        public async Task AgentLogsPostedAsTheAgentPostsThemAreKept()
+        {
+            var name = Db.Unique("AldeLix_logs_") + ".zip";
+            var file = new ByteArrayContent(new byte[] { 6 });
+            file.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("attachment") { FileName = name };
+            var content = new MultipartFormDataContent { file, { new StringContent(Db.NewMac()), "machinePhysicalAddress" } };
+
+            Assert.True((await SendAsync(HttpMethod.Post, "api/File/DownloadLogs", await TokenAsync("desktopToken", await Db.NewUserAsync(await Db.NewCompanyAsync())), content)).IsSuccessStatusCode);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_Zenlelin/Web/Content/Logs", name)));
+        }
+
+        [Fact]
+        public async Task GeneratedOSBaseKeysFileIsDownloadedByItsName()
+        {
+            var token = await TokenAsync("desktopToken", await Db.NewUserAsync(await Db.NewCompanyAsync()));
+            var body = new JObject { ["FileName"] = Db.Unique("keys") + ".txt", ["Keys"] = new JArray("K1", "K2") };
+            Assert.True((await SendAsync(HttpMethod.Post, "api/licenses/generate-osbase-license-keys-file", token, Json(body))).IsSuccessStatusCode);
+
+            var response = await SendAsync(HttpMethod.Get, "api/licenses/download-osbase-file?fileName=" + body["FileName"], token);
+            Assert.Equal("K1\nK2\n", (await response.Content.ReadAsStringAsync()).Replace("\r", ""));
+        }
+
+        [Fact]
+        public async Task ActualMonitorsAnswerOneOnlyWhenEveryScreenIsKnown()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
+            var (_, monitor) = await Db.NewMachineAsync(Db.NewUnitOfWork(), user.Id);
+            var token = await TokenAsync("desktopToken", user);
+            var known = new JObject { ["MonitorUniqueKey"] = monitor.ScreenUniqueId, ["BoundX"] = "1920", ["BoundY"] = "0" };
+
+            var response = await SendAsync(HttpMethod.Post, "api/Monitor/add-actual-monitors", token, Json(new JArray(known)));
+            Assert.Equal("1", await response.Content.ReadAsStringAsync());
+            response = await SendAsync(HttpMethod.Post, "api/Monitor/add-actual-monitors", token, Json(new JArray(known, new JObject { ["MonitorUniqueKey"] = Db.Unique("none") })));
+            Assert.Equal("0", await response.Content.ReadAsStringAsync());
         }
     }
 }
