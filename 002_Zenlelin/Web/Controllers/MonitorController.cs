@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Zenlelin.Domain.Core.Common.MonitorKey;
+using Zenlelin.Common.Domain.Models.MonitorModels;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.ViewModels.MonitorViewModels;
 
@@ -156,6 +157,13 @@ namespace Zenlelin.Web.Controllers
         public async Task<IHttpActionResult> GetAnonymousAllowed(string physicalAddress, string handler)
         {
             return Ok(await _services.MonitorService.GetAnonymousAllowedAsync(physicalAddress, handler));
+        }
+
+        [HttpPost]
+        [Route("add-actual-monitors")]
+        public async Task<IHttpActionResult> AddActualMonitors([FromBody] IEnumerable<AddActualMonitorsInput> input)
+        {
+            return Ok(await _services.MonitorService.AddActualMonitors(input));
         }
     }
 }
