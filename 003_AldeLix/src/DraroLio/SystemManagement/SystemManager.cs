@@ -117,13 +117,14 @@ namespace AldeLix.DraroLio.SystemManagement
         }
 
         /// <summary>
-        /// Keeps the new location name in the agent's settings; the server already has it.
+        /// Keeps the new location name in the agent's settings and reports it to the server as the
+        /// machine's title.
         /// </summary>
-        public static Task RenameLocationAsync(string locationName)
+        public static async Task RenameLocationAsync(string locationName)
         {
             Services.Singletones.SettingsService.SettingsService.Instance.Config.LocationName = locationName;
             Services.Singletones.SettingsService.SettingsService.Instance.Save();
-            return Task.CompletedTask;
+            await Services.Singletones.SettingsService.SettingsService.SendDataToServer(Services.Singletones.SettingsService.SettingsService.Instance.Config);
         }
 
         /// <summary>
