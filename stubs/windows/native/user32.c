@@ -3,8 +3,12 @@
  * beside the programs that import it. Only the entry points the code imports. There are no
  * Windows windows here: enumerations are empty, window calls succeed without effect, the cursor
  * is the position last set, and display settings are the X screen's (Xinerama head) size.
+ * Cursor moves, mouse and key input are appended to $AGENT_STUB_RECORD when it is set.
  */
+#include <stdarg.h>
 #include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 #include <X11/Xlib.h>
 #include <X11/extensions/Xinerama.h>
@@ -32,8 +36,31 @@ typedef struct
 
 static POINT cursor;
 
-void mouse_event(uint32_t flags, int dx, int dy, int data, uintptr_t extra) { }
-void keybd_event(uint8_t vk, uint8_t scan, uint32_t flags, uintptr_t extra) { }
+static void Record(const char *format, ...)
+{
+    const char *path = getenv("AGENT_STUB_RECORD");
+    FILE *file = path ? fopen(path, "a") : NULL;
+    if (file)
+    {
+        va_list arguments;
+        va_start(arguments, format);
+        fputs("user32 ", file);
+        vfprintf(file, format, arguments);
+        fputc('\n', file);
+        va_end(arguments);
+        fclose(file);
+    }
+}
+
+void mouse_event(uint32_t flags, int dx, int dy, int data, uintptr_t extra)
+{
+    Record("mouse_event flags=0x%x at %d,%d data=%d", flags, cursor.x, cursor.y, data);
+}
+
+void keybd_event(uint8_t vk, uint8_t scan, uint32_t flags, uintptr_t extra)
+{
+    Record("keybd_event vk=%d flags=0x%x", vk, flags);
+}
 HWND FindWindow(const char *className, const char *windowName) { return 0; }
 HWND FindWindowEx(HWND parent, HWND childAfter, const WCHAR *className, const WCHAR *windowName) { return 0; }
 intptr_t SendMessage(HWND hWnd, uint32_t msg, intptr_t wParam, intptr_t lParam) { return 0; }
@@ -87,6 +114,7 @@ BOOL SetCursorPos(int x, int y)
 {
     cursor.x = x;
     cursor.y = y;
+    Record("SetCursorPos %d,%d", x, y);
     return 1;
 }
 
