@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Backend.Tests.Data;
+using Microsoft.AspNet.SignalR.Client;
+using Microsoft.AspNet.SignalR.Client.Transports;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Zenlelin.Domain.Core.Entities;
+
+namespace Backend.Tests.Web
+{
+    /// <summary>
+    /// The agent's machine, wall, ADB, remote control and window jobs as the running back end
+    /// (ZENLELIN_URL or http://127.0.0.1:8080) passes them between the web user and the agent.
+    /// </summary>
+    public class AgentJoinTests
+    {
+        private static readonly string Url = Environment.GetEnvironmentVariable("ZENLELIN_URL") ?? "http://127.0.0.1:8080";
+        private static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(Url) };
+
+        private static async Task<string> TokenAsync(string endpoint, ApplicationUser user)
+        {
+            var response = await Http.PostAsync(endpoint, new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "grant_type", "password" }, { "username", user.UserName }, { "password", "Secret-123" }
+            }));
+            return (string)JObject.Parse(await response.Content.ReadAsStringAsync())["access_token"];
+        }
+
+        private static async Task<HttpResponseMessage> PostAsync(string path, string token, JToken body = null)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(body?.ToString() ?? "", System.Text.Encoding.UTF8, "application/json") };
+            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return await Http.SendAsync(request);
+        }
+
+        private static async Task<(HubConnection Connection, IHubProxy Hub)> ConnectAsync(string token)
+        {
+            var connection = new HubConnection(Url + "/signalr", new Dictionary<string, string> { { "access_token", token } });
+            var hub = connection.CreateHubProxy("GatewayHub");
+            await connection.Start(new LongPollingTransport());
+            return (connection, hub);
+        }
+
+        private static async Task<T> Within<T>(TaskCompletionSource<T> received)
+        {
+            Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(15000)));
+            return received.Task.Result;
+        }
+
+        [Fact]
+        public async Task LocationTitleTheAgentReportsAfterARenameIsKept()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, _) = await Db.NewMachineAsync(Db.NewUnitOfWork(), user.Id);
+            var body = new JObject { ["MachinePhysicalAddress"] = machine.PhysicalAddress, ["NewTitle"] = "Hall", ["SnapshotInterval"] = 1 };
+
+            Assert.True((await PostAsync("api/Machine/UpdateMachineTitle", await TokenAsync("desktopToken", user), body)).IsSuccessStatusCode);
+            Assert.Equal("Hall", (await Db.NewUnitOfWork().MachinesRepository.GetOneAsync(machine.PhysicalAddress)).Title);
+        }
+
+        [Fact]
+        public async Task WallCommandIsRefusedByTheLicenceOfThisServer()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var response = await PostAsync("api/WallManagement/TurnOnScreensIdentification?physicalAddress=" + Db.NewMac(), await TokenAsync("token", user));
+
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Contains("This feature isn't allowed by your license.", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task AdbAnswerOfTheAgentReachesTheWebUser()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
+            var (web, hub) = await ConnectAsync(await TokenAsync("token", user));
+            var received = new TaskCompletionSource<JObject>();
+            hub.On<JObject>("NotifyUserAdb", notification => received.TrySetResult(notification));
+
+            var body = new JObject { ["UserId"] = user.Id, ["Sender"] = "AdbConnectDevice", ["Message"] = "Device already connected" };
+            Assert.True((await PostAsync("api/ADB/notify-user-adb", await TokenAsync("desktopToken", user), body)).IsSuccessStatusCode);
+            Assert.Equal("Device already connected", (string)(await Within(received))["Message"]);
+            web.Stop();
+        }
+
+        [Fact]
+        public async Task RemoteControlSessionOpensOnTheAgentAndItsPicturesReachTheWebUser()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, monitor) = await Db.NewMachineAsync(Db.NewUnitOfWork(), user.Id);
+            machine.Monitors = new List<Monitor> { monitor };
+            var (agent, agentHub) = await ConnectAsync(await TokenAsync("desktopToken", user));
+            var opened = new TaskCompletionSource<string>();
+            agentHub.On<string, int, int, bool>("ConnectToDesktopForRemoteControl", (handler, height, width, connect) => opened.TrySetResult(handler));
+            await agentHub.Invoke("RegisterToDesktopMachineGroup", machine);
+            var (web, webHub) = await ConnectAsync(await TokenAsync("token", user));
+            var picture = new TaskCompletionSource<string>();
+            webHub.On<string, string>("RemoteControlStreaming", (handler, image) => picture.TrySetResult(image));
+
+            var input = new JObject { ["MonitorKey"] = new JObject { ["MachinePhysicalAddress"] = machine.PhysicalAddress, ["MonitorHandler"] = monitor.MonitorHandler }, ["ShowAreaHeight"] = 360, ["ShowAreaWidth"] = 640 };
+            Assert.True((await PostAsync("api/RemoteControl/ConnectToDesktopForStreaming", await TokenAsync("token", user), input)).IsSuccessStatusCode);
+            Assert.Equal(monitor.MonitorHandler, await Within(opened));
+            await agentHub.Invoke("RemoteControlStreaming", monitor.MonitorHandler, "/9j/");
+            Assert.Equal("/9j/", await Within(picture));
+            agent.Stop();
+            web.Stop();
+        }
+
+        [Fact]
+        public async Task ActiveWindowsAreAskedOfTheAgentForTheWebUser()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, monitor) = await Db.NewMachineAsync(Db.NewUnitOfWork(), user.Id);
+            machine.Monitors = new List<Monitor> { monitor };
+            var (agent, agentHub) = await ConnectAsync(await TokenAsync("desktopToken", user));
+            var asked = new TaskCompletionSource<string>();
+            agentHub.On<string>("GetWindowsPreviewInfoAsync", userId => asked.TrySetResult(userId));
+            await agentHub.Invoke("RegisterToDesktopMachineGroup", machine);
+
+            Assert.True((await PostAsync("api/Machine/GetActiveWindows?physicalAddress=" + machine.PhysicalAddress, await TokenAsync("token", user))).IsSuccessStatusCode);
+            Assert.Equal(user.Id, await Within(asked));
+            agent.Stop();
+        }
+    }
+}
