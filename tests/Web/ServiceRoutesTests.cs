@@ -89,11 +89,8 @@ namespace Backend.Tests.Web
             Assert.Contains("overlaps", (string)overlap.Body["Message"]);
         }
 
-        [Fact]
-        public async Task PlayerCommandReachesTheMachinesSignalRGroup()
+        private static async Task<(HubConnection Connection, Task<JObject> Received)> ConnectAgentAsync(ApplicationUser admin, string mac)
         {
-            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
-            var mac = Db.NewMac();
             var connection = new HubConnection(Url + "/signalr", new Dictionary<string, string> { { "access_token", (string)(await SignInAsync("desktopToken", admin.UserName))["access_token"] } });
             var hub = connection.CreateHubProxy("GatewayHub");
             var received = new TaskCompletionSource<JObject>();
@@ -104,12 +101,38 @@ namespace Backend.Tests.Web
                 PhysicalAddress = mac, Title = "Lobby", Version = "v 1.0", HostName = "host", IpAddress = "127.0.0.1",
                 Monitors = new List<Monitor> { new Monitor { MachinePhysicalAddress = mac, MonitorHandler = "7", MonitorTitle = "Screen 7", ScreenUniqueId = Db.Unique("screen") } }
             });
+            return (connection, received.Task);
+        }
+
+        [Fact]
+        public async Task PlayerCommandReachesTheMachinesSignalRGroup()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var mac = Db.NewMac();
+            var (connection, received) = await ConnectAgentAsync(admin, mac);
 
             var token = (string)(await SignInAsync("token", admin.UserName))["access_token"];
             Assert.Equal(HttpStatusCode.OK, (await CallAsync(token, "api/Player/PlayForward", new { MachinePhysicalAddress = mac, MonitorHandler = "7" })).Status);
 
-            Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(15000)));
-            Assert.Equal("7", (string)received.Task.Result["ScreenId"]);
+            Assert.Same(received, await Task.WhenAny(received, Task.Delay(15000)));
+            Assert.Equal("7", (string)received.Result["ScreenId"]);
+            connection.Stop();
+        }
+
+        [Fact]
+        public async Task PlaylistAssignedAndPlayedReachesTheAgentAsHandlePlaylist()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var mac = Db.NewMac();
+            var (connection, received) = await ConnectAgentAsync(admin, mac);
+            var token = (string)(await SignInAsync("token", admin.UserName))["access_token"];
+            var playlist = (await CallAsync(token, "api/Playlist/AddPlaylist", new { PlaylistTitle = "Lobby loop", PlaylistItems = new object[0] })).Body;
+
+            var assignment = new { IdPlaylist = (int)playlist["Id"], MonitorKeys = new[] { new { MachinePhysicalAddress = mac, MonitorHandler = "7" } } };
+            Assert.Equal(HttpStatusCode.OK, (await CallAsync(token, "api/Monitor/AssignPlaylistToMonitorsAndPlay", assignment)).Status);
+
+            Assert.Same(received, await Task.WhenAny(received, Task.Delay(15000)));
+            Assert.Equal((int)playlist["Id"], (int)received.Result["Playlist"]["Id"]);
             connection.Stop();
         }
     }

@@ -541,7 +541,7 @@ namespace Zenlelin.Services.Business
 
 					await _gatewayHubContext.Clients
 							.Group(target.MachinePhysicalAddress)
-							.PlaylistHandling(package);
+							.HandlePlaylist(package);
 				}
 			}
 		}
