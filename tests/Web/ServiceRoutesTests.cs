@@ -89,12 +89,12 @@ namespace Backend.Tests.Web
             Assert.Contains("overlaps", (string)overlap.Body["Message"]);
         }
 
-        private static async Task<(HubConnection Connection, Task<JObject> Received)> ConnectAgentAsync(ApplicationUser admin, string mac)
+        private static async Task<(HubConnection Connection, Task<JObject> Received)> ConnectAgentAsync(ApplicationUser admin, string mac, string command = "HandlePlaylist")
         {
             var connection = new HubConnection(Url + "/signalr", new Dictionary<string, string> { { "access_token", (string)(await SignInAsync("desktopToken", admin.UserName))["access_token"] } });
             var hub = connection.CreateHubProxy("GatewayHub");
             var received = new TaskCompletionSource<JObject>();
-            hub.On<JObject>("HandlePlaylist", command => received.TrySetResult(command));
+            hub.On<JObject>(command, package => received.TrySetResult(package));
             await connection.Start(new LongPollingTransport());
             await hub.Invoke("RegisterToDesktopMachineGroup", new Machine
             {
@@ -133,6 +133,22 @@ namespace Backend.Tests.Web
 
             Assert.Same(received, await Task.WhenAny(received, Task.Delay(15000)));
             Assert.Equal((int)playlist["Id"], (int)received.Result["Playlist"]["Id"]);
+            connection.Stop();
+        }
+
+        [Fact]
+        public async Task ImageResolutionChangeReachesTheAgent()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var mac = Db.NewMac();
+            var (connection, received) = await ConnectAgentAsync(admin, mac, "ChangeScreenImageResolution");
+            var token = (string)(await SignInAsync("token", admin.UserName))["access_token"];
+
+            var resolution = new { MachinePhysicalAddress = mac, MonitorHandler = "7", ImageResolutionWidth = 320, ImageResolutionHeight = 180 };
+            Assert.Equal(HttpStatusCode.OK, (await CallAsync(token, "api/Monitor/ChangeImageResolution", resolution)).Status);
+
+            Assert.Same(received, await Task.WhenAny(received, Task.Delay(15000)));
+            Assert.Equal(320, (int)received.Result["ImageResolutionWidth"]);
             connection.Stop();
         }
     }

@@ -121,11 +121,12 @@ namespace Zenlelin.Services.Business
 
 		public async Task ChangeImageResolutionAsync(UpdateMonitorImageResolutionViewModel model, bool isToDecreaseResolutionForScreensExceptFullScreen = true)
 		{
+			var user = HttpContext.Current.User;
 			bool isAllowedAnonymousHandler = await _unitOfWork.MonitorsRepository.IsAllowedAnonymousHandlerAsync(model.MachinePhysicalAddress, model.MonitorHandler);
 
 			if (!isAllowedAnonymousHandler)
 			{
-				if (HttpContext.Current.User == null || !HttpContext.Current.User.Identity.IsAuthenticated)
+				if (user == null || !user.Identity.IsAuthenticated)
 				{
 					return;
 				}
