@@ -113,6 +113,21 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public async Task DesktopSignInAsksTheTwoFactorCodeAndItsRefreshTokenRenewsIt()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
+            user.TwoFactorEnabled = true;
+            await Db.NewUserManager().UpdateAsync(user);
+            Assert.Equal("invalid_code", (string)JObject.Parse(await (await SignInAsync("desktopToken", user.UserName, "Secret-123")).Content.ReadAsStringAsync())["error"]);
+
+            var code = new OtpNet.Totp(System.Text.Encoding.UTF8.GetBytes(user.Id)).ComputeTotp();
+            var form = new Dictionary<string, string> { { "grant_type", "password" }, { "username", user.UserName }, { "password", "Secret-123" }, { "code_digit", code } };
+            var signedIn = JObject.Parse(await (await Http.PostAsync("desktopToken", new FormUrlEncodedContent(form))).Content.ReadAsStringAsync());
+            var refresh = new Dictionary<string, string> { { "grant_type", "refresh_token" }, { "refresh_token", (string)signedIn["refresh_token"] } };
+            Assert.NotNull((string)JObject.Parse(await (await Http.PostAsync("desktopToken", new FormUrlEncodedContent(refresh))).Content.ReadAsStringAsync())["access_token"]);
+        }
+
+        [Fact]
         public async Task SnapshotPostedToImageCacheIsServedBack()
         {
             var token = await TokenAsync("desktopToken", await Db.NewUserAsync(await Db.NewCompanyAsync()));
