@@ -26,6 +26,13 @@ namespace Microsoft.AspNet.Identity.EntityFramework
 
         private readonly StoreConnection _connection;
 
+        /// <summary>
+        /// The users this store has found, by id: a later find returns the same instance, as the
+        /// context's tracked entity is, so a change made through one reference is not undone by
+        /// saving another.
+        /// </summary>
+        private readonly Dictionary<string, TUser> _found = new Dictionary<string, TUser>();
+
         public UserStore(DbContext context)
         {
             _connection = new StoreConnection(context);
@@ -105,8 +112,16 @@ namespace Microsoft.AspNet.Identity.EntityFramework
             }
             using (var connection = _connection.Open())
             {
-                return await connection.QueryFirstOrDefaultAsync<TUser>(
+                TUser user = await connection.QueryFirstOrDefaultAsync<TUser>(
                     "SELECT " + ColumnList + " FROM `User` WHERE " + condition + " LIMIT 1", new { Value = value }).ConfigureAwait(false);
+                if (user == null)
+                {
+                    return null;
+                }
+                lock (_found)
+                {
+                    return _found.TryGetValue(user.Id, out TUser found) ? found : _found[user.Id] = user;
+                }
             }
         }
 

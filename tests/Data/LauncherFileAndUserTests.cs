@@ -114,7 +114,7 @@ namespace Backend.Tests.Data
             Assert.Empty(await users.GetUserApiTokensAsync(editor.Id));
 
             await users.AcceptLegalConsentAsync(editor.Id);
-            Assert.True((await userManager.FindByIdAsync(editor.Id)).IsLegalConsentAccepted);
+            Assert.True((await Db.NewUserManager().FindByIdAsync(editor.Id)).IsLegalConsentAccepted);
             await users.SetUserForceReloginAsync(editor.Id);
             Assert.True(((Zenlelin.Web.Data.Repositories.UserRepository)users).CheckUserForRelogin(editor.Id, DateTime.UtcNow.AddMinutes(-1)));
             Assert.Equal(companyId, ((Zenlelin.Web.Data.Repositories.UserRepository)users).GetCompanyByUser(editor.Id));

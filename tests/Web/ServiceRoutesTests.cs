@@ -47,6 +47,17 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public async Task ChangedPasswordSignsInAndTheOldOneNoLonger()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var token = (string)(await SignInAsync("token", user.UserName))["access_token"];
+            // The call ends in the change e-mail, which has no mail service here; the password is stored before it.
+            await CallAsync(token, "api/Account/ChangePassword", new { OldPassword = "Secret-123", NewPassword = "Changed-456" });
+            Assert.NotNull((await SignInAsync("token", user.UserName, "Changed-456"))["access_token"]);
+            Assert.Equal("unknown_user", (string)(await SignInAsync("token", user.UserName))["error"]);
+        }
+
+        [Fact]
         public async Task UserIsRegisteredDisabledAndEnabledAgain()
         {
             var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
