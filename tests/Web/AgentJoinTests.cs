@@ -1,14 +1,13 @@
-using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Backend.Tests.Data;
 using Microsoft.AspNet.SignalR.Client;
-using Microsoft.AspNet.SignalR.Client.Transports;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Zenlelin.Domain.Core.Entities;
+using static Backend.Tests.Web.BackEnd;
 
 namespace Backend.Tests.Web
 {
@@ -18,33 +17,6 @@ namespace Backend.Tests.Web
     /// </summary>
     public class AgentJoinTests
     {
-        private static readonly string Url = Environment.GetEnvironmentVariable("ZENLELIN_URL") ?? "http://127.0.0.1:8080";
-        private static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(Url) };
-
-        private static async Task<string> TokenAsync(string endpoint, ApplicationUser user)
-        {
-            var response = await Http.PostAsync(endpoint, new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                { "grant_type", "password" }, { "username", user.UserName }, { "password", "Secret-123" }
-            }));
-            return (string)JObject.Parse(await response.Content.ReadAsStringAsync())["access_token"];
-        }
-
-        private static async Task<HttpResponseMessage> PostAsync(string path, string token, JToken body = null)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(body?.ToString() ?? "", System.Text.Encoding.UTF8, "application/json") };
-            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            return await Http.SendAsync(request);
-        }
-
-        private static async Task<(HubConnection Connection, IHubProxy Hub)> ConnectAsync(string token)
-        {
-            var connection = new HubConnection(Url + "/signalr", new Dictionary<string, string> { { "access_token", token } });
-            var hub = connection.CreateHubProxy("GatewayHub");
-            await connection.Start(new LongPollingTransport());
-            return (connection, hub);
-        }
-
         private static async Task<T> Within<T>(TaskCompletionSource<T> received)
         {
             Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(15000)));
@@ -58,7 +30,7 @@ namespace Backend.Tests.Web
             var (machine, _) = await Db.NewMachineAsync(Db.NewUnitOfWork(), user.Id);
             var body = new JObject { ["MachinePhysicalAddress"] = machine.PhysicalAddress, ["NewTitle"] = "Hall", ["SnapshotInterval"] = 1 };
 
-            Assert.True((await PostAsync("api/Machine/UpdateMachineTitle", await TokenAsync("desktopToken", user), body)).IsSuccessStatusCode);
+            Assert.True((await SendAsync(HttpMethod.Post, "api/Machine/UpdateMachineTitle", await TokenAsync("desktopToken", user), Json(body))).IsSuccessStatusCode);
             Assert.Equal("Hall", (await Db.NewUnitOfWork().MachinesRepository.GetOneAsync(machine.PhysicalAddress)).Title);
         }
 
@@ -66,7 +38,7 @@ namespace Backend.Tests.Web
         public async Task WallCommandIsRefusedByTheLicenceOfThisServer()
         {
             var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
-            var response = await PostAsync("api/WallManagement/TurnOnScreensIdentification?physicalAddress=" + Db.NewMac(), await TokenAsync("token", user));
+            var response = await SendAsync(HttpMethod.Post, "api/WallManagement/TurnOnScreensIdentification?physicalAddress=" + Db.NewMac(), await TokenAsync("token", user), Json(null));
 
             Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
             Assert.Contains("This feature isn't allowed by your license.", await response.Content.ReadAsStringAsync());
@@ -81,7 +53,7 @@ namespace Backend.Tests.Web
             hub.On<JObject>("NotifyUserAdb", notification => received.TrySetResult(notification));
 
             var body = new JObject { ["UserId"] = user.Id, ["Sender"] = "AdbConnectDevice", ["Message"] = "Device already connected" };
-            Assert.True((await PostAsync("api/ADB/notify-user-adb", await TokenAsync("desktopToken", user), body)).IsSuccessStatusCode);
+            Assert.True((await SendAsync(HttpMethod.Post, "api/ADB/notify-user-adb", await TokenAsync("desktopToken", user), Json(body))).IsSuccessStatusCode);
             Assert.Equal("Device already connected", (string)(await Within(received))["Message"]);
             web.Stop();
         }
@@ -101,7 +73,7 @@ namespace Backend.Tests.Web
             webHub.On<string, string>("RemoteControlStreaming", (handler, image) => picture.TrySetResult(image));
 
             var input = new JObject { ["MonitorKey"] = new JObject { ["MachinePhysicalAddress"] = machine.PhysicalAddress, ["MonitorHandler"] = monitor.MonitorHandler }, ["ShowAreaHeight"] = 360, ["ShowAreaWidth"] = 640 };
-            Assert.True((await PostAsync("api/RemoteControl/ConnectToDesktopForStreaming", await TokenAsync("token", user), input)).IsSuccessStatusCode);
+            Assert.True((await SendAsync(HttpMethod.Post, "api/RemoteControl/ConnectToDesktopForStreaming", await TokenAsync("token", user), Json(input))).IsSuccessStatusCode);
             Assert.Equal(monitor.MonitorHandler, await Within(opened));
             await agentHub.Invoke("RemoteControlStreaming", monitor.MonitorHandler, "/9j/");
             Assert.Equal("/9j/", await Within(picture));
@@ -120,7 +92,7 @@ namespace Backend.Tests.Web
             agentHub.On<string>("GetWindowsPreviewInfoAsync", userId => asked.TrySetResult(userId));
             await agentHub.Invoke("RegisterToDesktopMachineGroup", machine);
 
-            Assert.True((await PostAsync("api/Machine/GetActiveWindows?physicalAddress=" + machine.PhysicalAddress, await TokenAsync("token", user))).IsSuccessStatusCode);
+            Assert.True((await SendAsync(HttpMethod.Post, "api/Machine/GetActiveWindows?physicalAddress=" + machine.PhysicalAddress, await TokenAsync("token", user), Json(null))).IsSuccessStatusCode);
             Assert.Equal(user.Id, await Within(asked));
             agent.Stop();
         }

@@ -4,11 +4,11 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Backend.Tests.Data;
 using Microsoft.AspNet.SignalR.Client;
-using Microsoft.AspNet.SignalR.Client.Transports;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Zenlelin.Common.Domain.Models.RealTimeInteraction;
 using Zenlelin.Domain.Core.Entities;
+using static Backend.Tests.Web.BackEnd;
 
 namespace Backend.Tests.Web
 {
@@ -18,49 +18,13 @@ namespace Backend.Tests.Web
     /// </summary>
     public class BackEndTests
     {
-        private static readonly string Url = Environment.GetEnvironmentVariable("ZENLELIN_URL") ?? "http://127.0.0.1:8080";
-        private static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(Url) };
-
-        private static async Task<HttpResponseMessage> SignInAsync(string endpoint, string userName, string password)
-        {
-            return await Http.PostAsync(endpoint, new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                { "grant_type", "password" }, { "username", userName }, { "password", password }
-            }));
-        }
-
-        private static async Task<string> TokenAsync(string endpoint, ApplicationUser user)
-        {
-            var response = await SignInAsync(endpoint, user.UserName, "Secret-123");
-            return (string)JObject.Parse(await response.Content.ReadAsStringAsync())["access_token"];
-        }
-
-        private static async Task<JToken> GetAsync(string path, string token)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Get, path);
-            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            var response = await Http.SendAsync(request);
-            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
-            return JToken.Parse(await response.Content.ReadAsStringAsync());
-        }
-
-        private static async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string token, HttpContent content = null)
-        {
-            var request = new HttpRequestMessage(method, path) { Content = content };
-            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            return await Http.SendAsync(request);
-        }
-
-        private static StringContent Json(JToken body) => new StringContent(body.ToString(), System.Text.Encoding.UTF8, "application/json");
-
         [Fact]
         public async Task DesktopTokenIsGivenForThePasswordAndRefusedWithTheAgentsErrorShape()
         {
             var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
 
             Assert.False(string.IsNullOrEmpty(await TokenAsync("desktopToken", user)));
-            var refused = await SignInAsync("desktopToken", user.UserName, "wrong-password");
-            Assert.Equal("{\"error\":\"unknown_user\"}", await refused.Content.ReadAsStringAsync());
+            Assert.Equal("{\"error\":\"unknown_user\"}", await SignInAsync("desktopToken", user.UserName, "wrong-password"));
         }
 
         [Fact]
@@ -69,9 +33,7 @@ namespace Backend.Tests.Web
             var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
             var token = await TokenAsync("desktopToken", user);
             var mac = Db.NewMac();
-            var connection = new HubConnection(Url + "/signalr", new Dictionary<string, string> { { "access_token", token } });
-            var hub = connection.CreateHubProxy("GatewayHub");
-            await connection.Start(new LongPollingTransport());
+            var (connection, hub) = await ConnectAsync(token);
             await hub.Invoke("RegisterToDesktopMachineGroup", new Machine
             {
                 PhysicalAddress = mac, Title = "Lobby", Version = "v 1.0", HostName = "host", IpAddress = "127.0.0.1",
@@ -84,7 +46,9 @@ namespace Backend.Tests.Web
             await unitOfWork.SchedulesRepository.AddAsync(new Schedule { MonitorHandler = "7", MachinePhysicalAddress = mac, PlaylistId = playlistId, On = true,
                 StartTime = TimeSpan.FromHours(9), EndTime = TimeSpan.FromHours(17), StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(1) });
 
-            var synch = await GetAsync("api/Machine/GetSynchDataAsync/" + mac, token);
+            var response = await SendAsync(HttpMethod.Get, "api/Machine/GetSynchDataAsync/" + mac, token);
+            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+            var synch = JToken.Parse(await response.Content.ReadAsStringAsync());
             Assert.Equal("7", (string)synch["MonitorProfiles"][0]["MonitorHandler"]);
             Assert.Equal("127.0.0.1", (string)synch["MonitorProfiles"][0]["Machine"]["IpAddress"]);
             Assert.Equal(playlistId, (int)synch["MonitorProfiles"][0]["AssignedPlaylist"]["Id"]);
@@ -95,17 +59,12 @@ namespace Backend.Tests.Web
         public async Task ServicePushThroughTheHubContextReachesTheSignedInWebUser()
         {
             var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
-            var connection = new HubConnection(Url + "/signalr", new Dictionary<string, string> { { "access_token", await TokenAsync("token", user) } });
+            var (connection, hub) = await ConnectAsync(await TokenAsync("token", user));
             var received = new TaskCompletionSource<string>();
-            connection.CreateHubProxy("GatewayHub").On<string>("InfoNotification", message => received.TrySetResult(message));
-            await connection.Start(new LongPollingTransport());
+            hub.On<string>("InfoNotification", message => received.TrySetResult(message));
 
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/Machine/notify-user-with-info")
-            {
-                Content = new StringContent(JObject.FromObject(new Notification { UserId = user.Id, Message = "hello" }).ToString(), System.Text.Encoding.UTF8, "application/json")
-            };
-            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", await TokenAsync("desktopToken", user));
-            Assert.True((await Http.SendAsync(request)).IsSuccessStatusCode);
+            var notification = new Notification { UserId = user.Id, Message = "hello" };
+            Assert.True((await SendAsync(HttpMethod.Post, "api/Machine/notify-user-with-info", await TokenAsync("desktopToken", user), Json(notification))).IsSuccessStatusCode);
 
             Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(15000)));
             Assert.Equal("hello", received.Task.Result);
@@ -118,7 +77,7 @@ namespace Backend.Tests.Web
             var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
             user.TwoFactorEnabled = true;
             await Db.NewUserManager().UpdateAsync(user);
-            Assert.Equal("invalid_code", (string)JObject.Parse(await (await SignInAsync("desktopToken", user.UserName, "Secret-123")).Content.ReadAsStringAsync())["error"]);
+            Assert.Equal("invalid_code", (string)JObject.Parse(await SignInAsync("desktopToken", user.UserName))["error"]);
 
             var code = new OtpNet.Totp(System.Text.Encoding.UTF8.GetBytes(user.Id)).ComputeTotp();
             var form = new Dictionary<string, string> { { "grant_type", "password" }, { "username", user.UserName }, { "password", "Secret-123" }, { "code_digit", code } };
@@ -132,20 +91,15 @@ namespace Backend.Tests.Web
         {
             var token = await TokenAsync("desktopToken", await Db.NewUserAsync(await Db.NewCompanyAsync()));
             var mac = Db.NewMac();
-            var request = new HttpRequestMessage(HttpMethod.Post, "ImageCache/Post")
+            var snapshot = new JObject
             {
-                Content = new StringContent(new JObject
-                {
-                    ["MachinePhysicalAddress"] = mac,
-                    ["Screens"] = new JArray(new JObject { ["ScreenId"] = "1", ["ScreenIndex"] = 0, ["Image"] = Convert.ToBase64String(new byte[] { 1, 2, 3 }) })
-                }.ToString(), System.Text.Encoding.UTF8, "application/json")
+                ["MachinePhysicalAddress"] = mac,
+                ["Screens"] = new JArray(new JObject { ["ScreenId"] = "1", ["ScreenIndex"] = 0, ["Image"] = Convert.ToBase64String(new byte[] { 1, 2, 3 }) })
             };
-            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            Assert.True((await Http.SendAsync(request)).IsSuccessStatusCode);
+            Assert.True((await SendAsync(HttpMethod.Post, "ImageCache/Post", token, Json(snapshot))).IsSuccessStatusCode);
 
-            var get = new HttpRequestMessage(HttpMethod.Get, $"ImageCache/Get?physicalAddress={mac}&screenId=1&screenIndex=0");
-            get.Headers.Authorization = request.Headers.Authorization;
-            Assert.Equal(new byte[] { 1, 2, 3 }, await (await Http.SendAsync(get)).Content.ReadAsByteArrayAsync());
+            var get = await SendAsync(HttpMethod.Get, $"ImageCache/Get?physicalAddress={mac}&screenId=1&screenIndex=0", token);
+            Assert.Equal(new byte[] { 1, 2, 3 }, await get.Content.ReadAsByteArrayAsync());
         }
 
         [Fact]
