@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Web;
 using System.Web.Http;
 using System.Web.Routing;
@@ -30,6 +31,9 @@ namespace Zenlelin.Web
         protected void Application_Start()
         {
             log4net.Config.XmlConfigurator.Configure();
+            // The tokens and SignalR protect with this user's key, which Mono makes on first use without a lock:
+            // requests that arrive together would each make one. Make it once here, before they run side by side.
+            ProtectedData.Protect(new byte[1], null, DataProtectionScope.CurrentUser);
 
             ServiceFactory.ConnectionString = ConfigurationManager.ConnectionStrings[WebConstants.DataDefaultConnectionName].ConnectionString;
             ServiceFactory.Mapper = new MapperConfiguration(configuration => configuration.AddProfile<ServicesMappingProfile>()).CreateMapper();
