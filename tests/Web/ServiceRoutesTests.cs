@@ -71,6 +71,25 @@ namespace Backend.Tests.Web
             Assert.Contains("overlaps", (string)overlap.Body["Message"]);
         }
 
+        [Fact]
+        public async Task DeletedPlaylistTakesItsFileFromTheServersFilesFolder()
+        {
+            var unitOfWork = Db.NewUnitOfWork();
+            var owner = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            int playlistId = await Db.NewPlaylistAsync(unitOfWork, owner);
+            var title = Db.Unique("clip") + ".png";
+            // The application's Files folder is Web.Server/Files of the layout the back end is served from.
+            var path = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../002_Zenlelin/Web/Files")).FullName, title);
+            System.IO.File.WriteAllBytes(path, new byte[] { 1 });
+            var file = await unitOfWork.FilesRepository.AddAsync(new File { Id = System.Guid.NewGuid().ToString(), FileName = title, Title = title, UserId = owner.Id });
+            int itemId = await unitOfWork.PlaylistItemsRepository.AddAsync(new PlaylistItem { PlaylistId = playlistId, PlaylistItemType = 1, PlaylistItemTitle = "Image", Position = 1 });
+            await unitOfWork.PlaylistItemLinksRepository.AddAsync(new PlaylistItemLink { PlaylistItemId = itemId, IsFile = true, FileId = file.Id, Link = title });
+
+            Assert.Equal(HttpStatusCode.OK, (await CallAsync("api/Playlist/DeletePlaylist?id=" + playlistId, await TokenAsync("token", owner), new { })).Status);
+            Assert.False(System.IO.File.Exists(path));
+            Assert.Empty((await CallAsync("api/Playlist/GetUserPlaylists", await TokenAsync("token", owner))).Body.Single()["OwnedPlaylists"]);
+        }
+
         private static async Task<(HubConnection Connection, Task<JObject> Received)> ConnectAgentAsync(ApplicationUser admin, string mac, string command = "HandlePlaylist")
         {
             var (connection, hub) = await ConnectAsync(await TokenAsync("desktopToken", admin));

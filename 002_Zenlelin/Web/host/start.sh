@@ -2,13 +2,17 @@
 # Starts the back end at http://127.0.0.1:$ZENLELIN_PORT/ (8080 when unset): fastcgi-mono-server4
 # runs the web application of the folder above, nginx serves it. Build it first
 # (dotnet build 002_Zenlelin/Web/Zenlelin.Web.csproj); stop it with stop.sh.
+# The services find their root as the folder "Monitors AnyWhere" above the application, as installed
+# (Web.Server beside Web.Client), so the application is served through a link in that layout.
 set -euo pipefail
 HOST_DIR="$(cd "$(dirname "$0")" && pwd)"
 APP_DIR="$(dirname "$HOST_DIR")"
 RUN_DIR="${ZENLELIN_RUN_DIR:-${TMPDIR:-/tmp}/zenlelin-web}"
 PORT="${ZENLELIN_PORT:-8080}"
 FASTCGI="${ZENLELIN_FASTCGI_PORT:-9081}"
-mkdir -p "$RUN_DIR"
+mkdir -p "$RUN_DIR/Monitors AnyWhere"
+ln -sfn "$APP_DIR" "$RUN_DIR/Monitors AnyWhere/Web.Server"
+APP_DIR="$RUN_DIR/Monitors AnyWhere/Web.Server"
 sed -e "s|@RUN@|$RUN_DIR|g" -e "s|@APP@|$APP_DIR|g" -e "s|@PORT@|$PORT|g" -e "s|@FASTCGI@|$FASTCGI|g" \
     "$HOST_DIR/nginx.conf" > "$RUN_DIR/nginx.conf"
 (cd "$APP_DIR" && MONO_IOMAP=all exec fastcgi-mono-server4 /applications=/:"$APP_DIR" \
