@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -95,6 +96,28 @@ namespace Backend.Tests.Web
             Assert.True((await SendAsync(HttpMethod.Post, "api/Machine/GetActiveWindows?physicalAddress=" + machine.PhysicalAddress, await TokenAsync("token", user), Json(null))).IsSuccessStatusCode);
             Assert.Equal(user.Id, await Within(asked));
             agent.Stop();
+        }
+
+        [Fact]
+        public async Task LocalLaunchersAskedThroughTheHubReachTheAskingWebUser()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, monitor) = await Db.NewMachineAsync(Db.NewUnitOfWork(), user.Id);
+            machine.Monitors = new List<Monitor> { monitor };
+            var (agent, agentHub) = await ConnectAsync(await TokenAsync("desktopToken", user));
+            var asked = new TaskCompletionSource<string>();
+            agentHub.On<string>("FetchLocalData", contextId => asked.TrySetResult(contextId));
+            await agentHub.Invoke("RegisterToDesktopMachineGroup", machine);
+            var (web, webHub) = await ConnectAsync(await TokenAsync("token", user));
+            var fetched = new TaskCompletionSource<JArray>();
+            webHub.On<JArray>("LocalDataFetched", launchers => fetched.TrySetResult(launchers));
+
+            await webHub.Invoke("FetchLocalData", machine.PhysicalAddress);
+            var localData = new JObject { ["PhysicalAddress"] = machine.PhysicalAddress, ["LocalLaunchers"] = new JArray(new JObject { ["LauncherTitle"] = "VLC" }) };
+            Assert.True((await SendAsync(HttpMethod.Post, "api/Machine/PostLocalData/" + await Within(asked), await TokenAsync("desktopToken", user), Json(localData))).IsSuccessStatusCode);
+            Assert.Equal("VLC", (string)(await Within(fetched)).Single()["LauncherTitle"]);
+            agent.Stop();
+            web.Stop();
         }
     }
 }

@@ -66,6 +66,16 @@ namespace Zenlelin.RealtimeGatewayHub.SignalR
             return Groups.Add(Context.ConnectionId, key);
         }
 
+        /// <summary>
+        /// Asks the machine's agent for its local launchers; it posts them for this connection,
+        /// which gets them as LocalDataFetched.
+        /// </summary>
+        [Authorize]
+        public Task FetchLocalData(string physicalAddress)
+        {
+            return Clients.Group(physicalAddress).FetchLocalData(Context.ConnectionId);
+        }
+
         public Task RemoteControlStreaming(string monitorHandler, string image)
         {
             return Viewer().RemoteControlStreaming(monitorHandler, image);
