@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -69,6 +70,58 @@ namespace Backend.Tests.Web
             var overlap = await CallAsync("api/Schedule/AddSchedule", token, schedule);
             Assert.Equal(HttpStatusCode.BadRequest, overlap.Status);
             Assert.Contains("overlaps", (string)overlap.Body["Message"]);
+        }
+
+        [Fact]
+        public async Task DailyScheduleComesBackByDateOnEveryDayAndWeeklyOnlyOnItsDay()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, monitor) = await Db.NewMachineAsync(Db.NewUnitOfWork(), admin.Id);
+            var token = await TokenAsync("token", admin);
+            var playlist = (await CallAsync("api/Playlist/AddPlaylist", token, new { PlaylistTitle = "Morning", PlaylistItems = new object[0] })).Body;
+            var screen = new { MachinePhysicalAddress = machine.PhysicalAddress, MonitorHandler = "1", PlaylistId = (int)playlist["Id"] };
+            await CallAsync("api/Schedule/AddSchedule", token, new { screen.MachinePhysicalAddress, screen.MonitorHandler, screen.PlaylistId, ScheduleType = 1, StartTime = "09:00:00", EndTime = "10:00:00" });
+            await CallAsync("api/Schedule/AddSchedule", token, new { screen.MachinePhysicalAddress, screen.MonitorHandler, screen.PlaylistId, ScheduleType = 2, Monday = true, StartTime = "11:00:00", EndTime = "12:00:00" });
+
+            // 10 June 2030 is a Monday, the 11th a Tuesday.
+            async Task<IEnumerable<int>> TypesByDate(string date) => (await CallAsync("api/Schedule/GetAllSchedulesByDate?date=" + date, token)).Body
+                .Where(x => (string)x["MachinePhysicalAddress"] == machine.PhysicalAddress).Select(x => (int)x["ScheduleType"]);
+            Assert.Equal(new[] { 1, 2 }, await TypesByDate("2030-06-10"));
+            Assert.Equal(new[] { 1 }, await TypesByDate("2030-06-11"));
+            var timeline = (await CallAsync("api/Schedule/GetByTimelineRequest?Date=2030-06-10&MonitorKeys[0].MonitorHandler=1&MonitorKeys[0].MachinePhysicalAddress=" + machine.PhysicalAddress, token)).Body;
+            Assert.Equal(new[] { 1, 2 }, timeline["TimelineRequestItems"].Single()["ScheduleItems"].Select(x => (int)x["ScheduleType"]));
+        }
+
+        [Fact]
+        public async Task DayCalendarAnswersTodayWithTheScreensSchedules()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, monitor) = await Db.NewMachineAsync(Db.NewUnitOfWork(), admin.Id);
+            var token = await TokenAsync("token", admin);
+            var playlist = (await CallAsync("api/Playlist/AddPlaylist", token, new { PlaylistTitle = "Morning", PlaylistItems = new object[0] })).Body;
+            await CallAsync("api/Schedule/AddSchedule", token, new { MachinePhysicalAddress = machine.PhysicalAddress, MonitorHandler = "1", PlaylistId = (int)playlist["Id"], ScheduleType = 1, StartTime = "09:00:00", EndTime = "10:00:00" });
+
+            var day = (await CallAsync("api/Schedule/GetScheduleByScheduleRequest?ScheduleCalendarMode=1&MonitorKeys[0].MonitorHandler=1&MonitorKeys[0].MachinePhysicalAddress=" + machine.PhysicalAddress, token)).Body;
+            var today = day["ScheduleRequestItems"].Single();
+            Assert.Equal(DateTime.Now.Date, ((DateTime)today["Date"]).Date);
+            Assert.Equal((int)playlist["Id"], (int)today["MonitorSchedulesItems"].Single()["ScheduleItems"].Single()["PlaylistId"]);
+        }
+
+        [Fact]
+        public async Task VlcLauncherWithoutFeaturesAnswersStretchToFitAndItsExecutableNameReachesTheSyncPackage()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, monitor) = await Db.NewMachineAsync(Db.NewUnitOfWork(), admin.Id);
+            var token = await TokenAsync("token", admin);
+            var launcher = (await CallAsync("api/Launcher/SetLauncher", token, new { LauncherTitle = "VLC", IsEnabled = true, Paths = new[] { new { Path = @"C:\Program Files\VideoLAN\VLC\vlc.exe" } } })).Body;
+            var features = (await CallAsync("api/Launcher/GetLauncherFeaturesByLauncherId?playlistItemId=0&launcherId=" + launcher["Id"], token)).Body;
+            Assert.Equal("Strech_To_Fit", (string)features.Single()["FeatureKey"]);
+
+            var item = new { PlaylistItemType = 2, PlaylistItemTitle = "Clip", LauncherId = (int)launcher["Id"], PlaylistItemLinks = new[] { new { Link = "http://127.0.0.1/clip.mp4" } } };
+            var playlist = (await CallAsync("api/Playlist/AddPlaylist", token, new { PlaylistTitle = "Video", PlaylistItems = new[] { item } })).Body;
+            await CallAsync("api/Schedule/AddSchedule", token, new { MachinePhysicalAddress = machine.PhysicalAddress, MonitorHandler = "1", PlaylistId = (int)playlist["Id"], ScheduleType = 1, StartTime = "09:00:00", EndTime = "10:00:00" });
+            var package = (await CallAsync("api/Machine/GetSynchDataAsync/" + machine.PhysicalAddress, await TokenAsync("desktopToken", admin))).Body;
+            Assert.Equal("vlc.exe", (string)package["ActiveSchedules"].Single()["Playlist"]["PlaylistItems"].Single()["Launcher"]["ExecutableName"]);
         }
 
         private static async Task<(HubConnection Connection, Task<JObject> Received)> ConnectAgentAsync(ApplicationUser admin, string mac, string command = "HandlePlaylist")

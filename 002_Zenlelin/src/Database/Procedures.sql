@@ -122,7 +122,7 @@ END$$
 
 CREATE OR REPLACE PROCEDURE usp_Select_Launchers(IN Id INT, IN CompanyId INT, IN PhysicalAddress VARCHAR(64), IN OnlyLocal BOOLEAN,
   IN OnlyGeneric BOOLEAN, IN AllowDisabled BOOLEAN)
-  SELECT la.*, lp.*, m.* FROM _Launchers la
+  SELECT la.*, SUBSTRING_INDEX(lp.Path, '\\', -1) AS ExecutableName, lp.*, m.* FROM _Launchers la
   LEFT JOIN _LauncherPaths lp ON lp.LauncherId = la.Id
   LEFT JOIN _Machines m ON m.PhysicalAddress = la.MachinePhysicalAddress
   WHERE (Id IS NULL OR la.Id = Id) AND (CompanyId IS NULL OR la.CompanyId = CompanyId)
@@ -731,7 +731,7 @@ CREATE OR REPLACE PROCEDURE usp_Select_Schedules_By_Datetime(IN `Date` DATETIME,
   WHERE (MonitorHandler IS NULL OR s.MonitorHandler = MonitorHandler) AND (MachinePhysicalAddress IS NULL OR s.MachinePhysicalAddress = MachinePhysicalAddress)
     AND (IFNULL(IncludeInactive, 1) OR s.`On`)
     AND (s.StartDate IS NULL OR DATE(s.StartDate) <= DATE(`Date`)) AND (s.EndDate IS NULL OR DATE(s.EndDate) >= DATE(`Date`))
-    AND (s.StartDate IS NOT NULL OR ELT(DAYOFWEEK(`Date`), s.Sunday, s.Monday, s.Tuesday, s.Wednesday, s.Thursday, s.Friday, s.Saturday))
+    AND (s.StartDate IS NOT NULL OR s.ScheduleType = 1 OR ELT(DAYOFWEEK(`Date`), s.Sunday, s.Monday, s.Tuesday, s.Wednesday, s.Thursday, s.Friday, s.Saturday))
     AND (NOT IFNULL(OnlyCurrent, 0) OR s.AllDay OR TIME(`Date`) BETWEEN s.StartTime AND s.EndTime)
   ORDER BY s.StartTime, s.Id$$
 CREATE OR REPLACE PROCEDURE usp_Update_Schedule_On(IN Id INT, IN `On` BOOLEAN) UPDATE _Schedules s SET s.`On` = `On` WHERE s.Id = Id$$

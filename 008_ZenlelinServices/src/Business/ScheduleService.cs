@@ -39,24 +39,25 @@ namespace Zenlelin.Services.Business
         {
             _log.Info("GetScheduleByScheduleRequestAsync - getting schedule");
 
+            var now = DateTime.Now;
             DateTime timestampLastDay;
             switch (parameters.ScheduleCalendarMode)
             {
                 case ScheduleCalendarMode.Day:
-                    timestampLastDay = DateTime.Now;
+                    timestampLastDay = now;
                     break;
                 case ScheduleCalendarMode.Week:
-                    timestampLastDay = DateTime.Now.AddDays(7);
+                    timestampLastDay = now.AddDays(7);
                     break;
                 case ScheduleCalendarMode.Month:
-                    timestampLastDay = DateTime.Now.AddMonths(1);
+                    timestampLastDay = now.AddMonths(1);
                     break;
                 default:
                     throw new ArgumentException(ExceptionMessagesWebConstants.UnexpectedScheduleType);
             }
 
             var dateRange = new List<DateTime>();
-            for (var currTimestamp = DateTime.Now; currTimestamp <= timestampLastDay; currTimestamp = currTimestamp.AddDays(1)) dateRange.Add(currTimestamp);
+            for (var currTimestamp = now; currTimestamp <= timestampLastDay; currTimestamp = currTimestamp.AddDays(1)) dateRange.Add(currTimestamp);
 
             var screens = new List<Monitor>();
             foreach (var key in parameters.MonitorKeys) screens.Add(await _unitOfWork.MonitorsRepository.GetOneAsync(key.MonitorHandler, key.MachinePhysicalAddress));
