@@ -262,7 +262,7 @@ CREATE OR REPLACE PROCEDURE usp_Relation_Remove_UserMachine(IN UserId VARCHAR(12
 -- monitor, machine, playlist, item, file, launcher, launcher path (MonitorRepository's splitOn).
 CREATE OR REPLACE PROCEDURE zl_Select_Monitor_Rows()
 BEGIN
-  SELECT mo.*, m.*, p.*, i.*, f.*, la.*, lp.* FROM tmp_SelectedMonitors t
+  SELECT mo.*, m.*, p.*, i.*, f.*, la.*, SUBSTRING_INDEX(lp.Path, '\\', -1) AS ExecutableName, lp.* FROM tmp_SelectedMonitors t
   JOIN _Monitors mo ON mo.MachinePhysicalAddress = t.MachinePhysicalAddress AND mo.MonitorHandler = t.MonitorHandler
   JOIN _Machines m ON m.PhysicalAddress = mo.MachinePhysicalAddress
   LEFT JOIN _Playlists p ON p.Id = mo.IdAssignedPlaylist
@@ -415,7 +415,7 @@ BEGIN
   IF IFNULL(IsShortModel, 0) THEN
     SELECT p.* FROM tmp_SelectedPlaylists t JOIN _Playlists p ON p.Id = t.Id ORDER BY p.Id;
   ELSE
-    SELECT p.*, i.*, l.*, lf.*, il.*, ff.*, r.*, rf.*, b.*, tc.*, NULL AS Id, la.*, lp.*, m.*, u.*, fe.*
+    SELECT p.*, i.*, l.*, lf.*, il.*, ff.*, r.*, rf.*, b.*, tc.*, NULL AS Id, la.*, SUBSTRING_INDEX(lp.Path, '\\', -1) AS ExecutableName, lp.*, m.*, u.*, fe.*
     FROM tmp_SelectedPlaylists t JOIN _Playlists p ON p.Id = t.Id
     LEFT JOIN _PlaylistItems i ON i.PlaylistId = p.Id
     LEFT JOIN _PlaylistItemLinks l ON l.PlaylistItemId = i.Id
