@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Backend.Tests.Data;
 using Microsoft.AspNet.SignalR.Client;
@@ -26,6 +28,16 @@ namespace Backend.Tests.Web
             await CallAsync("api/Account/ChangePassword", token, new { OldPassword = "Secret-123", NewPassword = "Changed-456" });
             Assert.NotNull(JObject.Parse(await SignInAsync("token", user.UserName, "Changed-456"))["access_token"]);
             Assert.Equal("unknown_user", (string)JObject.Parse(await SignInAsync("token", user.UserName))["error"]);
+        }
+
+        [Fact]
+        public async Task ForgotPasswordGoesPastTheWebLinkToTheMailStep()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/Account/ForgotPassword") { Content = Json(new { user.Email }) };
+            request.Headers.Referrer = new Uri(Url + "/");
+            // The mail step has no mail service here; its own error is the answer.
+            Assert.Contains("SendEmailAsync", await (await Http.SendAsync(request)).Content.ReadAsStringAsync());
         }
 
         [Fact]

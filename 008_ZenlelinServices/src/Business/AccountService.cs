@@ -227,6 +227,7 @@ namespace Zenlelin.Services.Business
         {
             _log.Info("RegisterUserAsync - Registration of the user "
                 + model.Email + " by user " + _currentUserDataService.UserName.Value);
+            var referrer = HttpContext.Current.Request.UrlReferrer;
 
             await ValidateAbilityToManageAccountRolesAsync(model.Roles);
 
@@ -295,7 +296,7 @@ namespace Zenlelin.Services.Business
                 if (user.ShouldConfirmEmail)
                 {
                     // Send an email with this link
-                    await SendComfirmationEmailAsync(user.Id);
+                    await SendComfirmationEmailAsync(user.Id, referrer);
                 }
             }
             else
@@ -685,6 +686,7 @@ namespace Zenlelin.Services.Business
         public async Task ForgotPasswordAsync(ForgotPasswordViewModel model)
         {
             _log.Info("ForgotPasswordAsync - Forgot user's " + model?.Email + " password");
+            var referrer = HttpContext.Current.Request.UrlReferrer;
 
             var user = await _userManager.FindByEmailAsync(model.Email);
             if (user == null)
@@ -705,7 +707,7 @@ namespace Zenlelin.Services.Business
             var code = await _userManager.GeneratePasswordResetTokenAsync(user.Id);
             code = HttpUtility.UrlEncode(code);
 
-            string body = BuildResetPassBody(user.UserName, WebBaseLink(), user.Email, code);
+            string body = BuildResetPassBody(user.UserName, WebBaseLink(referrer), user.Email, code);
 
             await _userManager.SendEmailAsync(user.Id, "Password reset request for RenmeMex", body);
 
@@ -1045,7 +1047,7 @@ namespace Zenlelin.Services.Business
             return true;
         }
 
-        private async Task SendComfirmationEmailAsync(string targetUserId)
+        private async Task SendComfirmationEmailAsync(string targetUserId, Uri referrer)
         {
             string code = await _userManager.GenerateEmailConfirmationTokenAsync(targetUserId);
             code = HttpUtility.UrlEncode(code);
@@ -1059,7 +1061,7 @@ namespace Zenlelin.Services.Business
                 Questions? Contact help@screenhub.example<br/><br/>
                 Best regards,<br/>
                 ScreenHub Team<br/>
-                https://screenhub.example/", WebBaseLink(), targetUserId, code);
+                https://screenhub.example/", WebBaseLink(referrer), targetUserId, code);
 
             await _userManager.SendEmailAsync(targetUserId, "Confirm your email to activate RenmeMex", body);
         }
@@ -1539,9 +1541,9 @@ namespace Zenlelin.Services.Business
         /// Generates web base link.
         /// </summary>
         /// <returns></returns>
-        private string WebBaseLink()
+        private string WebBaseLink(Uri referrer)
         {
-            return HttpContext.Current.Request.UrlReferrer.AbsoluteUri + "#/";
+            return referrer.AbsoluteUri + "#/";
         }
 
         /// <summary>

@@ -493,7 +493,7 @@ namespace Zenlelin.Services.Business
                 // The installer name comes from server settings and the installer must already be
                 // in Content/Installers, or the whole update is skipped.
                 string apkFileName = new ServerSettings().UpdateApkFileName;
-                string apksDirectoryPath = HttpContext.Current.Server.MapPath("~/Content/Installers/");
+                string apksDirectoryPath = contentFilePath + "Installers/";
                 string apkFilePath = apksDirectoryPath + apkFileName;
 
                 if (!File.Exists(apkFilePath))

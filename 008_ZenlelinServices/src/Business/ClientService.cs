@@ -587,13 +587,13 @@ namespace Zenlelin.Services.Business
                     if (extension == ".apk")
                     {
                         isServerInstallerFilePath =
-                            File.Exists(HttpContext.Current.Server.MapPath("~/Content/Installers/" + source));
+                            File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format(WebConstants.AndroidAgentInstallerPath, source)));
                     }
                     else if (extension == ".exe")
                     {
                         isServerInstallerFilePath  =
-                            File.Exists(HttpContext.Current.Server.MapPath(
-                                "~/Content/Installers/RenmeMex-Setup-v" + serverVersion + ".exe"));
+                            File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                                string.Format(WebConstants.RenmeMexInstallerPath, serverVersion)));
                     }
 
                     sourceType = ClientInstallerSources.RenmemexAPIServer;

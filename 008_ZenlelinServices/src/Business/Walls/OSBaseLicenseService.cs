@@ -84,6 +84,7 @@ namespace Zenlelin.Services.Business.Walls
 
 		public async Task ActivateLicenseFileAsync(string physicalAddress)
 		{
+			HttpRequest httpRequest = HttpContext.Current.Request;
 			// The steps are awaited one after another, so screen identification and content are
 			// stopped before the file is saved and activated.
 			dynamic turnOffScreenIdentificationTask =
@@ -102,7 +103,6 @@ namespace Zenlelin.Services.Business.Walls
 
 			var licenseKeysFolderRoute = PathHelper.GetPathToOSBaseFolder() + "/";
 			Directory.CreateDirectory(licenseKeysFolderRoute);
-			HttpRequest httpRequest = HttpContext.Current.Request;
 			if (httpRequest.Files.Count != ValueConstants.ExpectedFilesCount)
 			{
 				_logger.Error(ExceptionMessages.NotExpectedOSBaseLicenseFileCount);
