@@ -10,6 +10,7 @@
 typedef int BOOL;
 
 uint32_t GetCurrentThreadId(void) { return (uint32_t)gettid(); }
+uint32_t GetCurrentProcessId(void) { return (uint32_t)getpid(); }
 BOOL TerminateProcess(void *process, uint32_t exitCode) { return 1; }
 BOOL CloseHandle(void *handle) { return 1; }
 
