@@ -224,11 +224,19 @@ namespace Zenlelin.Services.Business
                       $"by user {_currentUserDataService.UserName.Value}");
         }
 
+        /// <summary>
+        /// An installer under the application's Content/Installers folder, by its path format and name.
+        /// </summary>
+        private static string InstallerFilePath(string pathFormat, string name)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format(pathFormat, name));
+        }
+
         public FileStream DownloadClient()
         {
             _log.Info("DownloadClient - downloading client");
             string serverVersion = GetServerVersion();
-            string absolutePath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format(WebConstants.RenmeMexInstallerPath, serverVersion)));
+            string absolutePath = Path.GetFullPath(InstallerFilePath(WebConstants.RenmeMexInstallerPath, serverVersion));
 
             if (!File.Exists(absolutePath))
             {
@@ -250,7 +258,7 @@ namespace Zenlelin.Services.Business
                 throw new FileNotFoundException(ExceptionMessagesWebConstants.ClientInstallationNotFound);
             }
 
-            string absolutePath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format(WebConstants.AndroidAgentInstallerPath, apkFileName)));
+            string absolutePath = Path.GetFullPath(InstallerFilePath(WebConstants.AndroidAgentInstallerPath, apkFileName));
 
             if (!File.Exists(absolutePath))
             {
@@ -587,13 +595,12 @@ namespace Zenlelin.Services.Business
                     if (extension == ".apk")
                     {
                         isServerInstallerFilePath =
-                            File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format(WebConstants.AndroidAgentInstallerPath, source)));
+                            File.Exists(InstallerFilePath(WebConstants.AndroidAgentInstallerPath, source));
                     }
                     else if (extension == ".exe")
                     {
                         isServerInstallerFilePath  =
-                            File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                                string.Format(WebConstants.RenmeMexInstallerPath, serverVersion)));
+                            File.Exists(InstallerFilePath(WebConstants.RenmeMexInstallerPath, serverVersion));
                     }
 
                     sourceType = ClientInstallerSources.RenmemexAPIServer;
