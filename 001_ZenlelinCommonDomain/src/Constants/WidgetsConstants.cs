@@ -147,7 +147,7 @@ namespace " + BaseApiProjectName + @".Controllers
                             continue;
                         object val = ((JValue)property.Value).Value;
                         Guid guidOutput;
-                        if (Guid.TryParse(val.ToString(), out guidOutput))
+                        if (val != null && Guid.TryParse(val.ToString(), out guidOutput))
                         {{
                             val = guidOutput;
                         }}
