@@ -44,8 +44,8 @@ namespace Zenlelin.Web.Data.Repositories
 
                     IEnumerable<string> stringCollection = scripter.EnumScriptWithList(tables.Select(table => table.Urn).ToArray());
                     // One statement per line; ExecuteSqlScriptAsync splits on the same
-                    // Environment.NewLine, so a value containing a line break would split one
-                    // statement into two.
+                    // Environment.NewLine but joins a line that ends inside a quoted value with
+                    // the next, so a value containing a line break stays within its statement.
                     var data = string.Join(Environment.NewLine, stringCollection);
 
                     File.WriteAllText(path, data);
@@ -63,18 +63,34 @@ namespace Zenlelin.Web.Data.Repositories
             using (var sqlConnection = new SqlConnection(DbManager.ConnectionString))
             {
                 var sqlCommand = new SqlCommand(string.Empty, sqlConnection);
-                // Blank lines are dropped. Each remaining line is executed on its own, in file
-                // order, so rows must appear after the rows they reference.
-                var sqlCommands = script.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                // Blank lines are dropped. Each remaining statement is executed on its own, in file
+                // order, so rows must appear after the rows they reference. A statement with an odd
+                // count of quotes so far has a value still open, so the next line belongs to it.
+                var sqlCommands = new List<string>();
+                foreach (var line in script.Split(new[] { Environment.NewLine }, StringSplitOptions.None))
+                {
+                    if (sqlCommands.Count > 0 && sqlCommands[sqlCommands.Count - 1].Count(c => c == '\'') % 2 == 1)
+                    {
+                        sqlCommands[sqlCommands.Count - 1] += Environment.NewLine + line;
+                    }
+                    else if (line.Length > 0)
+                    {
+                        sqlCommands.Add(line);
+                    }
+                }
                 sqlConnection.Open();
+                var transaction = sqlConnection.BeginTransaction();
+                sqlCommand.Transaction = transaction;
 
                 foreach (var command in sqlCommands)
                 {
                     sqlCommand.CommandText = command;
-                    // There is no transaction, so a failing line leaves the earlier lines applied
-                    // and stops the rest.
+                    // The statements run in one transaction that is committed only on success; a
+                    // failure leaves it uncommitted and it is rolled back when the connection closes.
                     await sqlCommand.ExecuteNonQueryAsync();
                 }
+
+                transaction.Commit();
             }
         }
 
