@@ -65,8 +65,8 @@ namespace Zenlelin.Web.Data.Repositories
         {
             var paramss = new DynamicParameters();
             paramss.Add("@UserId", UserId);
-            paramss.Add("@UserSharedEnabled", true);
-            paramss.Add("@UserOwnedEnabled", true);
+            paramss.Add("@UserSharedEnabled", selectShared);
+            paramss.Add("@UserOwnedEnabled", selectOwned);
 
             return await selectMachinesAsync(paramss);
         }
@@ -76,8 +76,8 @@ namespace Zenlelin.Web.Data.Repositories
             var paramss = new DynamicParameters();
             paramss.Add("@CompanyId", companyId);
             paramss.Add("@UserId", UserId);
-            paramss.Add("@UserSharedEnabled", true);
-            paramss.Add("@UserOwnedEnabled", true);
+            paramss.Add("@UserSharedEnabled", selectShared);
+            paramss.Add("@UserOwnedEnabled", selectOwned);
 
             using (var Connection = new SqlConnection(DbManager.ConnectionString))
             {
