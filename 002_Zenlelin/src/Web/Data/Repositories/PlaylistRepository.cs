@@ -665,9 +665,9 @@ namespace Zenlelin.Web.Data.Repositories
                             playlistItem.Launcher.LauncherFeatures = new List<LauncherFeature>();
                         }
 
-                        if (launcherPath is not null)
+                        if (launcherPath is not null && !playlistItem.Launcher.Paths.Any(x => x.Id == launcherPath.Id))
                         {
-                            // Paths are added as they appear, without an Id check.
+                            // Each path is added once, checked by its Id.
                             playlistItem.Launcher.Paths.Add(launcherPath);
                         }
 
