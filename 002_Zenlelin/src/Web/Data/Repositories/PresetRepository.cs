@@ -274,10 +274,14 @@ namespace Zenlelin.Web.Data.Repositories
                 AddMonitorGroup(mappedPreset, mapMonitorGroup, lockedArea);
             }
 
-            // Each row contributes one monitor, even when the group was just created above; the
+            // Each row that carries a monitor contributes it, even when the group was just created
+            // above; a group with no monitors gives a row with no monitor, which adds nothing. The
             // group must already exist, because the mirror and wall lookups call Monitors on the
             // found group.
-            AddMonitorToGroup(mapMonitorGroup.MonitorGroupType, mapMonitorGroup.Id, wallMonitor, mappedPreset);
+            if (wallMonitor != null)
+            {
+                AddMonitorToGroup(mapMonitorGroup.MonitorGroupType, mapMonitorGroup.Id, wallMonitor, mappedPreset);
+            }
 
             return mappedPreset;
         }
