@@ -16,6 +16,8 @@ namespace AldeLix.CommandPackageEntities
     /// </summary>
     public class ScheduleActionsCommandPackage : AbstractCommandPackage
     {
+        private static readonly ILog scheduleLog = LogManager.GetLogger(typeof(ScheduleActionsCommandPackage));
+
         public ScheduleActionsCommandPackage()
         {
         }
@@ -25,23 +27,23 @@ namespace AldeLix.CommandPackageEntities
 
         /// <summary>
         /// Returns true once the worker thread has started, so the result does not tell whether the
-        /// change succeeded; exceptions thrown in the handlers stay on that thread.
+        /// change succeeded; exceptions thrown in the handlers stay on that thread and are logged there.
         /// </summary>
         public override bool Action()
         {
             switch (ScheduleActionType)
             {
                 case ScheduleActionType.Created:
-                    new Thread(onScheduleCreated).Start();
+                    new Thread(() => runHandler(onScheduleCreated)).Start();
                     break;
                 case ScheduleActionType.Updated:
-                    new Thread(onScheduleUpdated).Start();
+                    new Thread(() => runHandler(onScheduleUpdated)).Start();
                     break;
                 case ScheduleActionType.TurnedOff:
-                    new Thread(onScheduleTurnedOff).Start();
+                    new Thread(() => runHandler(onScheduleTurnedOff)).Start();
                     break;
                 case ScheduleActionType.TurnedOn:
-                    new Thread(onScheduleTurnedOn).Start();
+                    new Thread(() => runHandler(onScheduleTurnedOn)).Start();
                     break;
                 default:
                     // An unknown action type throws here on the caller's thread, before any thread
@@ -49,6 +51,18 @@ namespace AldeLix.CommandPackageEntities
                     throw new ArgumentException(ExceptionMessagesDesktopConstants.UnknownPlaylistChangesType);
             }
             return true;
+        }
+
+        private static void runHandler(ThreadStart handler)
+        {
+            try
+            {
+                handler();
+            }
+            catch (Exception ex)
+            {
+                scheduleLog.Error(ex);
+            }
         }
 
         public void onScheduleCreated()
