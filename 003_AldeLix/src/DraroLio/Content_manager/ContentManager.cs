@@ -785,6 +785,7 @@ namespace AldeLix.DraroLio.Content_manager
                 if (execProcess.Process.HasExited)
                 {
                     execProcess.Process = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(appInfo.FullPath)).LastOrDefault();
+                    if (execProcess.Process == null) return;
                 }
             }
             else
@@ -1067,18 +1068,18 @@ namespace AldeLix.DraroLio.Content_manager
                 {
                     if (parameters[i].Contains("http")) continue;
 
-                    // The list is edited in place while the path is worked out, and this original
-                    // value is written back below.
+                    // The path is worked out on a local copy, and this original value is written
+                    // back below.
                     string paramForReseting = parameters[i];
 
                     // Expects a quoted path. For example, "\"C:\\media\\a.mp4\"" is cut at its
                     // last quote and stripped to C:\media\a.mp4. A parameter with no quote makes
                     // Substring throw. The catch logs it and leaves the remaining parameters
                     // untouched.
-                    parameters[i] = parameters[i].Substring(0, parameters[i].LastIndexOf("\""));
-                    parameters[i] = parameters[i].Replace("\"", "");
-                    string path = Path.GetDirectoryName(parameters[i]);
-                    string fileName = Path.GetFileName(parameters[i]);
+                    string param = paramForReseting.Substring(0, paramForReseting.LastIndexOf("\""));
+                    param = param.Replace("\"", "");
+                    string path = Path.GetDirectoryName(param);
+                    string fileName = Path.GetFileName(param);
                     string fullFilePath = Path.Combine(path, fileName);
                     if (fullFilePath != null)
                     {
@@ -1261,7 +1262,7 @@ namespace AldeLix.DraroLio.Content_manager
                         break;
                     }
                     log.InfoFormat("App is in AppsWithScreenWorkingAreaIgnore list. Trying to resend. Attempt #{0}.", tryCount);
-                    break;
+                    tryCount++;
                 }
 
                 LoopCounter++;
@@ -1594,26 +1595,33 @@ namespace AldeLix.DraroLio.Content_manager
             // handle the same trigger twice.
             CalendarTimer.Stop();
 
-            // Any triggers whose times have come
-            ScheduleTrigger trigger = RemoveNotNeededTriggers(ScheduleTriggersQueue.Peek());
-
-            // A trigger that is not yet due stays at the head and is checked again on the next
-            // tick.
-            if (trigger != null && trigger.TriggerTime <= DateTime.Now)
+            try
             {
-                log.Info($"Trigger is ready. From overall {ScheduleTriggersQueue.Count} triggers");
-                log.Info($"Trigger to be launched: TokenEvent - {trigger.TokenEvent}, TriggerTime - {trigger.TriggerTime}, MonitorHandler - {trigger.Schedule.MonitorHandler}");
-                // The trigger handled here is the current head returned by
-                // RemoveNotNeededTriggers, so dequeuing removes exactly that one.
-                if (ScheduleTriggersQueue != null && ScheduleTriggersQueue.Any()) { ScheduleTriggersQueue.Dequeue(); };
-                if (trigger.TokenEvent == TokenEvent.Start)
+                // Any triggers whose times have come
+                ScheduleTrigger trigger = RemoveNotNeededTriggers(ScheduleTriggersQueue.Peek());
+
+                // A trigger that is not yet due stays at the head and is checked again on the next
+                // tick.
+                if (trigger != null && trigger.TriggerTime <= DateTime.Now)
                 {
-                    OnStartScheduledPlaylist(trigger);
+                    log.Info($"Trigger is ready. From overall {ScheduleTriggersQueue.Count} triggers");
+                    log.Info($"Trigger to be launched: TokenEvent - {trigger.TokenEvent}, TriggerTime - {trigger.TriggerTime}, MonitorHandler - {trigger.Schedule.MonitorHandler}");
+                    // The trigger handled here is the current head returned by
+                    // RemoveNotNeededTriggers, so dequeuing removes exactly that one.
+                    if (ScheduleTriggersQueue != null && ScheduleTriggersQueue.Any()) { ScheduleTriggersQueue.Dequeue(); };
+                    if (trigger.TokenEvent == TokenEvent.Start)
+                    {
+                        OnStartScheduledPlaylist(trigger);
+                    }
+                    else if (trigger.TokenEvent == TokenEvent.Stop)
+                    {
+                        OnStopScheduledPlaylist(trigger);
+                    }
                 }
-                else if (trigger.TokenEvent == TokenEvent.Stop)
-                {
-                    OnStopScheduledPlaylist(trigger);
-                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex);
             }
 
             CalendarTimer.Start();
@@ -1740,12 +1748,13 @@ namespace AldeLix.DraroLio.Content_manager
 
                 if (latest != null)
                 {
-                    // Interrupted schedules are resumed last-in, first-out. Their stop trigger is
-                    // looked up in ScheduleTriggers, not in the queue.
-                    ScheduleTrigger stopTrigger = ScheduleTriggers.FirstOrDefault(x => x.TokenEvent == TokenEvent.Stop && x.Schedule.Id == latest.Id);
+                    // Interrupted schedules are resumed last-in, first-out. Their latest stop
+                    // trigger is looked up in ScheduleTriggers, not in the queue; a schedule with
+                    // none, such as an all-day daily one, is resumed.
+                    ScheduleTrigger stopTrigger = ScheduleTriggers.Where(x => x.TokenEvent == TokenEvent.Stop && x.Schedule.Id == latest.Id).OrderByDescending(x => x.TriggerTime).FirstOrDefault();
 
                     // Checking if we run one of the interrupted schedules
-                    if (stopTrigger.TriggerTime < DateTime.Now)
+                    if (stopTrigger != null && stopTrigger.TriggerTime < DateTime.Now)
                     {
                         // start and stop time was missed, cleanning up triggers of this time
                         ScheduleTriggers.RemoveAll(x => x == stopTrigger);
