@@ -66,26 +66,27 @@ namespace AldeLix.DraroLio.Content_manager.ScheduleFactory.Actions
                     );
             }
 
-            // For other items, today's window is used. Once today's end time has passed, nothing
-            // is returned for today.
-            if (item.EndTime < DateTime.Now.TimeOfDay)
+            // For other items, today's window is used, or StartDate's window while StartDate lies
+            // ahead. Once today's end time has passed, nothing is returned for today.
+            DateTime windowDate = startDate.Date > DateTime.Now.Date ? startDate.Date : DateTime.Now.Date;
+            if (windowDate == DateTime.Now.Date && item.EndTime < DateTime.Now.TimeOfDay)
             {
                 return null;
             }
 
-            // Both triggers fall on today's date, taking only the time parts of StartTime and
+            // Both triggers fall on that window's date, taking only the time parts of StartTime and
             // EndTime.
             ScheduleTrigger startTrigger = new ScheduleTrigger
             {
                 Schedule = item,
                 TokenEvent = TokenEvent.Start,
-                TriggerTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, item.StartTime.Value.Hours, item.StartTime.Value.Minutes, item.StartTime.Value.Seconds)
+                TriggerTime = new DateTime(windowDate.Year, windowDate.Month, windowDate.Day, item.StartTime.Value.Hours, item.StartTime.Value.Minutes, item.StartTime.Value.Seconds)
             };
             ScheduleTrigger endTrigger = new ScheduleTrigger
             {
                 Schedule = item,
                 TokenEvent = TokenEvent.Stop,
-                TriggerTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, item.EndTime.Value.Hours, item.EndTime.Value.Minutes, item.EndTime.Value.Seconds)
+                TriggerTime = new DateTime(windowDate.Year, windowDate.Month, windowDate.Day, item.EndTime.Value.Hours, item.EndTime.Value.Minutes, item.EndTime.Value.Seconds)
             };
             return new Tuple<ScheduleTrigger, ScheduleTrigger>
                    (
