@@ -80,6 +80,8 @@ namespace AldeLix.DraroLio.HttpManagement
 
         internal static void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            StopTimer();
+
             if (e.Error == null)
             {
                 SendNotificationWebClientWithUpdatePercentage(_currentPercentage).Wait();
@@ -90,8 +92,6 @@ namespace AldeLix.DraroLio.HttpManagement
             {
                 SendNotificationToWebClient(e.Error.Message, ApplicationNotificationTypes.Error).Wait();
             }
-
-            StopTimer();
         }
 
         public static AsyncCompletedEventHandler DownloadFileCompleted()
@@ -255,7 +255,14 @@ namespace AldeLix.DraroLio.HttpManagement
         {
             if (_currentPercentage > 0)
             {
-                await SendNotificationWebClientWithUpdatePercentage(_currentPercentage);
+                try
+                {
+                    await SendNotificationWebClientWithUpdatePercentage(_currentPercentage);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex.Message, ex);
+                }
             }
         }
 
