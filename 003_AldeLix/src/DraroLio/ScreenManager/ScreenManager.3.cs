@@ -376,6 +376,9 @@ namespace AldeLix.DraroLio.ScreenManager
                     MclHelper.FixChromeLauncherProcess(ref appInfo, appInfo.ScreenID);
 
                     chromeAppIsMissing = appInfo.Hwnd == IntPtr.Zero || appInfo.proc.MainWindowHandle == IntPtr.Zero;
+
+                    if (chromeAppIsMissing)
+                        Thread.Sleep(100);
                 }
 
                 process = appInfo.proc;
