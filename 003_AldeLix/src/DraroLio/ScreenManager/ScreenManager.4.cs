@@ -75,7 +75,8 @@ namespace AldeLix.DraroLio.ScreenManager
                 {
                     if (pInfo.ScreenID == screenID)
                     {
-                        
+                        isDuplicatePid = false;
+
                         //Loop through apps
                         foreach (ApplicationInfo appInfo in appInfoList)
                         {
@@ -104,67 +105,63 @@ namespace AldeLix.DraroLio.ScreenManager
                                     appInfo.Hwnd = pInfo.WindowHandle;
 
                             }
-                            else
-                                isDuplicatePid = false;
+                        }
 
+                        if (!isDuplicatePid)
+                        {
+                            Process process = null;
 
-
-                            if (!isDuplicatePid)
+                            try
                             {
-                                Process process = null;
+                                process = Process.GetProcessById(pInfo.PID);
+                            }
+                            catch
+                            {
+                                // A process that can no longer be found ends the whole scan
+                                // for this screen, not just this entry.
+                                return;
+                            }
 
-                                try
+                            try
+                            {
+                                //Fill Obj
+                                ApplicationInfo appInfoico = new ApplicationInfo
                                 {
-                                    process = Process.GetProcessById(pInfo.PID);
-                                }
-                                catch
+                                    FullPath = GetMainModuleFilepath(process.Id), 
+                                    ScreenID = pInfo.ScreenID,
+                                    PID = pInfo.PID,
+                                    PName = process.ProcessName,
+                                    Title = process.MainWindowTitle,
+                                    HideIconInTaskbar = false,
+                                    TimeDuration = new TimeSpan(0, 0, 0, 60),
+                                    WindowStateMaximized = true,
+                                    Hwnd = pInfo.WindowHandle
+
+                                };
+
+                                if (appInfoico.IsChromeLauncher())
                                 {
-                                    // A process that can no longer be found ends the whole scan
-                                    // for this screen, not just this entry.
-                                    return;
+                                    MclHelper.FixChromeLauncherProcess(ref appInfoico, pInfo.ScreenID);
                                 }
 
-                                try
-                                {
-                                    //Fill Obj
-                                    ApplicationInfo appInfoico = new ApplicationInfo
-                                    {
-                                        FullPath = GetMainModuleFilepath(process.Id), 
-                                        ScreenID = pInfo.ScreenID,
-                                        PID = pInfo.PID,
-                                        PName = process.ProcessName,
-                                        Title = process.MainWindowTitle,
-                                        HideIconInTaskbar = false,
-                                        TimeDuration = new TimeSpan(0, 0, 0, 60),
-                                        WindowStateMaximized = true,
-                                        Hwnd = pInfo.WindowHandle
-
-                                    };
-
-                                    if (appInfoico.IsChromeLauncher())
-                                    {
-                                        MclHelper.FixChromeLauncherProcess(ref appInfoico, pInfo.ScreenID);
-                                    }
-
-                                    // Inserting at Count - 1 keeps the list's last element last.
-                                    // With 3 items, the new one goes to index 2 and the old last
-                                    // moves to index 3.
-                                    if (appInfoList.Count == 0)
-                                        appInfoList.Add(appInfoico);
-                                    else
-                                        appInfoList.Insert(appInfoList.Count - 1, appInfoico);
-                                }
-                                catch (System.ComponentModel.Win32Exception ex)
-                                {
-                                    _log.Error("AddScreenAppRunning error. Trying to access " + process.ProcessName + ". Exception: " + ex.Message + ".");
-                                }
+                                // Inserting at Count - 1 keeps the list's last element last.
+                                // With 3 items, the new one goes to index 2 and the old last
+                                // moves to index 3.
+                                if (appInfoList.Count == 0)
+                                    appInfoList.Add(appInfoico);
+                                else
+                                    appInfoList.Insert(appInfoList.Count - 1, appInfoico);
+                            }
+                            catch (System.ComponentModel.Win32Exception ex)
+                            {
+                                _log.Error("AddScreenAppRunning error. Trying to access " + process.ProcessName + ". Exception: " + ex.Message + ".");
                             }
                         }
 
                     }
                 }
             }
-            _log.Info($"Inside AddScreenAppRunning - processesData count: {_processesData.Count}, isDuplicatePid: {isDuplicatePid}, appInfoList count: {appInfoList.Count}");
+            _log.Info($"Inside AddScreenAppRunning - processesData count: {_processesData?.Count}, isDuplicatePid: {isDuplicatePid}, appInfoList count: {appInfoList?.Count}");
 
         }
 
