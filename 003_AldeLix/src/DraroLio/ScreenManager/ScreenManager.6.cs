@@ -667,7 +667,7 @@ namespace AldeLix.DraroLio.ScreenManager
                 // every candidate is taken.
                 hWnd = hWndOrderedPotentialMatch.FirstOrDefault(h => !UsedChromeProcessesForSeveralScreens.Keys.Contains(h));
 
-                UsedChromeProcessesForSeveralScreens.Add(hWnd, titleFromWeb);
+                UsedChromeProcessesForSeveralScreens[hWnd] = titleFromWeb;
             }
 
             return hWnd;
