@@ -156,10 +156,16 @@ namespace AldeLix.DraroLio.ScreenManager
                     }
                 }
 
-                // Polls every 100 ms while any window still has the placeholder title, so that the
-                // title match below sees the page's own title.
+                // Polls every 100 ms, for at most about 5 seconds, while any window still has the
+                // placeholder title, so that the title match below sees the page's own title.
+                int titleWaitCnt = 0;
                 while (windows.Values.Contains(GeneralConstants.UntitleWindowTitle))
                 {
+                    if (++titleWaitCnt > 50)
+                    {
+                        _log.WarnFormat("FixBrowserProcess (current iteration is {0}): window title was not changed in time. Caller is {1}.", iterationCnt, caller);
+                        break;
+                    }
                     //  wait for the chrome app to change title
                     System.Threading.Thread.Sleep(100);
                     windows = GetOpenWindowsFromPID(myapp.proc.Id);
