@@ -27,9 +27,9 @@ namespace AldeLix.DraroLio.ScreenManager
 		            if (monitorsInfo == null) {
 		                try {
 		                    var os = Environment.OSVersion;
-		                    // Major and minor are tested separately: 6.1 passes, while 6.0 leaves
+		                    // The version is compared as a whole: 6.1 and later pass, while 6.0 leaves
 		                    // the list empty.
-		                    if (os.Platform != PlatformID.Win32NT || os.Version.Major < 6 || os.Version.Minor < 1) {
+		                    if (os.Platform != PlatformID.Win32NT || os.Version < new Version(6, 1)) {
 		                        // not OS supported 
 		                        monitorsInfo = new List<MonitorInformation>();
 		                    } else {
