@@ -35,6 +35,8 @@ namespace AldeLix.Helpers
 
             using (var process = Process.Start(startInfo))
             {
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 if (milliseconds < 0)
                 {
                     process.WaitForExit();
@@ -107,13 +109,14 @@ namespace AldeLix.Helpers
             process.EnableRaisingEvents = true;
             process.StartInfo = startInfo;
             process.Start();
+            var outputTask = process.StandardOutput.ReadToEndAsync();
             // Waits at most 40000 ms, i.e. 40 s, for the process to exit.
             if(process != null && !process.HasExited)
             {
                 process.WaitForExit(40000);
             }
             // Runs even if adb is still alive, and then blocks until its standard output closes.
-            return process.StandardOutput.ReadToEnd();
+            return outputTask.Result;
         }
     }
 }
