@@ -32,7 +32,13 @@ namespace AldeLix.Services.Adb
             }
             if (!File.Exists(AdbConstants.AdbFileName + AdbConstants.AdbExeFileName))
             {
-                InstallAdbTool();
+                try
+                {
+                    InstallAdbTool();
+                }
+                catch (WebException)
+                {
+                }
             }
         }
 
@@ -418,7 +424,7 @@ namespace AldeLix.Services.Adb
 
             var versionRow = rows.FirstOrDefault(t => t.Contains(AdbTemplates.VersionName));
 
-            var version = versionRow.Split('=')[1];
+            var version = versionRow?.Split('=')[1] ?? string.Empty;
 
             return version;
         }
