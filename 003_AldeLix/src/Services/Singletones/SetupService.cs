@@ -232,6 +232,7 @@ namespace AldeLix.Services.Singletones
                     timer.Elapsed += Timer_Tick;
                     timer.Interval = SettingsService.SettingsService.Instance.Config.SnapshotInterval * 1000;
 
+                    _playerTimer?.Dispose();
                     _playerTimer = new System.Timers.Timer();
                     // The player timer polls the snapshot trigger file every 1200 ms.
                     _playerTimer.Interval = 1200;
@@ -429,7 +430,14 @@ namespace AldeLix.Services.Singletones
                 } else {
                     ServerInteractionProvider.SendCachePolicyAsync(1);
                 }
-                LogOut();
+                try
+                {
+                    Task.Run(() => LogOut()).GetAwaiter().GetResult();
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex);
+                }
                 if(showNotification) TrayIconService.Instance.ShowNotification(TrayIconNotificationConstants.Unauthorized, TrayIconNotificationConstants.YouShouldReLogin, 3, ToolTipIcon.Error);
 
                 var loginResult = LoginBox.Show();
