@@ -219,6 +219,7 @@ namespace AldeLix.Services.Singletones
                 if (task.IsFaulted)
                 {
                     var ex = task.Exception;
+                    _logger.Error($"Error while registering machine with SignalR hub: {ex}");
                 }
             }).Wait();
 
