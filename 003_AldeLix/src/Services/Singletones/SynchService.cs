@@ -65,7 +65,7 @@ namespace AldeLix.Services.Singletones
             // SynchronizedScreens reflect it even if file fetching fails.
             instance.WriteInstance(machinePackageFromServer);
 
-            var playlistForSync = machinePackageFromServer.ActiveSchedules.SelectMany(p => p.Playlist?.PlaylistItems?.Where(i => i?.PlaylistItemLinks?.Any(l => l?.File != null) == true)).ToList();
+            var playlistForSync = machinePackageFromServer.ActiveSchedules.SelectMany(p => p.Playlist?.PlaylistItems?.Where(i => i?.PlaylistItemLinks?.Any(l => l?.File != null) == true) ?? Enumerable.Empty<PlaylistItem>()).ToList();
 
 
             if (playlistForSync != null)
@@ -113,16 +113,17 @@ namespace AldeLix.Services.Singletones
                 {
                     var itemsWithAbsentFiles = new List<PlaylistItem>();
 
-                    var playlistItemsWithFiles = items.Where(x => x.PlaylistItemLinks.Any(l => l.File != null) || x.RssConfigs?.File != null);
+                    var playlistItemsWithFiles = items.Where(x => x.PlaylistItemLinks?.Any(l => l.File != null) == true || x.RssConfigs?.File != null);
 
                     foreach (var itemWithFiles in playlistItemsWithFiles)
                     {
+                        if (itemWithFiles.PlaylistItemLinks != null)
                         foreach (var file in itemWithFiles.PlaylistItemLinks)
                         {
                             if (file.File != null)
                             {
                                 var fileExists = File.Exists(Path.Combine(folder, file.File.FileName));
-                                if (itemsWithAbsentFiles.All(x => x.PlaylistItemLinks.Any(pil => pil.FileId != file.FileId)) && !fileExists)
+                                if (itemsWithAbsentFiles.All(x => x.PlaylistItemLinks?.All(pil => pil.FileId != file.FileId) != false) && !fileExists)
                                 {
                                     itemsWithAbsentFiles.Add(itemWithFiles);
                                 }
@@ -133,7 +134,7 @@ namespace AldeLix.Services.Singletones
                             if (itemWithFiles.RssConfigs.File.FileName != null)
                             {
                                 var fileExists = File.Exists(Path.Combine(folder, itemWithFiles.RssConfigs.File.FileName));
-                                if (itemsWithAbsentFiles.All(x => x.PlaylistItemLinks.Any(pil => pil.FileId != itemWithFiles.RssConfigs.File.Id)) && !fileExists)
+                                if (!itemsWithAbsentFiles.Contains(itemWithFiles) && !fileExists)
                                 {
                                     itemsWithAbsentFiles.Add(itemWithFiles);
                                 }
