@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Zenlelin.Domain.Core.Constants;
 using Zenlelin.Domain.Core.Constants.Desktop;
@@ -129,7 +130,7 @@ namespace AldeLix.Services.UIworkers
                 // time.
                 if (!SetupService.IsServerEnable)
                 {
-                    foreach (Form form in Application.OpenForms)
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
                         form.Hide();
                         form.Close();
