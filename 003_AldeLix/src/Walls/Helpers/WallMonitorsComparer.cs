@@ -110,6 +110,14 @@ namespace AldeLix.Walls.Helpers
             {
                 return Nullable.Compare(x.LeftPosition, y.LeftPosition);
             }
+            else if (x.LockedCoordinates == null && y.LockedCoordinates != null)
+            {
+                return -1;
+            }
+            else if (y.LockedCoordinates == null && x.LockedCoordinates != null)
+            {
+                return 1;
+            }
             else if (x.LockedCoordinates != null && y.LockedCoordinates != null && x.LockedCoordinates.MonitorGroupId.CompareTo(y.LockedCoordinates.MonitorGroupId) != 0)
             {
                 return x.LockedCoordinates.MonitorGroupId.CompareTo(y.LockedCoordinates.MonitorGroupId);
