@@ -186,7 +186,7 @@ namespace AldeLix.Walls.Managers
                 try
                 {
                     var result = AdbService.RebootDevice(ipadress);
-                    if (result != -1)
+                    if (result != 0)
                         throw new Exception("Invalid command");
                     await SendNotification(userId, SignalRApiConstants.AdbRebootDevice, "Success", null);
                 }
