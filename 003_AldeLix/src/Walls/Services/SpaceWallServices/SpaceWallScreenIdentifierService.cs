@@ -59,7 +59,8 @@ namespace AldeLix.Walls.Services.SpaceWallServices
                             if (identityWindow is null)
                                 throw new Exception("Monitor couldn't found");
 
-                            _wallSplashes.Add(identityWindow);
+                            lock (_lockIdentifyOff)
+                                _wallSplashes.Add(identityWindow);
 
                             SetFormLocation(screen, identityWindow);
 
@@ -85,8 +86,15 @@ namespace AldeLix.Walls.Services.SpaceWallServices
                     {   
                         // EndInvoke waits until Close has run on the overlay's thread. The list is
                         // cleared only after every window was told to close.
-                        var result = wallSplash.BeginInvoke(new Action(wallSplash.Close));
-                        wallSplash.EndInvoke(result);
+                        try
+                        {
+                            var result = wallSplash.BeginInvoke(new Action(wallSplash.Close));
+                            wallSplash.EndInvoke(result);
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            // The overlay has no live window handle, so there is nothing to close.
+                        }
                     }
 
                     _wallSplashes.Clear();
