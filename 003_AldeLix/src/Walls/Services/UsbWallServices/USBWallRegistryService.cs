@@ -379,7 +379,7 @@ namespace AldeLix.Walls.Services.UsbWallServices
 
         private void AddMonitorToMirrorGroup(Preset preset, int groupId, KeyValuePair<int, string> screen, string idMappingValue)
         {
-            var monitorIndexInGroups = new Dictionary<int, int>();
+            var monitorIndexInGroups = preset.MirrorGroups.Where(mirrorGroup => mirrorGroup.GroupId.HasValue).ToDictionary(mirrorGroup => mirrorGroup.GroupId.Value, mirrorGroup => mirrorGroup.Monitors.Count);
             if (!monitorIndexInGroups.ContainsKey(groupId))
             {
                 monitorIndexInGroups[groupId] = 1;
@@ -942,7 +942,7 @@ namespace AldeLix.Walls.Services.UsbWallServices
             // monitors.
             if (monitorTypeIdentifier.Length < MinWallOrMirrorGroupLength)
             {
-                AddMonitorToExtendedGroup(preset, (int.Parse(idMappingValue) + 2).ToString(), screen);
+                AddMonitorToExtendedGroup(preset, screen.Key.ToString(), screen);
                 return;
             }
 
