@@ -57,7 +57,10 @@ namespace AldeLix.Walls.Services.UsbWallServices
                     {
                         using (var identityWindow = new WallSplashNameId(screenInfo.Name, screenInfo.IndexByUID.ToString(), screenInfo.ScreenBounds))
                         {
-                            _wallSplashes.Add(identityWindow);
+                            lock (_lockIdentifyOff)
+                            {
+                                _wallSplashes.Add(identityWindow);
+                            }
 
                             identityWindow.WindowState = FormWindowState.Normal;
                             identityWindow.BringToFront();
@@ -78,12 +81,18 @@ namespace AldeLix.Walls.Services.UsbWallServices
                 {
                     foreach (WallSplashNameId wallSplash in _wallSplashes)
                     {
-                        if (wallSplash != null)
+                        if (wallSplash != null && !wallSplash.IsDisposed && wallSplash.IsHandleCreated)
                         {
                             // Close must run on the overlay's own thread, so it is posted with
                             // BeginInvoke. The call returns without waiting for the window to
                             // close.
-                            wallSplash.BeginInvoke(new Action(wallSplash.Close));
+                            try
+                            {
+                                wallSplash.BeginInvoke(new Action(wallSplash.Close));
+                            }
+                            catch (InvalidOperationException)
+                            {
+                            }
                         }
                     }
 
