@@ -91,9 +91,9 @@ namespace Zenlelin.Domain.Core.ViewModels.ScheduleViewModels
                     // then, get action(s) which appear multiple times in DailySchedules prop
 
                     var actionHourMinuteRepeatedItems = MachineDailySchedules // all schedule + action(s) for daily schedule type
-                        .SelectMany(ds => ds.ScheduleActions) // get all action from within schedules
+                        .SelectMany(ds => ds.ScheduleActions, (ds, a) => new {ds.DayOfWeek, a.ActionHour, a.ActionMinute}) // get all action from within schedules
                         .ToList()
-                        .GroupBy(x => new {x.ActionHour, x.ActionMinute})
+                        .GroupBy(x => new {x.DayOfWeek, x.ActionHour, x.ActionMinute})
                         .Where(g => g.Count() > 1)
                         .ToList();
 
@@ -101,9 +101,9 @@ namespace Zenlelin.Domain.Core.ViewModels.ScheduleViewModels
                     // because in this case we're trying to assign more than 1 action to the given hour and minute pair
                     if (actionHourMinuteRepeatedItems.Any())
                     {
-                        // Repeats are grouped by hour and minute across all days, ignoring both
-                        // DayOfWeek and action type, so a 08:00 action on Monday and another 08:00
-                        // action on Tuesday still give one error.
+                        // Repeats are grouped by DayOfWeek, hour and minute, ignoring action type,
+                        // so a 08:00 action on Monday and another 08:00 action on Tuesday give no
+                        // error.
                         foreach (var actionItem in actionHourMinuteRepeatedItems)
                         {
                             // The D2 format pads to two digits, so hour 7 and minute 5 show as
