@@ -42,6 +42,8 @@ namespace Zenlelin.Domain
 
         public static bool operator ==(MonitorKey point1, MonitorKey point2)
         {
+            if (ReferenceEquals(point1, point2)) return true;
+            if (ReferenceEquals(point1, null) || ReferenceEquals(point2, null)) return false;
             return point1.MachineMacAddress == point2.MachineMacAddress && point1.MonitorHandler == point2.MonitorHandler;
         }
 
