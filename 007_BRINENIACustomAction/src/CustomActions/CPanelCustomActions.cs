@@ -33,7 +33,8 @@ namespace BRINENIA.CustomAction.CustomActions
         public static ActionResult RemoveCommonDirectory (Session session)
         {
             var installFolder = session["INSTALL_FOLDER"];
-            Directory.Delete(string.Format(ConfigsConstants.BrineNiaDataCommonPath, installFolder), true);
+            if (Directory.Exists(string.Format(ConfigsConstants.BrineNiaDataCommonPath, installFolder)))
+                Directory.Delete(string.Format(ConfigsConstants.BrineNiaDataCommonPath, installFolder), true);
             return ActionResult.Success;
         }
 
