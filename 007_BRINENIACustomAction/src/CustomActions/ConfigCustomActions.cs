@@ -252,8 +252,7 @@ namespace BRINENIA.CustomAction.CustomActions
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message);
-                return ActionResult.Success;
+                return session.LogAndSetErrorMessage(ex);
             }
 
             return ActionResult.Success;
@@ -754,7 +753,7 @@ namespace BRINENIA.CustomAction.CustomActions
             DirectoryInfo filePermission = new DirectoryInfo(filePath);
             DirectorySecurity directoryPermission = filePermission.GetAccessControl();
 
-            SecurityIdentifier networkServiceSID = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+            SecurityIdentifier networkServiceSID = new SecurityIdentifier(WellKnownSidType.NetworkServiceSid, null);
             FileSystemAccessRule networkServicePermissions = new FileSystemAccessRule(networkServiceSID, FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow);
             directoryPermission.AddAccessRule(networkServicePermissions);
             filePermission.SetAccessControl(directoryPermission);
