@@ -415,10 +415,13 @@ namespace BRINENIA.CustomAction.CustomActions
                 RequireUniqueEmail = true
             };
 
-            // The continuations swallow exceptions, and the IdentityResult values are not read.
-            // The action goes on whether or not the user or the role assignment was created.
-            manager.CreateAsync(user, password).ContinueWith(result => { }).Wait();
-            manager.AddToRoleAsync(user.Id, "Administrator").ContinueWith(result => { }).Wait();
+            // A failed user creation or role assignment throws, so the calling action fails.
+            var createResult = manager.CreateAsync(user, password).GetAwaiter().GetResult();
+            if (!createResult.Succeeded)
+                throw new InvalidOperationException(string.Join("; ", createResult.Errors));
+            var roleResult = manager.AddToRoleAsync(user.Id, "Administrator").GetAwaiter().GetResult();
+            if (!roleResult.Succeeded)
+                throw new InvalidOperationException(string.Join("; ", roleResult.Errors));
         }
 
         /// <summary>
