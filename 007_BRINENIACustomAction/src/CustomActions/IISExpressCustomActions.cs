@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using Microsoft.Deployment.WindowsInstaller;
 using BRINENIA.CustomAction.Constants;
@@ -20,14 +21,29 @@ namespace BRINENIA.CustomAction.CustomActions
             {
                 using (ManagementObjectContext linq2MgmtContext = new ManagementObjectContext())
                 {
-                    foreach (Process p in linq2MgmtContext.CIMv2.Win32Processes.ToList().Where(win32Process => win32Process.Name == ServerConstants.IisExpressInstanceName
-                    && win32Process.CommandLine != null && win32Process.CommandLine.Contains(ServerConstants.IisExpressRenmemexServerName)).Select(p => Process.GetProcessById((int)p.ProcessId)))
+                    foreach (int processId in linq2MgmtContext.CIMv2.Win32Processes.ToList().Where(win32Process => win32Process.Name == ServerConstants.IisExpressInstanceName
+                    && win32Process.CommandLine != null && win32Process.CommandLine.Contains(ServerConstants.IisExpressRenmemexServerName)).Select(p => (int)p.ProcessId))
                     {
-                        p.Kill();
+                        try
+                        {
+                            Process.GetProcessById(processId).Kill();
+                        }
+                        catch (ArgumentException)
+                        {
+                            // The process has already exited.
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            // The process has already exited.
+                        }
                     }
                 }
 
                 return ActionResult.Success;
+            }
+            catch (Win32Exception exception)
+            {
+                return session.LogAndSetCustomErrorMessage(exception, ServerConstants.WmiServiceError);
             }
             catch (Exception exception)
             {
