@@ -336,16 +336,24 @@ namespace BRINENIA.CustomAction.CustomActions
 
             session.Log("Created widget");
 
-            AddAppDatabase(connectionString, dbName, tablesSql);
-
-            session.Log("Added database");
-
-            // LocalDb database files are moved to the install folder's global path so they outlive
-            // the user-profile default location.
-            if (isLocalDb)
+            try
             {
-                string databaseDirectory = DatabaseHelper.GetDatabaseDirectoryLocation(dbName, DatabaseConstants.DefaultConnectionString);
-                DatabaseHelper.SetLocalDBFilesToGlobalPath(DatabaseHelper.ConfigureConnectionStringWithoutDatabaseSpecified(connectionString), databaseDirectory, installFolder, DatabaseConstants.ObsDatabaseName);
+                AddAppDatabase(connectionString, dbName, tablesSql);
+
+                session.Log("Added database");
+
+                // LocalDb database files are moved to the install folder's global path so they outlive
+                // the user-profile default location.
+                if (isLocalDb)
+                {
+                    string databaseDirectory = DatabaseHelper.GetDatabaseDirectoryLocation(dbName, DatabaseConstants.DefaultConnectionString);
+                    DatabaseHelper.SetLocalDBFilesToGlobalPath(DatabaseHelper.ConfigureConnectionStringWithoutDatabaseSpecified(connectionString), databaseDirectory, installFolder, DatabaseConstants.ObsDatabaseName);
+                }
+            }
+            catch
+            {
+                DeleteObsWidgetFromDatabase(widgetId, connectionString);
+                throw;
             }
 
             return widgetId;
