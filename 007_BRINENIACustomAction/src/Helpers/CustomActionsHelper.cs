@@ -124,7 +124,7 @@ namespace BRINENIA.CustomAction.Helpers
                 else if (obj is bool boolValue)
                     return Convert.ToInt32(boolValue).ToString();
 
-                return obj.ToString();
+                return Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (obj is string)
                 return "'" + obj.ToString().Replace("'", "''") + "'";
