@@ -163,7 +163,7 @@ SetLocalDBFilesToGlobalPath(string connectionString, string dbDirectory, string 
                 string instanceName = session.CustomActionData["CreateDatabase"];
 
                 string mdfFileName = dbName == DatabaseConstants.BrineNiaDatabaseName ? DatabaseConstants.BrineNiaDatabaseName + "_Primary.mdf" : dbName + ".mdf";
-                string ldfFileName = dbName == DatabaseConstants.BrineNiaDatabaseName ? DatabaseConstants.BrineNiaDatabaseName + "_Primary.ldf" : dbName + ".ldf";
+                string ldfFileName = dbName == DatabaseConstants.BrineNiaDatabaseName ? DatabaseConstants.BrineNiaDatabaseName + "_Primary.ldf" : dbName + "_log.ldf";
                 string mdfFullPath = databaseDirectory + @"\" + mdfFileName;
                 string ldfFullPath = databaseDirectory + @"\" + ldfFileName;
 
