@@ -433,7 +433,7 @@ namespace Zenlelin.Services.Business
             _log.Info("ConfirmEmailAsync - Confirmation of the user's " + model?.UserId + " email");
 
 
-            string confirmationToken  = await _userManager.GenerateEmailConfirmationTokenAsync(model.UserId);
+            string confirmationToken  = model.Code;
             IdentityResult identityConfirmResult  = await _userManager.ConfirmEmailAsync(model.UserId, confirmationToken );
 
             if (identityConfirmResult.Succeeded == false)
@@ -557,6 +557,11 @@ namespace Zenlelin.Services.Business
             {
                 throw new RecordNotFoundException(ExceptionMessagesWebConstants.UserNotFound);
             }
+
+            await ValidateAbilityToManageAccountAsync(targetUser);
+
+            if (_currentUserDataService.CompanyId.Value != targetUser.CompanyId)
+                throw new AccessRestrictedException(ExceptionMessagesWebConstants.UserNotAllowedToEditProfilesFromDifferentCompany);
 
             if (targetUser.AccountStatus == model.AccountStatus)
             {
@@ -773,6 +778,11 @@ namespace Zenlelin.Services.Business
             else
             {
                 result = await _userManager.ChangePasswordAsync(userId, model.OldPassword, model.NewPassword);
+            }
+
+            if (result.Succeeded == false)
+            {
+                throw new ArgumentException(string.Join(" | ", result.Errors));
             }
 
             user.LastPasswordUpdateDate = DateTime.Now;
