@@ -40,6 +40,7 @@ namespace Zenlelin.Services.Business
         /// not only within one.
         /// </summary>
         private static readonly object _writeLocker = new object();
+        private static readonly object _devicesLocker = new object();
         private readonly IHubContext _gatewayHubContext;
         private readonly ICurrentUserDataService _currentUserDataService;
         private readonly IMachineService _machineService;
@@ -133,9 +134,9 @@ namespace Zenlelin.Services.Business
                 }
             }
 
-            // The shared list itself is sent, not a copy, so a change made later while it is being
-            // serialized is visible to the notification.
-            notification.Message = AdbDevices.Devices;
+            // A copy of the shared list is sent, so a change made later cannot disturb its
+            // serialization.
+            notification.Message = AdbDevices.Devices.ToList();
         }
 
         /// <summary>
@@ -571,7 +572,11 @@ namespace Zenlelin.Services.Business
         {
             // Matched by substring, so the first device whose IP contains the given text is the
             // one removed.
-            var currentDevice = AdbDevices.Devices.FirstOrDefault(d => d.IpAddress.Contains(ipadress));
+            AdbDevices.Device currentDevice;
+            lock (_devicesLocker)
+            {
+                currentDevice = AdbDevices.Devices.FirstOrDefault(d => d.IpAddress.Contains(ipadress));
+            }
             if (currentDevice == null)
             {
                 return;
@@ -579,7 +584,10 @@ namespace Zenlelin.Services.Business
 
             // Removed from the shared list before the gateways are told to disconnect, so later
             // reports add it back only if a gateway still lists it.
-            AdbDevices.Devices.Remove(currentDevice);
+            lock (_devicesLocker)
+            {
+                AdbDevices.Devices.Remove(currentDevice);
+            }
 
             foreach (string physicalAddress in physicalAddresses)
             {
@@ -589,7 +597,11 @@ namespace Zenlelin.Services.Business
 
         public bool RegisterDeviceKey(string deviceKey, string ipadress)
         {
-            var match = AdbDevices.Devices.FirstOrDefault(d => d.IpAddress.Contains(ipadress));
+            AdbDevices.Device match;
+            lock (_devicesLocker)
+            {
+                match = AdbDevices.Devices.FirstOrDefault(d => d.IpAddress.Contains(ipadress));
+            }
             if (match == null)
             {
                 return false;
@@ -612,7 +624,10 @@ namespace Zenlelin.Services.Business
             // notification passes through unchanged to the user's group.
             if (notification.Sender == "AdbGetConnectedDevices")
             {
-                UpdateAllDevicesList(notification);
+                lock (_devicesLocker)
+                {
+                    UpdateAllDevicesList(notification);
+                }
             }
 
             _gatewayHubContext.Clients.Group(notification.UserId).NotifyUserAdb(notification);
@@ -746,7 +761,13 @@ namespace Zenlelin.Services.Business
                 Message = true
             });
 
-            AdbDevices.Devices = new List<AdbDevices.Device>();
+            lock (_devicesLocker)
+            {
+                if (AdbDevices.Devices == null)
+                {
+                    AdbDevices.Devices = new List<AdbDevices.Device>();
+                }
+            }
 
             #endregion Get connected devices
         }
