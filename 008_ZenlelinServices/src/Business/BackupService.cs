@@ -119,6 +119,7 @@ namespace Zenlelin.Services.Business
                 {
                     pathToSqlScript = await ExportFilesAsync(fullPathToFile, password);
                     await ExecuteSqlScript(pathToSqlScript, pathToReserveSqlScript);
+                    await RestoreFilesFromArchiveAsync(fullPathToFile, password);
                 }
                 finally
                 {
@@ -382,24 +383,7 @@ namespace Zenlelin.Services.Business
 
                 await CheckVersionsCompatibility(versionModel);
 
-                await ClearFilesFolder();
                 await DeleteFileByPathAsync(pathToVersionFile);
-
-                // Only entries under the files folder prefix are restored. Entries that resolve
-                // outside the base directory are skipped. Files that already exist are kept rather
-                // than overwritten.
-                foreach (var file in zip.Where(entry => entry.FileName.StartsWith(StringConstants.FilesFolderPath)))
-                {
-                    if (!IsPathInsideFolder(currentDirectoryPath + file.FileName, currentDirectoryPath))
-                    {
-                        continue;
-                    }
-
-                    if (!File.Exists(currentDirectoryPath + file.FileName))
-                    {
-                        file.Extract(currentDirectoryPath);
-                    }
-                }
 
                 string sqlScriptDestinationPath = currentDirectoryPath + StringConstants.BackupsImportFolderPath;
                 ZipEntry sqlScriptFile = zip.FirstOrDefault(entry => entry.FileName.StartsWith(StringConstants.SqlScriptFileNameInArchive)
@@ -417,6 +401,34 @@ namespace Zenlelin.Services.Business
                 sqlScriptFile.Extract(sqlScriptDestinationPath);
 
                 return sqlScriptDestinationPath + sqlScriptFile.FileName;
+            }
+        }
+
+        private async Task RestoreFilesFromArchiveAsync(string filePath, string password)
+        {
+            var currentDirectoryPath = AppDomain.CurrentDomain.BaseDirectory;
+
+            using (ZipFile zip = ZipFile.Read(filePath))
+            {
+                zip.Password = password;
+
+                await ClearFilesFolder();
+
+                // Only entries under the files folder prefix are restored. Entries that resolve
+                // outside the base directory are skipped. Files that already exist are kept rather
+                // than overwritten.
+                foreach (var file in zip.Where(entry => entry.FileName.StartsWith(StringConstants.FilesFolderPath)))
+                {
+                    if (!IsPathInsideFolder(currentDirectoryPath + file.FileName, currentDirectoryPath))
+                    {
+                        continue;
+                    }
+
+                    if (!File.Exists(currentDirectoryPath + file.FileName))
+                    {
+                        file.Extract(currentDirectoryPath);
+                    }
+                }
             }
         }
 
