@@ -292,12 +292,26 @@ namespace Zenlelin.Services.Business
                     ValidateInstallerVersionFromFileName(postedFile.FileName, serverVersion);
                     string fileName = $"RenmeMex-Setup-v{serverVersion}.exe";
                     string filePath = path + fileName;
+                    string tempFilePath = filePath + ".tmp";
 
-                    if (IsSaved(postedFile, filePath))
+                    if (IsSaved(postedFile, tempFilePath))
                     {
-                        var installerAssembly = System.Diagnostics.FileVersionInfo.GetVersionInfo(filePath);
+                        var installerAssembly = System.Diagnostics.FileVersionInfo.GetVersionInfo(tempFilePath);
                         var installerVersion = installerAssembly.FileVersion;
-                        ValidateInstallerVersion(installerVersion, serverVersion);
+                        try
+                        {
+                            ValidateInstallerVersion(installerVersion, serverVersion);
+                        }
+                        catch
+                        {
+                            File.Delete(tempFilePath);
+                            throw;
+                        }
+                        lock (_writeLocker)
+                        {
+                            File.Copy(tempFilePath, filePath, true);
+                        }
+                        File.Delete(tempFilePath);
                         await _applicationService.NotifyUserWithMessageAsync("File uploaded.", ApplicationNotificationTypes.Success);
                         var settings = new ServerSettings();
                         settings.UpdateFileName = fileName;
@@ -411,6 +425,7 @@ namespace Zenlelin.Services.Business
 
         private void ValidateInstallerVersionFromFileName(string filePath, string serverVersion)
         {
+            string mismatchMessage = null;
             try
             {
                 string regExVersion = @"v\d+.+(.exe)";
@@ -424,7 +439,7 @@ namespace Zenlelin.Services.Business
 
                     if (_versionComparer.Compare(version, currentInstallerVersion) != 0)
                     {
-                        throw new ArgumentException($"The installer version should be the same as sevrer version. Server version: {serverVersion}, installer which you loaded version: {installerVersion}");
+                        mismatchMessage = $"The installer version should be the same as sevrer version. Server version: {serverVersion}, installer which you loaded version: {installerVersion}";
                     }
                 }
                 else
@@ -435,6 +450,11 @@ namespace Zenlelin.Services.Business
             catch (Exception err)
             {
                 _log.Error(err.Message, err);
+            }
+
+            if (mismatchMessage != null)
+            {
+                throw new ArgumentException(mismatchMessage);
             }
         }
 
