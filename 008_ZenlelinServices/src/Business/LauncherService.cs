@@ -140,7 +140,13 @@ namespace Zenlelin.Services.Business
             foreach (var file in provider.FileData)
             {
                 var fileName = file.Headers.ContentDisposition.FileName.Replace("\"", "");
-                fileName = $"image___{Guid.NewGuid()}{Path.GetExtension(fileName)}";
+                var extension = Path.GetExtension(fileName);
+                if (!new[] { ".png", ".jpg", ".jpeg", ".gif", ".bmp", ".ico", ".webp", ".svg" }.Contains(extension, StringComparer.OrdinalIgnoreCase))
+                {
+                    File.Delete(file.LocalFileName);
+                    throw new ArgumentException("The image type is not supported");
+                }
+                fileName = $"image___{Guid.NewGuid()}{extension}";
 
                 var guid = fileName;
                 var newFile = _launcherImagesPath + "\\" + Path.GetFileName(fileName);
