@@ -425,7 +425,7 @@ namespace Zenlelin.Services.Business
 
 					if (playlist != null && playlist.IsAndroid != isAndroid)
 					{
-						return;
+						continue;
 					}
 					await _unitOfWork.MonitorsRepository
 						.AssignPlaylistAsync(target.MonitorHandler, target.MachinePhysicalAddress, assignments.IdPlaylist);
