@@ -89,7 +89,11 @@ namespace Zenlelin.Services.Business
                     // Several lambdas can finish on different threads and each calls Add on this
                     // shared List, so result order follows completion order rather than repository
                     // order, and a null from FillInMonitorTagModel is added as a null entry.
-                    result.Add(await FillInMonitorTagModel(monitorTag));
+                    var monitorTagViewModel = await FillInMonitorTagModel(monitorTag);
+                    lock (result)
+                    {
+                        result.Add(monitorTagViewModel);
+                    }
                 }));
 
             return result;
