@@ -539,7 +539,7 @@ namespace Zenlelin.Services.Business
             IEnumerable<MonitorTagViewModel> monitorTags = await _monitorTagService.GetAllMonitorTagsByUserAsync();
 
             IEnumerable<MonitorTagViewModel> monitorsTagsWithNecessaryMonitors =
-                monitorTags.Where(tag => tagIds.Any(tagId => tagId == tag.Id));
+                monitorTags.Where(tag => tagIds != null && tagIds.Any(tagId => tagId == tag.Id));
 
             List<Monitor> monitors = await _monitorService.GetActiveMonitorsByUserAsync();
 
