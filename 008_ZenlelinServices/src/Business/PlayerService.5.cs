@@ -30,13 +30,21 @@ namespace Zenlelin.Services.Business
             var userHasAccess = await _unitOfWork.MachinesRepository.CheckUserMachineAccessAsync(
                 _currentUserDataService.UserId.Value, key.MachinePhysicalAddress);
 
-            // Monitor and playlist are loaded before the access check, so a missing monitor or
-            // unassigned playlist fails here even for a user who would be denied.
-            var monitor = await _unitOfWork.MonitorsRepository.GetOneAsync(key.MonitorHandler, key.MachinePhysicalAddress);
-            var playlist = await _unitOfWork.PlaylistsRepository.GetOneAsync(monitor.AssignedPlaylist.Id);
-
+            // Monitor and playlist are loaded only after the access check, so a denied user
+            // never reaches them.
             if (userHasAccess)
             {
+                var monitor = await _unitOfWork.MonitorsRepository.GetOneAsync(key.MonitorHandler, key.MachinePhysicalAddress);
+                if (monitor == null)
+                {
+                    throw new RecordNotFoundException(ExceptionMessagesWebConstants.MonitorNotFound);
+                }
+                if (monitor.AssignedPlaylist == null)
+                {
+                    throw new RecordNotFoundException(ExceptionMessagesWebConstants.PlaylistNotFound);
+                }
+                var playlist = await _unitOfWork.PlaylistsRepository.GetOneAsync(monitor.AssignedPlaylist.Id);
+
                 var command = new PlayerActionsCommandPackage()
                 {
                     NotifyIconTitle = "Refresh",
