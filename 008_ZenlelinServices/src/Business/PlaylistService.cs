@@ -394,7 +394,7 @@ namespace Zenlelin.Services.Business
             var itemLinks = (await _unitOfWork.PlaylistItemsRepository.GetOneAsync(updatedPlaylistItemId)).PlaylistItemLinks;
 
             // Delete itemLinks not included in updated model.
-            var itemLinksForDelete = itemLinks?.Where(x => playlistItem.PlaylistItemLinks.Any(y => y.Id == x.Id) == false)?.Select(x => x.Id)?.ToArray();
+            var itemLinksForDelete = itemLinks?.Where(x => playlistItem.PlaylistItemLinks?.Any(y => y.Id == x.Id) != true)?.Select(x => x.Id)?.ToArray();
             if (itemLinksForDelete?.Any() == true) await _unitOfWork.PlaylistItemLinksRepository.DeleteAsync(itemLinksForDelete);
 
             if (playlistItem.RssConfigs != null)
@@ -418,7 +418,7 @@ namespace Zenlelin.Services.Business
             }
             else await _unitOfWork.BordersSettingsRepository.DeleteByPlaylistItemIdAsync(playlistItem.Id);
 
-            foreach (var playlistItemLink in playlistItem.PlaylistItemLinks)
+            foreach (var playlistItemLink in playlistItem.PlaylistItemLinks ?? Enumerable.Empty<PlaylistItemLink>())
             {
                 await UpdatePlaylistItemLinkAsync(playlistItemLink, updatedPlaylistItemId);
             }
@@ -449,7 +449,7 @@ namespace Zenlelin.Services.Business
 
         private async Task<bool> AllUsersHaveAccess(string physicalAddress, IEnumerable<string> usersWhoHaveAccessIds)
         {
-            if (physicalAddress != null)
+            if (physicalAddress != null && usersWhoHaveAccessIds != null)
             {
                 foreach (var userId in usersWhoHaveAccessIds)
                 {
