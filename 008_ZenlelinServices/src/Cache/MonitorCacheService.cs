@@ -22,7 +22,7 @@ namespace Zenlelin.Services.Cache
         private readonly IUnitOfWork _unitOfWork;
         private readonly MemoryCache _monitorCacheInstance;
         /// <summary>
-        /// A plain Dictionary that is read and written without the lock and never expires.
+        /// A plain Dictionary that is read and written under a lock on itself and never expires.
         /// </summary>
         private readonly Dictionary<string, bool> _authCache = new Dictionary<string, bool>();
         private readonly object _lockObject = new object();
@@ -197,11 +197,13 @@ namespace Zenlelin.Services.Cache
             {
                 var keyParticles = screensInfo.Screens.Select(screen =>
                     MonitorKey.CreateFormattedString(screensInfo.MachinePhysicalAddress, screen.ScreenId)).ToList();
-                // Every cached key that is not one of this machine's reported screens is removed,
-                // including keys from other machines. Each removal runs CacheRemovedCallback with
+                // Every cached key of this machine that is not one of its reported screens is
+                // removed. Each removal runs CacheRemovedCallback with
                 // a reason other than Expired, so listeners get ScreenCacheChanged, not
                 // ScreenCacheRemoved.
-                var cacheToDelete = _monitorCacheInstance.Select(monitorCache => monitorCache.Key).ToList().Except(keyParticles).ToList();
+                var cacheToDelete = _monitorCacheInstance.Select(monitorCache => monitorCache.Key)
+                    .Where(cacheKey => ((MonitorKey)cacheKey).MachinePhysicalAddress == screensInfo.MachinePhysicalAddress)
+                    .ToList().Except(keyParticles).ToList();
                 cacheToDelete.ForEach(x => _monitorCacheInstance.Remove(x));
             }
         }
@@ -252,15 +254,22 @@ namespace Zenlelin.Services.Cache
 
             if (!string.IsNullOrEmpty(key))
             {
-                this._authCache[key] = isAnonymousAllowed;
+                lock (this._authCache)
+                {
+                    this._authCache[key] = isAnonymousAllowed;
+                }
             }
         }
 
         public async Task<bool> IsAnonymousAllowedAsync(string key)
         {
-            if (this._authCache.ContainsKey(key))
+            lock (this._authCache)
             {
-                return this._authCache[key];
+                bool cached;
+                if (this._authCache.TryGetValue(key, out cached))
+                {
+                    return cached;
+                }
             }
 
             var arrValue = key.Split('_');
