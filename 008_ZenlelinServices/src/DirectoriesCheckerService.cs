@@ -29,6 +29,7 @@ namespace Zenlelin.Services
     {
         private Timer _timer;
         private bool _isTimerRunning;
+        private int _isChecking;
         private readonly List<string> _folderPaths = new List<string>();
 
         /// <summary>
@@ -62,7 +63,7 @@ namespace Zenlelin.Services
                 {
                     // A due time of zero runs the first check at once. The async lambda makes the
                     // callback async void, so a tick can start while an earlier one is still
-                    // running.
+                    // running; CheckChangesAsync then returns at once.
                     _timer = new Timer(async _ => await CheckChangesAsync(), null, TimeSpan.Zero, TimeSpan.FromSeconds(20));
                     _isTimerRunning = true;
                 }
@@ -101,7 +102,10 @@ namespace Zenlelin.Services
             {
                 if (!_folderPaths.Contains(path))
                 {
-                    _folderPaths.Add(path);
+                    lock (_lock)
+                    {
+                        _folderPaths.Add(path);
+                    }
                     // On first sight, every matching file in the folder is stored as a new record
                     // before the folder is polled.
                     var filesToAdd = Snapshot(path);
@@ -114,7 +118,10 @@ namespace Zenlelin.Services
                     }
                     // A folder that cannot be read gets an empty snapshot, so its files show up as
                     // added on a later tick once it can be read.
-                    _dbSnapshots[path] = filesToAdd.ToDictionary(f => f.Key, f => f.Value);
+                    lock (_lock)
+                    {
+                        _dbSnapshots[path] = filesToAdd.ToDictionary(f => f.Key, f => f.Value);
+                    }
                 }
 
                 // Restarts polling after the folder list was emptied and the timer was stopped.
@@ -147,14 +154,27 @@ namespace Zenlelin.Services
 
         private async Task CheckChangesAsync()
         {
+            if (Interlocked.CompareExchange(ref _isChecking, 1, 0) != 0)
+            {
+                return;
+            }
             try
             {
-                foreach (var path in _folderPaths)
+                List<string> paths;
+                lock (_lock)
+                {
+                    paths = _folderPaths.ToList();
+                }
+                foreach (var path in paths)
                 {
                     var currentSnapshot = Snapshot(path);
                     // Every tracked path must have a snapshot entry, or this throws and the rest
                     // of the folders are skipped until the next tick.
-                    var previousSnapshot = _dbSnapshots[path];
+                    Dictionary<string, DateTime> previousSnapshot;
+                    lock (_lock)
+                    {
+                        previousSnapshot = _dbSnapshots[path];
+                    }
 
                     var added = currentSnapshot.Keys.Except(previousSnapshot.Keys);
                     var deleted = previousSnapshot.Keys.Except(currentSnapshot.Keys);
@@ -205,6 +225,10 @@ namespace Zenlelin.Services
             {
                 // One failure ends the whole pass; whatever was left stays for the next tick.
                 _log.Error("CheckChangesAsync: ", e);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _isChecking, 0);
             }
         }
         
@@ -309,12 +333,12 @@ namespace Zenlelin.Services
 
         private bool IsVideoFile(string fileName)
         {
-            // GIFs count as video so that they get a duration. This check is case sensitive, so
-            // ".MP4" gets no duration.
+            // GIFs count as video so that they get a duration. This check ignores case, so
+            // ".MP4" also gets a duration.
             var videoFilesExtensions = new string[] { ".gif", ".webm", ".mp4" };
             foreach (var extension in videoFilesExtensions)
             {
-                if (fileName.EndsWith(extension))
+                if (fileName.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
@@ -361,7 +385,10 @@ namespace Zenlelin.Services
                 _log.Info($"RemoveFilesByFolderPathAsync - Removing files");
                 await _unitOfWork.FilesRepository.DeleteFilesBySharedFolderAsync(path);
                 _log.Info($"RemoveFilesByFolderPathAsync - Files removed tfrom the Database");
-                _dbSnapshots.Remove(path);
+                lock (_lock)
+                {
+                    _dbSnapshots.Remove(path);
+                }
             }
             catch (Exception ex)
             {
