@@ -196,13 +196,21 @@ namespace Zenlelin.Services.Helpers
 
             process.Start();
 
+            var outputTask = process.StandardOutput.ReadToEndAsync();
+
             if (process != null && !process.HasExited)
             {
                 // Waits at most 40 seconds, then reads whatever output exists.
                 process.WaitForExit(40000);
             }
 
-            return process.StandardOutput.ReadToEnd();
+            if (!process.HasExited)
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
+
+            return outputTask.Result;
         }
 
         /// <summary>
