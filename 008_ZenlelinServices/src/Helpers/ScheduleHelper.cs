@@ -49,7 +49,7 @@ namespace Zenlelin.Services.Helpers
                     }
                     else if (target.StartDate != null && target.StartDate.Value.Year == 1970)
                     {
-                        boolToReturn = true;
+                        boolToReturn = higherEqualFirstCondition;
                     }
                     else
                     {
