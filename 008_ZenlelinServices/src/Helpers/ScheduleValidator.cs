@@ -159,7 +159,8 @@ namespace Zenlelin.Services.Helpers
                                     return targetSchedule.IsDaysOfWeekOverlapsToDateOf(existingSchedule);
                                 }
 
-                                return existingSchedule.IsTimeOverlapsWith(targetSchedule);
+                                return targetSchedule.IsDaysOfWeekOverlapsToDateOf(existingSchedule) &&
+                                       existingSchedule.IsTimeOverlapsWith(targetSchedule);
                             }
                     }
 
@@ -198,7 +199,8 @@ namespace Zenlelin.Services.Helpers
                                     return existingSchedule.IsDaysOfWeekOverlapsToDateOf(targetSchedule);
                                 }
 
-                                return existingSchedule.IsTimeOverlapsWith(targetSchedule);
+                                return existingSchedule.IsDaysOfWeekOverlapsToDateOf(targetSchedule) &&
+                                       existingSchedule.IsTimeOverlapsWith(targetSchedule);
                             }
 
                         case ScheduleType.ByDate:
