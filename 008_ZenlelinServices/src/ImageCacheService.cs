@@ -8,7 +8,7 @@ namespace Zenlelin.Services
     public class ImageCacheService : BaseSingleton<ImageCacheService>
     {
         /// <summary>
-        /// A plain Dictionary, so calls from more than one thread at once have no locking.
+        /// A plain Dictionary; calls from more than one thread at once lock on it.
         /// </summary>
         private readonly Dictionary<string,byte[]> _dic = new Dictionary<string,byte[]>();
 
@@ -20,14 +20,20 @@ namespace Zenlelin.Services
             // A null bitmap keeps any earlier image but still returns the key.
             if (bmp != null)
             {
-                _dic[key] = bmp;
+                lock (_dic)
+                {
+                    _dic[key] = bmp;
+                }
             }
             return key;
         }
 
         public byte[] GetImage(string key)
         {
-            return _dic.ContainsKey(key) ? _dic[key] : null;
+            lock (_dic)
+            {
+                return _dic.ContainsKey(key) ? _dic[key] : null;
+            }
         }
 
         protected override void Init()
