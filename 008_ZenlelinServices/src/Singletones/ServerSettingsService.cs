@@ -79,11 +79,16 @@ namespace Zenlelin.Services.Singletones
         /// </summary>
         public static void RefreshConfigFromFile()
         {
+            var readFailed = false;
             if (File.Exists(_root))
             {
                 try
                 {
                     Instance._config = JsonConvert.DeserializeObject<ServerSettings>(File.ReadAllText(_root));
+                }
+                catch (IOException)
+                {
+                    readFailed = true;
                 }
                 catch (Exception)
                 {
@@ -105,7 +110,10 @@ namespace Zenlelin.Services.Singletones
                 {
                     Instance._config = new ServerSettings();
                 }
-                ReWriteConfigAsync(Instance._config);
+                if (!readFailed)
+                {
+                    ReWriteConfigAsync(Instance._config);
+                }
             }
         }
     }
