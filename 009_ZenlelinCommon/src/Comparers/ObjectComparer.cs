@@ -9,8 +9,8 @@ namespace Zenlelin.Common.Comparers
     {
         public static bool AreObjectsSame<T>(T obj1, T obj2)
         {
-            // One visited set is shared across the whole comparison, so each reference on the
-            // first side is compared at most once.
+            // One visited set is shared across the whole comparison, so each pair of references
+            // is compared at most once.
             var visitedObjects = new HashSet<object>();
             return AreEqual(obj1, obj2, visitedObjects);
         }
@@ -32,10 +32,11 @@ namespace Zenlelin.Common.Comparers
                 return obj1.Equals(obj2);
 
             // Avoid cycles
-            if (visited.Contains(obj1))
-                return true; // Assume equality if reference already compared
+            var pair = Tuple.Create(obj1, obj2);
+            if (visited.Contains(pair))
+                return true; // Assume equality if this pair was already compared
 
-            visited.Add(obj1);
+            visited.Add(pair);
 
             // If the type is a collection (like List, IEnumerable, etc.), compare elements
             if (typeof(IEnumerable).IsAssignableFrom(type))
