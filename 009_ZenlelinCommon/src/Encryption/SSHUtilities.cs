@@ -143,8 +143,9 @@ namespace Zenlelin.Common.Encryption
                     _wrtr.Write(_encryptedString);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new Exception(ex.Message, ex);
             }
         }
 
