@@ -600,8 +600,9 @@ namespace Zenlelin.Common.Helpers
 
                 type = WordHelper.ToSingular(type);
 
-                // This strips a single trailing ")" left at the end of the captured body.
-                if (raw.EndsWith(")"))
+                // This strips a single trailing ")" left at the end of the captured body when it
+                // has no matching "(".
+                if (raw.EndsWith(")") && raw.Count(c => c == ')') > raw.Count(c => c == '('))
                 {
                     raw = raw.Substring(0, raw.Length - 1);
                 }
@@ -771,10 +772,19 @@ namespace Zenlelin.Common.Helpers
             log("HandleFrontEnd - started building frontend project");
             var errorLog = CmdHelper.RunProcessReturnErrorIfNotSuccess(cmd, args, deployPath);
             // Each failed build installs the packages it names and then rebuilds. The loop ends
-            // only when the build succeeds or fails for some other reason. If an install does not
-            // clear the error, it never ends.
+            // when the build succeeds, fails for some other reason, or fails again on the same
+            // imports.
+            string previousImports = null;
             while (!string.IsNullOrEmpty(errorLog) && errorLog.Contains("failed to resolve import"))
             {
+                var currentImports = string.Join(",", Regex.Matches(errorLog, @"failed to resolve import ""([^""]+)""")
+                    .Cast<Match>()
+                    .Select(m => m.Groups[1].Value));
+                if (currentImports == previousImports)
+                {
+                    break;
+                }
+                previousImports = currentImports;
                 FixAllMissingPackages(errorLog, deployPath, log);
                 errorLog = CmdHelper.RunProcessReturnErrorIfNotSuccess(cmd, args, deployPath);
             }
