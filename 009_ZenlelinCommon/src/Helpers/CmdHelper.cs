@@ -25,12 +25,13 @@ namespace Zenlelin.Common.Helpers
             // what waits for it here.
             using (var process = Process.Start(processStartInfo))
             {
-                // Both streams are redirected, so stdout must be drained before stderr; leaving it
-                // unread lets a full stdout pipe block the child and hang the final ReadToEnd.
+                // Both streams are redirected, so stderr is read in the background while stdout is
+                // drained; leaving either unread lets a full pipe block the child and hang the reads.
+                var standardErrorTask = process.StandardError.ReadToEndAsync();
                 process.StandardOutput.ReadToEnd();
                 // Empty string means the process wrote nothing to stderr; the exit code is never
                 // checked, so a failing process that stays silent also returns empty.
-                standardError = process.StandardError.ReadToEnd();
+                standardError = standardErrorTask.Result;
             }
 
             return standardError;
