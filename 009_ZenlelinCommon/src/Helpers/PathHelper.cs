@@ -17,6 +17,7 @@ namespace Zenlelin.Common.Helpers
             }
             catch // Normal copy
             {
+                Directory.CreateDirectory(dest);
                 // Replace swaps every occurrence of source in the path, not only the prefix, so a
                 // path repeating that text is mapped wrongly.
                 foreach (var copyingDir in Directory.GetDirectories(source, "*", SearchOption.AllDirectories))
