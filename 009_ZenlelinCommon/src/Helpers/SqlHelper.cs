@@ -54,7 +54,7 @@ namespace Zenlelin.Common.Helpers
             // Wraps the word after CREATE TABLE or after ON, e.g. "CREATE TABLE Users" becomes
             // "CREATE TABLE [Users]"; names already bracketed are not matched because \w excludes
             // '['.
-            var pattern = @"(?i)(?<=CREATE\s+TABLE\s+|ON\s+)(\w+)"; // look arounds
+            var pattern = @"(?i)(?<=CREATE\s+TABLE\s+|\bON\s+)(\w+)"; // look arounds
             return Regex.Replace(sqlInput, pattern, @"[$1]");
         }
 
