@@ -50,14 +50,14 @@ namespace Zenlelin.Infrastructure.Data.Repositories
 		}
 
 		/// <summary>
-		/// selectOwned and selectShared are not read; both enabled flags are always sent as true.
+		/// selectOwned and selectShared are sent as the owned and shared enabled flags.
 		/// </summary>
 		public async Task<IEnumerable<Machine>> GetByUserAsync(string UserId, bool selectOwned = true, bool selectShared = true)
 		{
 			var paramss = new DynamicParameters();
 			paramss.Add("@UserId", UserId);
-			paramss.Add("@UserSharedEnabled", true);
-			paramss.Add("@UserOwnedEnabled", true);
+			paramss.Add("@UserSharedEnabled", selectShared);
+			paramss.Add("@UserOwnedEnabled", selectOwned);
 			return await selectMachinesAsync(paramss);
 		}
 
@@ -71,8 +71,8 @@ namespace Zenlelin.Infrastructure.Data.Repositories
 			var paramss = new DynamicParameters();
 			paramss.Add("@CompanyId", companyId);
 			paramss.Add("@UserId", UserId);
-			paramss.Add("@UserSharedEnabled", true);
-			paramss.Add("@UserOwnedEnabled", true);
+			paramss.Add("@UserSharedEnabled", selectShared);
+			paramss.Add("@UserOwnedEnabled", selectOwned);
 			using (SqlConnection Connection = new SqlConnection(DbManager.ConnectionString))
 			{
 				// The query is buffered, so results are fully read before the connection is
