@@ -316,7 +316,10 @@ namespace Zenlelin.Web.Data.Repositories
                 AddMonitorGroup(preserved, mapMonitorGroup, lockedArea);
             }
 
-            AddMonitorToGroup(mapMonitorGroup.MonitorGroupType, mapMonitorGroup.Id, wallMonitor, preserved);
+            if (wallMonitor != null)
+            {
+                AddMonitorToGroup(mapMonitorGroup.MonitorGroupType, mapMonitorGroup.Id, wallMonitor, preserved);
+            }
 
             // Dapper's own result list is not used; presets collects the merged graph.
             return preset;
