@@ -57,9 +57,10 @@ namespace Zenlelin.Common.Helpers
             using (var process = Process.Start(processStartInfo))
             {
                 // Output is read and discarded only so the redirected pipes cannot fill and stall
-                // the child process.
+                // the child process; stderr is read in the background while stdout is drained.
+                var standardErrorTask = process.StandardError.ReadToEndAsync();
                 process.StandardOutput.ReadToEnd();
-                process.StandardError.ReadToEnd();
+                standardErrorTask.Wait();
             }
         }
     }
