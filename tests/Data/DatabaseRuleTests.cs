@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
@@ -8,6 +9,8 @@ using MySqlConnector;
 using Xunit;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.ViewModels.DeviceCategoriesViewModels;
+using Zenlelin.Web.Data.Repositories;
+using File = System.IO.File;
 
 namespace Backend.Tests.Data
 {
@@ -75,6 +78,24 @@ namespace Backend.Tests.Data
             Assert.True(await unitOfWork.MonitorsRepository.CheckUserMonitorAccessAsync(viewer.Id, newAddress, monitor.MonitorHandler));
             Assert.Single(await unitOfWork.SchedulesRepository.SelectByMonitorAsync(monitor.MonitorHandler, newAddress));
             Assert.Equal(playlistId, (await unitOfWork.PlaylistsRepository.GetPlaylistsByLocationAsync(newAddress)).Single().Id);
+        }
+
+        [Fact]
+        public async Task BackupScriptRestoresAValueThatHoldsALineBreak()
+        {
+            string name = Db.Unique("category"), description = "first" + Environment.NewLine + "second";
+            string script = Path.GetTempFileName();
+            // One statement per line, as the backup export writes them.
+            File.WriteAllText(script, $"INSERT INTO _DeviceCategories (Name, Description) VALUES ('{name}', '{description}')" + Environment.NewLine
+                + $"INSERT INTO _DeviceCategories (Name, Description) VALUES ('{name}', 'third')");
+
+            await new BackupsRepository().ExecuteSqlScriptAsync(script);
+            File.Delete(script);
+
+            using (var connection = new MySqlConnection(Db.ConnectionString))
+            {
+                Assert.Equal(new[] { description, "third" }, await connection.QueryAsync<string>("SELECT Description FROM _DeviceCategories WHERE Name = @name ORDER BY Id", new { name }));
+            }
         }
 
         [Fact]
