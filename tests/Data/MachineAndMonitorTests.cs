@@ -50,6 +50,21 @@ namespace Backend.Tests.Data
         }
 
         [Fact]
+        public async Task MachinesOfAUserAreListedOwnedOrSharedAsAsked()
+        {
+            var unitOfWork = Db.NewUnitOfWork();
+            int companyId = await Db.NewCompanyAsync();
+            var owner = await Db.NewUserAsync(companyId);
+            var colleague = await Db.NewUserAsync(companyId);
+            var (shared, _) = await Db.NewMachineAsync(unitOfWork, owner.Id);
+            var (own, _) = await Db.NewMachineAsync(unitOfWork, colleague.Id);
+            await unitOfWork.MachinesRepository.AddUserMachineRelationAsync(new UserMachineRelation { UserId = colleague.Id, MachinePhysicalAddress = shared.PhysicalAddress });
+
+            Assert.Equal(own.PhysicalAddress, (await unitOfWork.MachinesRepository.GetByUserAsync(colleague.Id, true, false)).Single().PhysicalAddress);
+            Assert.Equal(shared.PhysicalAddress, (await unitOfWork.MachinesRepository.GetByUserAsync(colleague.Id, false, true)).Single().PhysicalAddress);
+        }
+
+        [Fact]
         public async Task MonitorsCarryTheirPlaylistSettingsAndUsers()
         {
             var unitOfWork = Db.NewUnitOfWork();
