@@ -62,6 +62,26 @@ namespace Backend.Tests.Data
         }
 
         [Fact]
+        public async Task LauncherPathsAreReadOnceBesideSeveralFeatures()
+        {
+            var unitOfWork = Db.NewUnitOfWork();
+            int companyId = await Db.NewCompanyAsync();
+            var owner = await Db.NewUserAsync(companyId);
+            int playlistId = await Db.NewPlaylistAsync(unitOfWork, owner);
+            var launcher = await unitOfWork.LaunchersRepository.AddAsync(new Launcher
+            {
+                CompanyId = companyId, LauncherTitle = "Player", IsEnabled = true,
+                Paths = new List<LauncherPath> { new LauncherPath { Path = @"C:\a.exe" }, new LauncherPath { Path = @"C:\b.exe" } }
+            });
+            int itemId = await unitOfWork.PlaylistItemsRepository.AddAsync(new PlaylistItem { PlaylistId = playlistId, PlaylistItemType = 2, PlaylistItemTitle = "Web", LauncherId = launcher.Id });
+            await unitOfWork.LauncherFeaturesRepository.SetLauncherFeature(launcher.Id, "kiosk", "true", itemId);
+            await unitOfWork.LauncherFeaturesRepository.SetLauncherFeature(launcher.Id, "muted", "true", itemId);
+
+            var item = (await unitOfWork.PlaylistsRepository.GetOneAsync(playlistId)).PlaylistItems.Single();
+            Assert.Equal(new[] { @"C:\a.exe", @"C:\b.exe" }, item.Launcher.Paths.Select(p => p.Path).OrderBy(p => p));
+        }
+
+        [Fact]
         public async Task PlaylistsAreFoundByOwnerCompanyMachineAndSharing()
         {
             var unitOfWork = Db.NewUnitOfWork();
