@@ -3,7 +3,9 @@ using Xunit;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.Enumerations;
+using Zenlelin.Domain.Core.Enumerations.ScheduleEnums;
 using Zenlelin.Domain.Core.Exceptions;
+using Zenlelin.Domain.Core.ViewModels.ScheduleViewModels;
 using Zenlelin.Services.Helpers;
 
 namespace Backend.Tests.Services
@@ -51,6 +53,20 @@ namespace Backend.Tests.Services
             AssertInvalid(Weekly(1, false, false), ScheduleValidatorMessagesConstants.WeekDayNotSpecified);
             AssertInvalid(new Schedule { ScheduleType = (int)ScheduleType.ByDate, AllDay = true, EndDate = DateTime.Today }, ScheduleValidatorMessagesConstants.StartTimeNotSpecified);
             AssertInvalid(ByDate(1, new DateTime(2024, 1, 2), new DateTime(2024, 1, 1)), ScheduleValidatorMessagesConstants.StartTimeGreaterThanEndTime);
+        }
+
+        [Fact]
+        public void MachineActionsAtTheSameTimeOnOtherDaysPass()
+        {
+            var machineSchedule = new MachineScheduleViewModel { ScheduleType = MachineScheduleType.Daily };
+            foreach (var day in new[] { DayOfWeek.Monday, DayOfWeek.Tuesday })
+            {
+                var daily = new MachineDailyScheduleViewModel { DayOfWeek = day };
+                daily.ScheduleActions.Add(new MachineScheduleActionViewModel { ScheduleActionType = ScheduleActionType.Shutdown, ActionHour = 8 });
+                machineSchedule.MachineDailySchedules.Add(daily);
+            }
+
+            Assert.Empty(machineSchedule.Validate(null));
         }
 
         [Fact]
