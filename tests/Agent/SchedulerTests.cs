@@ -121,6 +121,17 @@ namespace Backend.Tests.Agent
         }
 
         [Fact]
+        public void DateScheduleWaitsForItsStartDate()
+        {
+            var schedule = new Schedule { ScheduleType = (int)ScheduleType.ByDate, StartDate = DateTime.Today.AddDays(2), EndDate = DateTime.Today.AddDays(4), StartTime = Morning, EndTime = LastSecond };
+
+            var triggers = new DateScheduler().CreateNextTriggers(schedule);
+
+            Assert.Equal(DateTime.Today.AddDays(2) + Morning, triggers.Item1.TriggerTime);
+            Assert.Equal(DateTime.Today.AddDays(2) + LastSecond, triggers.Item2.TriggerTime);
+        }
+
+        [Fact]
         public void WeeklyTypedDateScheduleIsOneSpanFromStartToEnd()
         {
             var schedule = new Schedule { ScheduleType = (int)ScheduleType.Weekly, StartDate = DateTime.Today.AddDays(-1), EndDate = DateTime.Today.AddDays(2), StartTime = Morning, EndTime = LastSecond };
