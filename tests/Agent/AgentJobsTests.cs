@@ -101,6 +101,22 @@ namespace Backend.Tests.Agent
         }
 
         [Fact]
+        public void ScheduleCommandForAnotherMachinesScreenLeavesTheAgentRunning()
+        {
+            var command = new ScheduleActionsCommandPackage { ScreenId = "not-on-this-machine", ScheduleActionType = ScheduleActionType.Created, Schedule = new Schedule() };
+            object unhandled = null;
+            UnhandledExceptionEventHandler watch = (s, e) => unhandled = e.ExceptionObject;
+
+            // The handler fails on its own thread; unhandled there, it would end the agent.
+            AppDomain.CurrentDomain.UnhandledException += watch;
+            Assert.True(command.Action());
+            System.Threading.Thread.Sleep(500);
+            AppDomain.CurrentDomain.UnhandledException -= watch;
+
+            Assert.Null(unhandled);
+        }
+
+        [Fact]
         public void ScreenChangeAsTheServerSendsItCarriesTheScreen()
         {
             var json = JsonConvert.SerializeObject(new { NotifyIconTitle = "Screen renamed", ScreenId = "s9", Screen = new { MonitorHandler = "s9", MonitorTitle = "Hall" } });
