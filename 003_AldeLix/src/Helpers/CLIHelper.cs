@@ -115,7 +115,12 @@ namespace AldeLix.Helpers
             {
                 process.WaitForExit(40000);
             }
-            // Runs even if adb is still alive, and then blocks until its standard output closes.
+            // adb still alive after the wait is killed, so its standard output closes.
+            if (!process.HasExited)
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
             return outputTask.Result;
         }
     }
