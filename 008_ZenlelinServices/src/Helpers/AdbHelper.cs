@@ -233,6 +233,8 @@ namespace Zenlelin.Services.Helpers
                 RedirectStandardOutput = true
             }))
             {
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 if (milliseconds < 0)
                 {
                     process.WaitForExit();
