@@ -168,6 +168,7 @@ namespace AldeLix.Services.Singletones
                 if (task.IsFaulted)
                 {
                     var ex = task.Exception;
+                    _logger.Error($"Error while registering machine to temporary group with SignalR hub: {ex}");
                 }
             }).Wait();
 
