@@ -99,7 +99,7 @@ namespace AldeLix.Services.Singletones
                     if (machinePackageFromServer != null)
                     {
                         instance.WriteInstance(machinePackageFromServer);
-                        items = machinePackageFromServer.ActiveSchedules.SelectMany(p => p.Playlist?.PlaylistItems?.Where(i => i?.PlaylistItemLinks?.Any(l => l.IsFile) == true));
+                        items = machinePackageFromServer.ActiveSchedules.SelectMany(p => p.Playlist?.PlaylistItems?.Where(i => i?.PlaylistItemLinks?.Any(l => l.IsFile) == true) ?? Enumerable.Empty<PlaylistItem>());
                     }
                 }
 
