@@ -68,6 +68,7 @@ namespace AldeLix.Services.Singletones
         {
             var fileDirectory = DirectoryHelper.GetPlaylistDataFilesPath();
             DirectoryHelper.EnsurePath(fileDirectory);
+            if (item.PlaylistItemLinks != null)
             foreach (var link in item.PlaylistItemLinks)
             {
                 if (link.File != null)
