@@ -6,8 +6,14 @@ using AldeLix.CommandPackageEntities;
 using AldeLix.DraroLio.ScreenManager;
 using AldeLix.DraroLio.Util;
 using AldeLix.Services.Auth;
+using AldeLix.Walls.Constants;
+using AldeLix.Walls.Helpers;
+using AldeLix.Walls.Services.UsbWallServices;
+using Microsoft.Win32;
 using Newtonsoft.Json;
 using Xunit;
+using Zenlelin.Common.Domain.Enums.Walls;
+using Zenlelin.Common.Domain.Models.WallsModels;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.RealtimeInteraction.Enumerations;
 
@@ -125,6 +131,26 @@ namespace Backend.Tests.Agent
 
             Assert.Equal("Hall", command.Screen.MonitorTitle);
             Assert.False(command.Action());
+        }
+
+        [Fact]
+        public void UsbWallScreenSavedAsExtendedComesBackUnderItsOwnNumber()
+        {
+            var registry = new USBWallRegistryService();
+            var screen = USBWallScreensHelper.ScreensList.First();
+            var preset = new Preset();
+            preset.ExtendedGroup.Monitors.Add(new WallMonitor { ScreenName = screen.Value, FunctionType = FunctionType.iDisplay });
+            try
+            {
+                registry.SavePreset(preset);
+
+                var extended = registry.GetPresetFromRegistry().ExtendedGroup.Monitors.Single(monitor => monitor.ScreenName == screen.Value);
+                Assert.Equal(screen.Key.ToString(), extended.MonitorHandler);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(OsBaseConstants.BaseRegistryKey, false);
+            }
         }
 
         [Theory]
