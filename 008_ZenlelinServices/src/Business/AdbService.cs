@@ -372,9 +372,9 @@ namespace Zenlelin.Services.Business
             {
                 await ConnectAdbDeviceIfNotConnectedAsync(ipAddress);
 
-                // Any result other than -1 is treated as failure. The throw is caught just below,
+                // Any result other than 0 is treated as failure. The throw is caught just below,
                 // logged, and thrown again with the generic message.
-                if (AdbHelper.RebootDevice(ipAddress) != -1)
+                if (AdbHelper.RebootDevice(ipAddress) != 0)
                 {
                     throw new Exception(ExceptionMessagesWebConstants.InvalidCommand);
                 }
@@ -398,8 +398,8 @@ namespace Zenlelin.Services.Business
             {
                 await ConnectAdbDeviceIfNotConnectedAsync(ipAddress);
 
-                // Same result rule as rebooting: only -1 counts as success.
-                if (AdbHelper.ShutDownDevice(ipAddress) != -1)
+                // Same result rule as rebooting: only 0 counts as success.
+                if (AdbHelper.ShutDownDevice(ipAddress) != 0)
                 {
                     throw new Exception(ExceptionMessagesWebConstants.InvalidCommand);
                 }
