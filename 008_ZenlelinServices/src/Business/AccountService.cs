@@ -839,6 +839,11 @@ namespace Zenlelin.Services.Business
                 result = await _userManager.ChangePasswordAsync(user.Id, model.OldPassword, model.NewPassword);
             }
 
+            if (result.Succeeded == false)
+            {
+                throw new ArgumentException(string.Join(" | ", result.Errors));
+            }
+
             user.LastPasswordUpdateDate = DateTime.Now;
             await _userManager.UpdateAsync(user);
 
