@@ -99,6 +99,20 @@ namespace Backend.Tests.Installer
         }
 
         [Fact]
+        public void UninstallWithoutTheCommonFolderRemovesNothingAndSucceeds()
+        {
+            var installFolder = NewInstallFolder();
+            try
+            {
+                Assert.Equal(0, Run(out _, "RemoveCommonDirectory", "", "INSTALL_FOLDER=" + installFolder + "/"));
+            }
+            finally
+            {
+                Directory.Delete(installFolder, true);
+            }
+        }
+
+        [Fact]
         public void ActionMissingACustomActionDataKeyFailsWithItsLoggedMessage()
         {
             Assert.Equal(1, Run(out var output, "RegisterUser", "CreateDatabase=x"));
