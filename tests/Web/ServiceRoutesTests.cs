@@ -31,6 +31,36 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public async Task RefusedNewPasswordKeepsThePasswordsDate()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var token = await TokenAsync("token", user);
+            await SetPasswordDateAsync(user.Id, DateTime.Today.AddDays(-1), false);
+
+            Assert.Equal(HttpStatusCode.BadRequest, (await CallAsync("api/Account/ChangePassword", token, new { OldPassword = "Secret-123", NewPassword = "abc" })).Status);
+            Assert.Equal(DateTime.Today.AddDays(-1), (await Db.NewUserManager().FindByIdAsync(user.Id)).LastPasswordUpdateDate);
+        }
+
+        [Fact]
+        public async Task RefusedNewPasswordLeavesAnExpiredPasswordExpired()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
+            await SetPasswordDateAsync(user.Id, DateTime.Today.AddDays(-100), true);
+
+            Assert.Equal(HttpStatusCode.BadRequest, (await CallAsync("api/Account/ChangeExpiredPassword", null, new { Email = user.UserName, OldPassword = "Secret-123", NewPassword = "abc" })).Status);
+            Assert.Equal("password_expired", (string)JObject.Parse(await SignInAsync("token", user.UserName))["error"]);
+        }
+
+        private static async Task SetPasswordDateAsync(string userId, DateTime lastPasswordUpdateDate, bool shouldPasswordExpire)
+        {
+            var userManager = Db.NewUserManager();
+            var user = await userManager.FindByIdAsync(userId);
+            user.LastPasswordUpdateDate = lastPasswordUpdateDate;
+            user.ShouldPasswordExpire = shouldPasswordExpire;
+            await userManager.UpdateAsync(user);
+        }
+
+        [Fact]
         public async Task ForgotPasswordGoesPastTheWebLinkToTheMailStep()
         {
             var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
