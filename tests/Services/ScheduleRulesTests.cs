@@ -110,6 +110,14 @@ namespace Backend.Tests.Services
         }
 
         [Fact]
+        public void TimedWeeklyAndDateSchedulesConflictOnlyOnSharedDays()
+        {
+            // 2024-01-02 and 2024-01-03 are a Tuesday and a Wednesday; the weekly schedules run on Mondays.
+            ScheduleValidator.ValidateTimeOverlapping(Weekly(1, true, false), new[] { ByDate(2, new DateTime(2024, 1, 2), new DateTime(2024, 1, 3)) });
+            ScheduleValidator.ValidateTimeOverlapping(ByDate(1, new DateTime(2024, 1, 2), new DateTime(2024, 1, 3)), new[] { Weekly(2, true, false) });
+        }
+
+        [Fact]
         public void DateSchedulesCompareFullMoments()
         {
             var overnight = ByDate(1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 2), 22, 6);
