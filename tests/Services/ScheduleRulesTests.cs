@@ -137,6 +137,13 @@ namespace Backend.Tests.Services
         }
 
         [Fact]
+        public void DailyScheduleIsNotStartedOutsideItsWindow()
+        {
+            var later = DateTime.Now.TimeOfDay + TimeSpan.FromHours(1);
+            Assert.False(ScheduleHelper.IsSecheduleStarted(new Schedule { StartDate = new DateTime(1970, 1, 1), StartTime = later, EndTime = later + TimeSpan.FromHours(1) }));
+        }
+
+        [Fact]
         public void ScheduleIsNotStartedOutsideItsDatesOrWithoutThem()
         {
             Assert.False(ScheduleHelper.IsSecheduleStarted(new Schedule { AllDay = true }));
