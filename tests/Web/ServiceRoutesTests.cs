@@ -133,6 +133,18 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public async Task PlaylistItemWithoutLinksIsUpdated()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var token = await TokenAsync("token", admin);
+            var playlist = (await CallAsync("api/Playlist/AddPlaylist", token, new { PlaylistTitle = "Morning", PlaylistItems = new[] { new { PlaylistItemType = 2, PlaylistItemTitle = "News" } } })).Body;
+
+            var update = new { Id = (int)playlist["Id"], PlaylistTitle = "Evening", PlaylistItems = new[] { new { PlaylistItemType = 2, PlaylistItemTitle = "Weather" } } };
+            Assert.Equal(HttpStatusCode.OK, (await CallAsync("api/Playlist/UpdatePlaylist", token, update)).Status);
+            Assert.Equal("Weather", (string)(await CallAsync("api/Playlist/GetUserPlaylists", token)).Body.Single()["OwnedPlaylists"].Single()["PlaylistItems"].Single()["PlaylistItemTitle"]);
+        }
+
+        [Fact]
         public async Task DailyScheduleComesBackByDateOnEveryDayAndWeeklyOnlyOnItsDay()
         {
             var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
