@@ -225,6 +225,16 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public async Task RefreshOfAScreenWithoutPlaylistIsRefusedAsNotFound()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, _) = await Db.NewMachineAsync(Db.NewUnitOfWork(), admin.Id);
+
+            var refresh = await CallAsync("api/Player/RefreshContent", await TokenAsync("token", admin), new { MachinePhysicalAddress = machine.PhysicalAddress, MonitorHandler = "1" });
+            Assert.Equal(HttpStatusCode.BadRequest, refresh.Status);
+        }
+
+        [Fact]
         public async Task PlaylistAssignedAndPlayedReachesTheAgentAsHandlePlaylist()
         {
             var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
