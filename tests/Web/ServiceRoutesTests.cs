@@ -235,6 +235,23 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public async Task PlaylistIsAssignedToTheScreensPastOneOfAnotherPlatform()
+        {
+            var unitOfWork = Db.NewUnitOfWork();
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var android = new Machine { PhysicalAddress = Db.NewMac(), Title = Db.Unique("machine"), Version = "1.0", UserId = admin.Id, HostName = "host", IsAndroid = true };
+            await unitOfWork.MachinesRepository.RefreshAsync(android);
+            await Db.NewMonitorAsync(unitOfWork, android, "1");
+            var (machine, _) = await Db.NewMachineAsync(unitOfWork, admin.Id);
+            var token = await TokenAsync("token", admin);
+            var playlist = (await CallAsync("api/Playlist/AddPlaylist", token, new { PlaylistTitle = "Lobby loop", PlaylistItems = new object[0] })).Body;
+
+            var assignment = new { IdPlaylist = (int)playlist["Id"], MonitorKeys = new[] { new { MachinePhysicalAddress = android.PhysicalAddress, MonitorHandler = "1" }, new { MachinePhysicalAddress = machine.PhysicalAddress, MonitorHandler = "1" } } };
+            Assert.Equal(HttpStatusCode.OK, (await CallAsync("api/Monitor/AssignPlaylistToMonitors", token, assignment)).Status);
+            Assert.Equal((int)playlist["Id"], (await unitOfWork.MonitorsRepository.GetOneAsync("1", machine.PhysicalAddress)).AssignedPlaylist?.Id);
+        }
+
+        [Fact]
         public async Task PlaylistAssignedAndPlayedReachesTheAgentAsHandlePlaylist()
         {
             var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
