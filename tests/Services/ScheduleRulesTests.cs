@@ -3,7 +3,9 @@ using Xunit;
 using Zenlelin.Domain.Core.Constants.Web;
 using Zenlelin.Domain.Core.Entities;
 using Zenlelin.Domain.Core.Enumerations;
+using Zenlelin.Domain.Core.Enumerations.ScheduleEnums;
 using Zenlelin.Domain.Core.Exceptions;
+using Zenlelin.Domain.Core.ViewModels.ScheduleViewModels;
 using Zenlelin.Services.Helpers;
 
 namespace Backend.Tests.Services
@@ -54,6 +56,20 @@ namespace Backend.Tests.Services
         }
 
         [Fact]
+        public void MachineActionsAtTheSameTimeOnOtherDaysPass()
+        {
+            var machineSchedule = new MachineScheduleViewModel { ScheduleType = MachineScheduleType.Daily };
+            foreach (var day in new[] { DayOfWeek.Monday, DayOfWeek.Tuesday })
+            {
+                var daily = new MachineDailyScheduleViewModel { DayOfWeek = day };
+                daily.ScheduleActions.Add(new MachineScheduleActionViewModel { ScheduleActionType = ScheduleActionType.Shutdown, ActionHour = 8 });
+                machineSchedule.MachineDailySchedules.Add(daily);
+            }
+
+            Assert.Empty(machineSchedule.Validate(null));
+        }
+
+        [Fact]
         public void OverlappingActiveScheduleIsRefused()
         {
             var exception = Assert.Throws<ScheduleTimeOverlappingException>(() => ScheduleValidator.ValidateTimeOverlapping(Daily(1, 8, 10), new[] { Daily(2, 9, 11) }));
@@ -94,6 +110,14 @@ namespace Backend.Tests.Services
         }
 
         [Fact]
+        public void TimedWeeklyAndDateSchedulesConflictOnlyOnSharedDays()
+        {
+            // 2024-01-02 and 2024-01-03 are a Tuesday and a Wednesday; the weekly schedules run on Mondays.
+            ScheduleValidator.ValidateTimeOverlapping(Weekly(1, true, false), new[] { ByDate(2, new DateTime(2024, 1, 2), new DateTime(2024, 1, 3)) });
+            ScheduleValidator.ValidateTimeOverlapping(ByDate(1, new DateTime(2024, 1, 2), new DateTime(2024, 1, 3)), new[] { Weekly(2, true, false) });
+        }
+
+        [Fact]
         public void DateSchedulesCompareFullMoments()
         {
             var overnight = ByDate(1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 2), 22, 6);
@@ -110,6 +134,13 @@ namespace Backend.Tests.Services
 
             var today = DateTime.Now.DayOfWeek;
             Assert.True(ScheduleHelper.IsSecheduleStarted(new Schedule { AllDay = true, Sunday = today == DayOfWeek.Sunday, Monday = today == DayOfWeek.Monday, Tuesday = today == DayOfWeek.Tuesday, Wednesday = today == DayOfWeek.Wednesday, Thursday = today == DayOfWeek.Thursday, Friday = today == DayOfWeek.Friday, Saturday = today == DayOfWeek.Saturday }));
+        }
+
+        [Fact]
+        public void DailyScheduleIsNotStartedOutsideItsWindow()
+        {
+            var later = DateTime.Now.TimeOfDay + TimeSpan.FromHours(1);
+            Assert.False(ScheduleHelper.IsSecheduleStarted(new Schedule { StartDate = new DateTime(1970, 1, 1), StartTime = later, EndTime = later + TimeSpan.FromHours(1) }));
         }
 
         [Fact]

@@ -31,6 +31,36 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public async Task RefusedNewPasswordKeepsThePasswordsDate()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var token = await TokenAsync("token", user);
+            await SetPasswordDateAsync(user.Id, DateTime.Today.AddDays(-1), false);
+
+            Assert.Equal(HttpStatusCode.BadRequest, (await CallAsync("api/Account/ChangePassword", token, new { OldPassword = "Secret-123", NewPassword = "abc" })).Status);
+            Assert.Equal(DateTime.Today.AddDays(-1), (await Db.NewUserManager().FindByIdAsync(user.Id)).LastPasswordUpdateDate);
+        }
+
+        [Fact]
+        public async Task RefusedNewPasswordLeavesAnExpiredPasswordExpired()
+        {
+            var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
+            await SetPasswordDateAsync(user.Id, DateTime.Today.AddDays(-100), true);
+
+            Assert.Equal(HttpStatusCode.BadRequest, (await CallAsync("api/Account/ChangeExpiredPassword", null, new { Email = user.UserName, OldPassword = "Secret-123", NewPassword = "abc" })).Status);
+            Assert.Equal("password_expired", (string)JObject.Parse(await SignInAsync("token", user.UserName))["error"]);
+        }
+
+        private static async Task SetPasswordDateAsync(string userId, DateTime lastPasswordUpdateDate, bool shouldPasswordExpire)
+        {
+            var userManager = Db.NewUserManager();
+            var user = await userManager.FindByIdAsync(userId);
+            user.LastPasswordUpdateDate = lastPasswordUpdateDate;
+            user.ShouldPasswordExpire = shouldPasswordExpire;
+            await userManager.UpdateAsync(user);
+        }
+
+        [Fact]
         public async Task ForgotPasswordGoesPastTheWebLinkToTheMailStep()
         {
             var user = await Db.NewUserAsync(await Db.NewCompanyAsync());
@@ -100,6 +130,18 @@ namespace Backend.Tests.Web
             Assert.Equal(HttpStatusCode.OK, (await CallAsync("api/Playlist/DeletePlaylist?id=" + playlistId, await TokenAsync("token", owner), new { })).Status);
             Assert.False(System.IO.File.Exists(path));
             Assert.Empty((await CallAsync("api/Playlist/GetUserPlaylists", await TokenAsync("token", owner))).Body.Single()["OwnedPlaylists"]);
+        }
+
+        [Fact]
+        public async Task PlaylistItemWithoutLinksIsUpdated()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var token = await TokenAsync("token", admin);
+            var playlist = (await CallAsync("api/Playlist/AddPlaylist", token, new { PlaylistTitle = "Morning", PlaylistItems = new[] { new { PlaylistItemType = 2, PlaylistItemTitle = "News" } } })).Body;
+
+            var update = new { Id = (int)playlist["Id"], PlaylistTitle = "Evening", PlaylistItems = new[] { new { PlaylistItemType = 2, PlaylistItemTitle = "Weather" } } };
+            Assert.Equal(HttpStatusCode.OK, (await CallAsync("api/Playlist/UpdatePlaylist", token, update)).Status);
+            Assert.Equal("Weather", (string)(await CallAsync("api/Playlist/GetUserPlaylists", token)).Body.Single()["OwnedPlaylists"].Single()["PlaylistItems"].Single()["PlaylistItemTitle"]);
         }
 
         [Fact]
@@ -180,6 +222,33 @@ namespace Backend.Tests.Web
             Assert.Same(received, await Task.WhenAny(received, Task.Delay(15000)));
             Assert.Equal("7", (string)received.Result["ScreenId"]);
             connection.Stop();
+        }
+
+        [Fact]
+        public async Task RefreshOfAScreenWithoutPlaylistIsRefusedAsNotFound()
+        {
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var (machine, _) = await Db.NewMachineAsync(Db.NewUnitOfWork(), admin.Id);
+
+            var refresh = await CallAsync("api/Player/RefreshContent", await TokenAsync("token", admin), new { MachinePhysicalAddress = machine.PhysicalAddress, MonitorHandler = "1" });
+            Assert.Equal(HttpStatusCode.BadRequest, refresh.Status);
+        }
+
+        [Fact]
+        public async Task PlaylistIsAssignedToTheScreensPastOneOfAnotherPlatform()
+        {
+            var unitOfWork = Db.NewUnitOfWork();
+            var admin = await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator");
+            var android = new Machine { PhysicalAddress = Db.NewMac(), Title = Db.Unique("machine"), Version = "1.0", UserId = admin.Id, HostName = "host", IsAndroid = true };
+            await unitOfWork.MachinesRepository.RefreshAsync(android);
+            await Db.NewMonitorAsync(unitOfWork, android, "1");
+            var (machine, _) = await Db.NewMachineAsync(unitOfWork, admin.Id);
+            var token = await TokenAsync("token", admin);
+            var playlist = (await CallAsync("api/Playlist/AddPlaylist", token, new { PlaylistTitle = "Lobby loop", PlaylistItems = new object[0] })).Body;
+
+            var assignment = new { IdPlaylist = (int)playlist["Id"], MonitorKeys = new[] { new { MachinePhysicalAddress = android.PhysicalAddress, MonitorHandler = "1" }, new { MachinePhysicalAddress = machine.PhysicalAddress, MonitorHandler = "1" } } };
+            Assert.Equal(HttpStatusCode.OK, (await CallAsync("api/Monitor/AssignPlaylistToMonitors", token, assignment)).Status);
+            Assert.Equal((int)playlist["Id"], (await unitOfWork.MonitorsRepository.GetOneAsync("1", machine.PhysicalAddress)).AssignedPlaylist?.Id);
         }
 
         [Fact]
