@@ -10,7 +10,7 @@ using Zenlelin.Common.Registry;
 namespace Backend.Tests.Installer
 {
     /// <summary>
-    /// The support-date bookkeeping the installer's licence actions hand to 009, on a scratch
+    /// The support-date bookkeeping the installer's licence actions hand to Zenlelin.Common, on a scratch
     /// registry key of the test's own (never the product's licence key).
     /// </summary>
     public class LicenseDateTests : IDisposable

@@ -13,7 +13,7 @@ using static Backend.Tests.Web.BackEnd;
 namespace Backend.Tests.Web
 {
     /// <summary>
-    /// The back end as its clients reach it: started by 002_Zenlelin/Web/host/start.sh (nginx and
+    /// The back end as its clients reach it: started by Zenlelin.Web/host/start.sh (nginx and
     /// fastcgi-mono-server4, at ZENLELIN_URL or http://127.0.0.1:8080), the agent's own SignalR client.
     /// </summary>
     public class BackEndTests
@@ -134,7 +134,7 @@ namespace Backend.Tests.Web
             var content = new MultipartFormDataContent { file, { new StringContent(Db.NewMac()), "machinePhysicalAddress" } };
 
             Assert.True((await SendAsync(HttpMethod.Post, "api/File/DownloadLogs", await TokenAsync("desktopToken", await Db.NewUserAsync(await Db.NewCompanyAsync())), content)).IsSuccessStatusCode);
-            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_Zenlelin/Web/Content/Logs", name)));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Zenlelin.Web/Content/Logs", name)));
         }
 
         [Fact]

@@ -121,7 +121,7 @@ namespace Backend.Tests.Web
             int playlistId = await Db.NewPlaylistAsync(unitOfWork, owner);
             var title = Db.Unique("clip") + ".png";
             // The application's Files folder is Web.Server/Files of the layout the back end is served from.
-            var path = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_Zenlelin/Web/Files")).FullName, title);
+            var path = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Zenlelin.Web/Files")).FullName, title);
             System.IO.File.WriteAllBytes(path, new byte[] { 1 });
             var file = await unitOfWork.FilesRepository.AddAsync(new File { Id = Guid.NewGuid().ToString(), FileName = title, Title = title, UserId = owner.Id });
             int itemId = await unitOfWork.PlaylistItemsRepository.AddAsync(new PlaylistItem { PlaylistId = playlistId, PlaylistItemType = 1, PlaylistItemTitle = "Image", Position = 1 });

@@ -1,5 +1,5 @@
 /*
- * Stands in for msi.dll, the Windows Installer, for the installer's custom actions (007) run
+ * Stands in for msi.dll, the Windows Installer, for the installer's custom actions (BRINENIA.CustomAction) run
  * through the real DTF (Microsoft.Deployment.WindowsInstaller). Only the entry points DTF reaches
  * for what the actions call: session properties (CustomActionData and the others), records and
  * messages. Properties are what the caller set with MsiSetPropertyW; log lines and messages are

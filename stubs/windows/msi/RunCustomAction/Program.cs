@@ -1,4 +1,4 @@
-// Plays the Windows Installer's part for one of the installer's custom actions (007): makes the
+// Plays the Windows Installer's part for one of the installer's custom actions (BRINENIA.CustomAction): makes the
 // install session through DTF's Session.FromHandle over the msi.dll stand-in (libmsi.so), sets its
 // CustomActionData and any other properties given, calls the [CustomAction] method of that name
 // and prints its ActionResult. The licence and trial actions are not run here.

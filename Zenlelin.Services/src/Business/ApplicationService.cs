@@ -24,7 +24,7 @@ namespace Zenlelin.Services.Business
     /// <summary>
     /// Messages to the signed-in web user, agent relaunches, and the applications (widgets) built
     /// from a schema: a database of their own, a generated Web API back end from the ApiTemplate
-    /// project and a Base44 front end, each served by an IIS site. The steps are 009's
+    /// project and a Base44 front end, each served by an IIS site. The steps are Zenlelin.Common's
     /// Base44Helper, ZipHelper and IisHelper, the same ones the installer runs for its widget.
     /// </summary>
     public class ApplicationService : IApplicationService

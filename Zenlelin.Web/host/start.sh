@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the back end at http://127.0.0.1:$ZENLELIN_PORT/ (8080 when unset): fastcgi-mono-server4
 # runs the web application of the folder above, nginx serves it. Build it first
-# (dotnet build 002_Zenlelin/Web/Zenlelin.Web.csproj); stop it with stop.sh.
+# (dotnet build Zenlelin.Web/Zenlelin.Web.csproj); stop it with stop.sh.
 # The services find their root as the folder "Monitors AnyWhere" above the application, as installed
 # (Web.Server beside Web.Client), so the application is served through a link in that layout.
 set -euo pipefail

@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Creates the first company and its administrator, as the installer's database action does, with
 # an e-mail and password you choose (asked for here, or ADMIN_EMAIL / ADMIN_PASSWORD / ADMIN_COMPANY).
-# Needs the built web application (dotnet build 002_Zenlelin/Web/Zenlelin.Web.csproj).
+# Needs the built web application (dotnet build Zenlelin.Web/Zenlelin.Web.csproj).
 set -euo pipefail
 APP_DIR="$(cd "$(dirname "$0")/.." && pwd)"
 [ -n "${ADMIN_COMPANY:-}" ] || read -rp "Company name: " ADMIN_COMPANY
