@@ -42,8 +42,8 @@ namespace Zenlelin.Services
         client.SslProtocols = SslProtocols.Tls12;
         // Port 587 with useSsl false means the connection starts as plain text; MailKit then
         // upgrades it with STARTTLS, held to TLS 1.2.
-        client.Connect("smtp.zeptomail.eu", 587, false);
-        client.Authenticate("emailapikey", apiKey);
+        client.Connect(EmailServiceConstants.ZoptoMailHost, EmailServiceConstants.ZoptoMailPort, false);
+        client.Authenticate(EmailServiceConstants.ZoptoMailUsername, apiKey);
         client.Send(msg);
         client.Disconnect(true);
       }

@@ -3,6 +3,7 @@ namespace Zenlelin.Services.Helpers
     using System;
     using System.Linq;
 
+    using Zenlelin.Domain.Core.Constants.Web;
     using Zenlelin.Domain.Core.Entities;
     using Zenlelin.Domain.Core.Enumerations;
 
@@ -27,7 +28,7 @@ namespace Zenlelin.Services.Helpers
                     {
                         boolToReturn = daysOfweek.Contains((int)now.DayOfWeek);
                     }
-                    else if (target.StartDate != null && target.StartDate.Value.Year == 1970)
+                    else if (target.StartDate != null && target.StartDate.Value.Year == WebConstants.DefaultYearIfScheduleIsDaily)
                     {
                         boolToReturn = true;
                     }
@@ -47,7 +48,7 @@ namespace Zenlelin.Services.Helpers
                     {
                         boolToReturn = daysOfweek.Contains((int)now.DayOfWeek) && higherEqualFirstCondition;
                     }
-                    else if (target.StartDate != null && target.StartDate.Value.Year == 1970)
+                    else if (target.StartDate != null && target.StartDate.Value.Year == WebConstants.DefaultYearIfScheduleIsDaily)
                     {
                         boolToReturn = higherEqualFirstCondition;
                     }

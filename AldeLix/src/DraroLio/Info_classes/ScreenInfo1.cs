@@ -250,9 +250,9 @@ namespace AldeLix.DraroLio.Info_classes
         /// Thumbnail size defaults to 220 x 140. It is not written to JSON.
         /// </summary>
         [JsonIgnore]
-        public int ImageResolutionWidth { get; set; } = 220;
+        public int ImageResolutionWidth { get; set; } = DesktopConstants.DefaultImageResolutionWidth;
         [JsonIgnore]
-        public int ImageResolutionHeight { get; set; } = 140;
+        public int ImageResolutionHeight { get; set; } = DesktopConstants.DefaultImageResolutionHeight;
 
 
 

@@ -590,7 +590,7 @@ namespace AldeLix.DraroLio.ScreenManager
                 // process is polled every 100 ms for as long as it runs and has no main window.
                 while (!process.HasExited && GetMainWindowHandleSafe(process) == IntPtr.Zero)
                 {
-                    if (isLogicity && chromeLauncherWaitWatch.ElapsedMilliseconds >= 30000)
+                    if (isLogicity && chromeLauncherWaitWatch.ElapsedMilliseconds >= NoWindowTimeoutMs)
                     {
                         KillProcessWithoutWindow(process, name, logId, chromeLauncherWaitWatch.Elapsed);
                         break;

@@ -275,8 +275,8 @@ namespace AldeLix.DraroLio.ScreenManager
             {
                 // 220x140 is the default size and also the step used by
                 // DecreaseResolutionOfTheFullScreen. IDs with no matching screen are ignored.
-                screen.ImageResolutionWidth = 220;
-                screen.ImageResolutionHeight = 140;
+                screen.ImageResolutionWidth = DesktopConstants.DefaultImageResolutionWidth;
+                screen.ImageResolutionHeight = DesktopConstants.DefaultImageResolutionHeight;
             }
         }
 
@@ -351,8 +351,8 @@ namespace AldeLix.DraroLio.ScreenManager
             var screenInfo = ScreenInfoList.FirstOrDefault(screen => screen.ImageResolutionHeight * screen.ImageResolutionWidth == maxResolution);
             if (screenInfo != null)
             {
-                screenInfo.ImageResolutionHeight -= 140;
-                screenInfo.ImageResolutionWidth -= 220;
+                screenInfo.ImageResolutionHeight -= DesktopConstants.DefaultImageResolutionHeight;
+                screenInfo.ImageResolutionWidth -= DesktopConstants.DefaultImageResolutionWidth;
             }
         }
 

@@ -18,6 +18,7 @@ using AldeLix.DraroLio;
 using AldeLix.DraroLio.Data_management;
 using AldeLix.DraroLio.Info_classes;
 using AldeLix.DraroLio.Util;
+using Zenlelin.Domain.Core.Constants.Desktop;
 
 namespace AldeLix.DraroLio.ScreenManager
 {
@@ -274,7 +275,7 @@ namespace AldeLix.DraroLio.ScreenManager
                 // Stops after 20 s, after MaxScreenWatchCorrections corrections, on cancellation,
                 // or at once if the handle had no owner process at the start.
                 while (ownerProcessId != 0 && corrections < MaxScreenWatchCorrections &&
-                       stopwatch.ElapsedMilliseconds < 20000)
+                       stopwatch.ElapsedMilliseconds < ScreenWatchDurationMs)
                 {
                     await Task.Delay(ScreenWatchIntervalMs, watcher.Token);
 
@@ -679,8 +680,8 @@ namespace AldeLix.DraroLio.ScreenManager
             screensToDecreaseResolution.ForEach(screen =>
             {
                 // Every screen but the full-screen one gets a 110 x 70 image resolution.
-                screen.ImageResolutionHeight = 70;
-                screen.ImageResolutionWidth = 110;
+                screen.ImageResolutionHeight = DesktopConstants.LoweredImageResolutionHeight;
+                screen.ImageResolutionWidth = DesktopConstants.LoweredImageResolutionWidth;
             });
         }
 

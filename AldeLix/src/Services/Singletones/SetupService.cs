@@ -676,7 +676,7 @@ namespace AldeLix.Services.Singletones
                                                     {
                                                         // Previews wider than 220 px are encoded at quality
                                                         // 100, and smaller ones at quality 60.
-                                                        long qualityParam = scr.ImageResolutionWidth > 220 ? 100L : 60L;
+                                                        long qualityParam = scr.ImageResolutionWidth > DesktopConstants.DefaultImageResolutionWidth ? 100L : 60L;
                                             
                                                         using (var ep1 = new EncoderParameter(Encoder.Quality, qualityParam))
                                                         {
