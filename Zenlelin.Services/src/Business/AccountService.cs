@@ -396,8 +396,7 @@ namespace Zenlelin.Services.Business
             var tfa = new TwoFactorAuthenticator();
             var setupInfo = tfa.GenerateSetupCode("RenmeMex", user.Email, secret, 50, true);
 
-            var model = new TwoFactorAuthCodesViewModel {QRCode = setupInfo.QrCodeSetupImageUrl, ManualCode = setupInfo.ManualEntryKey};
-            return model;
+            return new TwoFactorAuthCodesViewModel {QRCode = setupInfo.QrCodeSetupImageUrl, ManualCode = setupInfo.ManualEntryKey};
         }
 
         /// <summary>
@@ -969,8 +968,7 @@ namespace Zenlelin.Services.Business
         public async Task<LegalConsent> GetLegalConsentAsync()
         {
             _log.Info("GetLegalConsentAsync - Getting legal consent");
-            var legalConsent = await _unitOfWork.LegalConsentRepository.GetOneAsync();
-            return legalConsent;
+            return await _unitOfWork.LegalConsentRepository.GetOneAsync();
         }
 
         /// <summary>

@@ -502,8 +502,7 @@ namespace Zenlelin.Services.Business
                 backupErrorMessage = string.Format(ExceptionMessages.BackupVersions, backupLastVersionWithoutChanges, backupVersion);
             }
 
-            var compatibilityErrorMessage = string.Format(ExceptionMessages.DatabaseVersionsAreNotCompatible, machineErrorMessage, backupErrorMessage);
-            return compatibilityErrorMessage;
+            return string.Format(ExceptionMessages.DatabaseVersionsAreNotCompatible, machineErrorMessage, backupErrorMessage);
         }
 
         /// <summary>

@@ -114,8 +114,7 @@ namespace Zenlelin.Services.Helpers
         public static bool IsDeviceConnected(string ipAddress)
         {
             var connectedDevices = GetConnectedDevices(true);
-            var isExist = connectedDevices.Contains(ipAddress);
-            return isExist;
+            return connectedDevices.Contains(ipAddress);
         }
 
         public static void EnableTcp()

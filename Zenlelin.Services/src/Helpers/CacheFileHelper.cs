@@ -31,8 +31,7 @@ namespace Zenlelin.Services.Helpers
                     using (StreamReader sr = new StreamReader(file))
                     {
                         // Throws on non-numeric content; a missing file gives 0.
-                        var result = Convert.ToInt32(sr.ReadToEnd());
-                        return result;
+                        return Convert.ToInt32(sr.ReadToEnd());
                     }
                 }
             }

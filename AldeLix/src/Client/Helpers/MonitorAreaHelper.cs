@@ -9,8 +9,7 @@ namespace Client.Helpers
         /// </summary>
         public static Rectangle CreateRectangle(int x, int y, string width, string height)
         {
-            var rectangle = new Rectangle(x, y, int.Parse(width), int.Parse(height));
-            return rectangle;
+            return new Rectangle(x, y, int.Parse(width), int.Parse(height));
         }
     }
 }

@@ -60,20 +60,17 @@ namespace AldeLix.DraroLio.Info_classes
         /// </summary>
         public bool IsChrome()
         {
-            var toReturn = !string.IsNullOrWhiteSpace(fullPath) && fullPath.Trim().EndsWith("chrome" + ".exe");
-            return toReturn;
+            return !string.IsNullOrWhiteSpace(fullPath) && fullPath.Trim().EndsWith("chrome" + ".exe");
         }
 
         public bool IsChromeLauncher()
         {
-            var toReturn = !string.IsNullOrWhiteSpace(fullPath) && fullPath.Trim().EndsWith("ZENLELINChromeLauncher" + ".exe");
-            return toReturn;
+            return !string.IsNullOrWhiteSpace(fullPath) && fullPath.Trim().EndsWith("ZENLELINChromeLauncher" + ".exe");
         }
 
         public bool IsEdge()
         {
-            var toReturn = !string.IsNullOrWhiteSpace(fullPath) && fullPath.Trim().EndsWith("msedge" + ".exe");
-            return toReturn;
+            return !string.IsNullOrWhiteSpace(fullPath) && fullPath.Trim().EndsWith("msedge" + ".exe");
         }
     }
 }

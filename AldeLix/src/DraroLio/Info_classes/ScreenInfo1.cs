@@ -264,8 +264,7 @@ namespace AldeLix.DraroLio.Info_classes
         {
             int x = Screen.AllScreens[this.WindowsScreenIndex].Bounds.Location.X;
             int y = Screen.AllScreens[this.WindowsScreenIndex].Bounds.Location.Y;
-            Point retVal = new Point(x, y);
-            return retVal;
+            return new Point(x, y);
         }
 
         /// <summary>

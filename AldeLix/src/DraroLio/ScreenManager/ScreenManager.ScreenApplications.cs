@@ -339,8 +339,7 @@ namespace AldeLix.DraroLio.ScreenManager
         {
             var screenInfoItem = _screenInfoList.FirstOrDefault(s => s.WindowsScreenIndex == windowsIndex);
             // -1 when no screen matches, because IndexOf is then given null.
-            var foundIndex = _screenInfoList.IndexOf(screenInfoItem);
-            return foundIndex;
+            return _screenInfoList.IndexOf(screenInfoItem);
         }
 
         private static void FillScreensInfoList()

@@ -359,8 +359,7 @@ namespace AldeLix.DraroLio.ScreenManager
         public static bool CheckIsPlaylistsRunning()
         {
             // True if content is running on any screen.
-            var res = _screenInfoList.Where(x => x.ContentManager.IsContentRunning).Any();
-            return res;
+            return _screenInfoList.Where(x => x.ContentManager.IsContentRunning).Any();
         }
 
         public static void StopAllContent()
@@ -491,8 +490,7 @@ namespace AldeLix.DraroLio.ScreenManager
                     //  get the selected screen
                     var screen = Screen.AllScreens[allScreenIndex];
                     // The screen is matched by comparing GetHashCode of the two Screen objects.
-                    var isSameScreen = screen.GetHashCode() == processScreen.GetHashCode();
-                    return isSameScreen;
+                    return screen.GetHashCode() == processScreen.GetHashCode();
                 }
                 catch (Exception ex)
                 {
@@ -525,8 +523,7 @@ namespace AldeLix.DraroLio.ScreenManager
         private static ScreenInfo1 GetScreenInfoByScreenID(string screenID)
         {
             int index = GetScreenInfoIndexByScreenID(screenID);
-            var screenInfo = _screenInfoList[index];
-            return screenInfo;
+            return _screenInfoList[index];
         }
 
         //just an indicator to check if the app is running and update ApplicationInfo accordingly

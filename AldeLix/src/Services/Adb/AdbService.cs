@@ -245,8 +245,7 @@ namespace AldeLix.Services.Adb
                 result = CLIHelper.WaitGetOutput(command);
             }
 
-            bool success = result.Contains(AdbTemplates.Success);
-            return success;
+            return result.Contains(AdbTemplates.Success);
         }
 
         /// <summary>
@@ -399,8 +398,7 @@ namespace AldeLix.Services.Adb
 
             string updateConfigCommand = AdbConstants.PullSpacedeskConfigurationCommand.Replace(AdbTemplates.IpAddress, ipadress);
 
-            string result = CLIHelper.GetOutput(updateConfigCommand);
-            return result;
+            return CLIHelper.GetOutput(updateConfigCommand);
         }
 
         /// <summary>

@@ -244,8 +244,7 @@ namespace AldeLix.Services.Auth
 
                 // A body of "null" makes this method return null rather than throw.
                 var token = await responseMessage.Content.ReadAsStringAsync();
-                var temporarySessionModel = JsonConvert.DeserializeObject<TemporarySessionViewModel>(token);
-                return temporarySessionModel;
+                return JsonConvert.DeserializeObject<TemporarySessionViewModel>(token);
             }
         }
 

@@ -58,8 +58,7 @@ namespace AldeLix.Walls.Services.SpaceWallServices
             // always the one read back from the file.
             SetPhantomMonitorsAsExtended();
 
-            var lastAppliedPreset = PresetReaderWriter.ReadLastPreset();
-            return lastAppliedPreset;
+            return PresetReaderWriter.ReadLastPreset();
         }
 
         private void SetPhantomMonitorsAsExtended()

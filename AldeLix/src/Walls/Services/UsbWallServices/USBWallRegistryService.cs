@@ -523,8 +523,7 @@ namespace AldeLix.Walls.Services.UsbWallServices
         {
             // A missing value is read as 0, because Convert.ToInt64(null) returns 0.
             var value = Convert.ToInt64(registryKey.GetValue(name));
-            var hexValue = value.ToString(OsBaseConstants.DwordToStringFormat);
-            return hexValue;
+            return value.ToString(OsBaseConstants.DwordToStringFormat);
         }
 
         /// <summary>
@@ -586,8 +585,7 @@ namespace AldeLix.Walls.Services.UsbWallServices
         /// <param name="subKeyName">Name of the subkey</param>
         private RegistryKey OpenOsBaseRegistrySubKey(string subKeyName)
         {
-            RegistryKey subKey = OsBaseRegistryKey.OpenSubKey(subKeyName, true);
-            return subKey;
+            return OsBaseRegistryKey.OpenSubKey(subKeyName, true);
         }
 
         private void SetQualityFromRegistry()
@@ -869,8 +867,7 @@ namespace AldeLix.Walls.Services.UsbWallServices
         private uint GetMirrorGroupNumberFormat(int groupId)
         {
             // Add the base Id to the group Id.
-            uint monitorGroupIdFormat = (uint)(BaseGroupId + groupId);
-            return monitorGroupIdFormat;
+            return (uint)(BaseGroupId + groupId);
         }
 
         #endregion

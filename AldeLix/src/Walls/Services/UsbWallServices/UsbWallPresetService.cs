@@ -258,8 +258,7 @@ namespace AldeLix.Walls.Services.UsbWallServices
         private bool DoesAdjustedMonitorsGroupContainMonitors(IEnumerable<AdjustedMonitorsGroup> groups)
         {
             // Empty groups do not count. One group with monitors is enough.
-            var result = groups.Any(group => group.Monitors.Count > 0);
-            return result;
+            return groups.Any(group => group.Monitors.Count > 0);
         }
         private void FixExtendedMonitorsIndexes(IEnumerable<WallMonitor> filePresetMonitors,
             IEnumerable<WallMonitor> registryPresetExtendedMonitors)

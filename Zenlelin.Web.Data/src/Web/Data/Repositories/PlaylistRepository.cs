@@ -55,8 +55,7 @@ namespace Zenlelin.Web.Data.Repositories
                 parms.Add("@Id", id);
                 parms.Add("@AllowDisabled", true);
                 parms.Add("@IsShortModel", true);
-                var Result = await DbManager.DataSingleAsync<PlaylistShortModel>("usp_Select_Playlists", parms);
-                return Result;
+                return await DbManager.DataSingleAsync<PlaylistShortModel>("usp_Select_Playlists", parms);
             }
             catch (Exception)
             {
@@ -222,8 +221,7 @@ namespace Zenlelin.Web.Data.Repositories
             parms.Add("@UserSharedEnabled", true);
             parms.Add("@UserOwnedEnabled", false);
 
-            var result = await SelectPlaylistsAsync("usp_Select_Playlists", parms);
-            return result;
+            return await SelectPlaylistsAsync("usp_Select_Playlists", parms);
         }
 
         #region Genegic CRUD operations
@@ -326,8 +324,7 @@ namespace Zenlelin.Web.Data.Repositories
         {
             var parms = new DynamicParameters();
             parms.Add("@UserId", uid);
-            var directories = await DbManager.DataQueryAsync<string>("delete_Playlist_by_user", parms);
-            return directories;
+            return await DbManager.DataQueryAsync<string>("delete_Playlist_by_user", parms);
         }
 
         public async Task<IEnumerable<UserPlaylistRelation>> SelectUserPlaylistsRelationsByPlaylistAsync(int pid)
@@ -751,8 +748,7 @@ namespace Zenlelin.Web.Data.Repositories
                 {
                     // The Id string is passed as a parameter, not concatenated into the command
                     // text.
-                    var Result = Connection.Query<File>("EXEC usp_GetFilesById @FilesId", new { FilesId = filesId ?? string.Empty }, buffered: true);
-                    return Result;
+                    return Connection.Query<File>("EXEC usp_GetFilesById @FilesId", new { FilesId = filesId ?? string.Empty }, buffered: true);
                 }
             }
             catch (Exception)
