@@ -211,7 +211,7 @@ namespace AldeLix.DraroLio.Content_manager
                 }
                 // The ratio is rounded to 2 decimals before scaling: 45 s of 60 s gives 0.75,
                 // shown as 75. Past the duration it goes above 100, so 90 s of 60 s shows 150.
-                return (int)(Math.Round((double)(DateTime.Now - lastAppStartedSnapshot.Value).Ticks / (double)current.TimeDuration.Ticks, 2) * 100d);
+                return (int)(Math.Round((double)(DateTime.Now - lastAppStartedSnapshot.Value).Ticks / current.TimeDuration.Ticks, 2) * 100d);
             }
         }
 
@@ -1512,7 +1512,7 @@ namespace AldeLix.DraroLio.Content_manager
                     }
                     else if (ContentMode == ScreenContentMode.Playlist)
                     {
-                        TimeSpan temp = (TimeSpan)(duration ?? tmp_total_scheduler_duration);
+                        TimeSpan temp = duration ?? tmp_total_scheduler_duration;
                         Applications.Add(a);
                         duration = temp.Add(a.TimeDuration);
                         tmp_total_scheduler_duration = (TimeSpan)duration;

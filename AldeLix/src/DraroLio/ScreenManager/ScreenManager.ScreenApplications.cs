@@ -331,7 +331,7 @@ namespace AldeLix.DraroLio.ScreenManager
 
             // With SWP_NOZORDER set, the HWND_TOP value is ignored, so the window takes the
             // screen's full bounds without changing its z-order.
-            Win32ApiHelper.SetWindowPos(handle, (int)WindowZPosition.HWND_TOP, (int)currntScreen.Bounds.X, (int)currntScreen.Bounds.Y, (int)currntScreen.Bounds.Width, (int)currntScreen.Bounds.Height, (int)(SetWindowPosFlags.SWP_NOZORDER | SetWindowPosFlags.SWP_SHOWWINDOW));
+            Win32ApiHelper.SetWindowPos(handle, (int)WindowZPosition.HWND_TOP, currntScreen.Bounds.X, currntScreen.Bounds.Y, currntScreen.Bounds.Width, currntScreen.Bounds.Height, (int)(SetWindowPosFlags.SWP_NOZORDER | SetWindowPosFlags.SWP_SHOWWINDOW));
             Win32ApiHelper.ShowWindowAsync(handle, (int)ShowWindowCommands.ShowMaximized);
         }
 
