@@ -607,9 +607,14 @@ namespace Zenlelin.Services.Business
                 _logger.Info($"AssignPlaylistToMonitorTagAsync - Assigning playlist {assignments.IdPlaylist} to monitorTag " +
                     $"with Id: {monitorTagId} by user {_currentUserDataService.UserName.Value}");
 
-                if (await _unitOfWork.MonitorTagRepository.DoesUserHavePermissionToMonitorTagAsync(
+                if (!await _unitOfWork.MonitorTagRepository.DoesUserHavePermissionToMonitorTagAsync(
                     monitorTagId,
-                    _currentUserDataService.UserId.Value) && playlist != null && playlist.MachinePhysicalAddress != null)
+                    _currentUserDataService.UserId.Value))
+                {
+                    throw new AccessRestrictedException(ExceptionMessagesWebConstants.NoAccessToMonitorTag);
+                }
+
+                if (playlist != null && playlist.MachinePhysicalAddress != null)
                 {
                     throw new ArgumentException("Unable to assign a PDF playlist to a wrong location!");
                 }
