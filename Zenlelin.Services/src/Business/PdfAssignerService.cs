@@ -338,7 +338,7 @@ namespace Zenlelin.Services.Business
                                 await _monitorService.GetActiveMonitorsByUserAsync();
 
                                 _gatewayHubContext.Clients.Group(physicalAddress).DownloadFileFromLink(result,
-                                   settings.DownloadFilePath + "\\" + fileNameTrimmed);
+                                   settings.DownloadFilePath + "\\" + Path.GetFileName(fileNameTrimmed));
                             }
                             else
                             {
