@@ -395,7 +395,7 @@ namespace BRINENIA.CustomAction.CustomActions
         {
             ExecuteNonQuery(
                 connectionString,
-                "usp_Drop_Database",
+                "usp_Delete_Generic",
                 CommandType.StoredProcedure,
                 parameters =>
                 {

@@ -230,7 +230,7 @@ namespace Zenlelin.Services.Business
             IisHelper.DeleteSite(appName + ".Client");
             IisHelper.DeleteSite(appName + ".Server");
 
-            await _dbManager.Value.DataExecAsync("usp_Drop_Database", new { DbName = appName, Ids = (string)null, schema = (string)null, table = (string)null });
+            await _dbManager.Value.DataExecAsync("usp_Drop_Database", new { DbName = appName });
 
             var appPath = Path.Combine(WidgetsConstants.WidgetsDirectoryPath, appName);
             if (Directory.Exists(appPath))
@@ -238,7 +238,7 @@ namespace Zenlelin.Services.Business
                 Directory.Delete(appPath, true);
             }
 
-            await _dbManager.Value.DataExecAsync("usp_Drop_Database", new { DbName = (string)null, Ids = applicationId.ToString(), schema = "dbo", table = "_Widgets" });
+            await _dbManager.Value.DataExecAsync("usp_Delete_Generic", new { Ids = applicationId.ToString(), schema = "dbo", table = "_Widgets" });
         }
 
         private void HandleBackEnd(SchemaDeploymentViewModel schemaDeployment)
