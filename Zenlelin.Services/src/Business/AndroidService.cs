@@ -16,6 +16,8 @@ namespace Zenlelin.Services.Business
         private static Dictionary<string, TemporarySessionData> _codes
             = new Dictionary<string, TemporarySessionData>();
 
+        private static readonly object _codesLock = new object();
+
         private static readonly RandomNumberGenerator _randomGenerator = new RNGCryptoServiceProvider();
 
         private readonly IValidationService _validationService;
@@ -30,43 +32,46 @@ namespace Zenlelin.Services.Business
             // The feature check runs before any stored code is read or changed.
             await _validationService.ValidateIsLinkFeatureAllowed();
 
-            FixNullCodesObject();
-
-            // Expired entries are dropped first so their codes no longer block new draws in
-            // GenerateRandomCode.
-            RemoveOblosatedCodes();
-
-            if (_codes.ContainsKey(deviceId))
+            lock (_codesLock)
             {
-                var code = _codes[deviceId];
-                // An unexpired code is returned as is; asking again never extends its expiry.
-                if (DateTime.Now < code.ExpirationTime)
+                FixNullCodesObject();
+
+                // Expired entries are dropped first so their codes no longer block new draws in
+                // GenerateRandomCode.
+                RemoveOblosatedCodes();
+
+                if (_codes.ContainsKey(deviceId))
                 {
-                    return new TemporarySessionViewModel
+                    var code = _codes[deviceId];
+                    // An unexpired code is returned as is; asking again never extends its expiry.
+                    if (DateTime.Now < code.ExpirationTime)
                     {
-                        Code = code.Code,
-                        TimeLeft = code.ExpirationTime - DateTime.Now,
-                    };
+                        return new TemporarySessionViewModel
+                        {
+                            Code = code.Code,
+                            TimeLeft = code.ExpirationTime - DateTime.Now,
+                        };
+                    }
+
+                    _codes.Remove(deviceId);
                 }
 
-                _codes.Remove(deviceId);
+                FixNullCodesObject();
+
+                var newCode = new TemporarySessionData
+                {
+                    Code = GenerateRandomCode(),
+                    ExpirationTime = DateTime.Now.AddMinutes(15),
+                };
+                // The indexer adds or replaces the entry for this device.
+                _codes[deviceId] = newCode;
+
+                return new TemporarySessionViewModel
+                {
+                    Code = newCode.Code,
+                    TimeLeft = newCode.ExpirationTime - DateTime.Now,
+                };
             }
-
-            FixNullCodesObject();
-
-            var newCode = new TemporarySessionData
-            {
-                Code = GenerateRandomCode(),
-                ExpirationTime = DateTime.Now.AddMinutes(15),
-            };
-            // The indexer adds or replaces the entry for this device.
-            _codes[deviceId] = newCode;
-
-            return new TemporarySessionViewModel
-            {
-                Code = newCode.Code,
-                TimeLeft = newCode.ExpirationTime - DateTime.Now,
-            };
         }
 
         private string GenerateRandomCode()
