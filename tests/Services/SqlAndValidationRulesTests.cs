@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Xunit;
+using Zenlelin.Common.Helpers;
 using Zenlelin.Domain.Core.Exceptions;
 using Zenlelin.Domain.Core.ViewModels.WidgetsViewModel;
 using Zenlelin.Services.Business;
@@ -34,6 +35,13 @@ namespace Backend.Tests.Services
         {
             Assert.Equal("Database name is not valid", Assert.Throws<Exception>(() => SqlWhitelistValidator.ValidateDbCreateData("my-db", "CREATE TABLE A (Id INT)")).Message);
             Assert.Throws<Exception>(() => SqlWhitelistValidator.ValidateDbCreateData("db", "CREATE TABLE A (Id INT CHECK (Id>0))"));
+        }
+
+        [Fact]
+        public void GeneratedApisIdTypeComesFromItsIdColumnAndIsStringWithoutOne()
+        {
+            Assert.Equal("int", SqlHelper.GetIdType(SqlHelper.ExtractColumnsFromSql("CREATE TABLE [Scenes] (Id INT NOT NULL, Title NVARCHAR(50))")));
+            Assert.Equal("string", SqlHelper.GetIdType(SqlHelper.ExtractColumnsFromSql("CREATE TABLE [Notes] (Title NVARCHAR(50))")));
         }
 
         [Fact]

@@ -61,10 +61,9 @@ namespace Zenlelin.Common.Helpers
 
         public static string GetIdType(List<(string columnName, string type, bool isNull)> sqlColumns)
         {
-            // With no "id" column the default tuple has a null type, and SqlToCSharpType then
-            // throws on StartsWith.
-            var idTypes = sqlColumns.FirstOrDefault(s => s.columnName == "id");
-            return SqlToCSharpType(idTypes.type, false, idTypes.isNull);
+            // The id column is found whatever its case; with none, the type falls back to string.
+            var idTypes = sqlColumns.FirstOrDefault(s => string.Equals(s.columnName, "id", StringComparison.OrdinalIgnoreCase));
+            return SqlToCSharpType(idTypes.type ?? string.Empty, false, idTypes.isNull);
         }
 
         public static string GenerateClassFromSql(string tableName, List<(string columnName, string type, bool isNull)> sqlColumns, bool isDto, string tableNameOriginal)
