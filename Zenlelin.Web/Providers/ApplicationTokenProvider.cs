@@ -76,7 +76,7 @@ namespace Zenlelin.Web.Providers
             if (_endpoint == WebConstants.AndroidClientTokenEndpoint)
             {
                 // ClientService.ConnectDevice keeps the code it sends the device in this file.
-                var stored = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content\\privateCode.txt");
+                var stored = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data\\privateCode.txt");
                 return !string.IsNullOrEmpty(form["private_code"]) && File.Exists(stored) &&
                     EncDec.Encrypt(File.ReadAllText(stored), true, LicensingConstants.EncDecRenmeMexSecretKey) == form["private_code"];
             }

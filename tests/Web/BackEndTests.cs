@@ -87,6 +87,16 @@ namespace Backend.Tests.Web
         }
 
         [Fact]
+        public async Task CodeForAConnectingDeviceIsKeptWhereTheWebSiteDoesNotServeIt()
+        {
+            var token = await TokenAsync("token", await Db.NewUserAsync(await Db.NewCompanyAsync(), "Administrator"));
+
+            Assert.True((await SendAsync(HttpMethod.Post, "api/Client/ConnectDevice", token, Json(new { Code = "ABCD", LocationName = "Lobby" }))).IsSuccessStatusCode);
+            Assert.NotEqual(System.Net.HttpStatusCode.OK, (await Http.GetAsync("Content/privateCode.txt")).StatusCode);
+            Assert.NotEqual(System.Net.HttpStatusCode.OK, (await Http.GetAsync("App_Data/privateCode.txt")).StatusCode);
+        }
+
+        [Fact]
         public async Task SnapshotPostedToImageCacheIsServedBack()
         {
             var token = await TokenAsync("desktopToken", await Db.NewUserAsync(await Db.NewCompanyAsync()));

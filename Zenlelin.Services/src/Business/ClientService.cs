@@ -654,7 +654,8 @@ namespace Zenlelin.Services.Business
 
             string generatedPrivateCode = new string(codeChars);
 
-            using (var outputFile = new StreamWriter(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content\\privateCode.txt")))
+            Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data"));
+            using (var outputFile = new StreamWriter(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data\\privateCode.txt")))
             {
                 outputFile.Write(generatedPrivateCode);
             }
