@@ -111,6 +111,12 @@ namespace Backend.Tests.Web
             var overlap = await CallAsync("api/Schedule/AddSchedule", token, schedule);
             Assert.Equal(HttpStatusCode.BadRequest, overlap.Status);
             Assert.Contains("overlaps", (string)overlap.Body["Message"]);
+
+            var editor = await Db.NewUserAsync(admin.CompanyId, "Editor");
+            await CallAsync("api/MonitorTag/CreateMonitorTag", token, new { Title = "Hall", IsShared = true, UsersWhoHaveAccessIds = new[] { editor.Id } });
+            var byUsers = (await CallAsync("api/MonitorTag/GetAllMonitorTagsGroupedByUsers", token)).Body;
+            Assert.Equal(new[] { "Hall" }, byUsers.Single(u => (string)u["User"]["Id"] == editor.Id)["SharedMonitorTags"].Select(t => (string)t["Title"]));
+            Assert.Empty(byUsers.Single(u => (string)u["User"]["Id"] == admin.Id)["SharedMonitorTags"]);
         }
 
         [Fact]

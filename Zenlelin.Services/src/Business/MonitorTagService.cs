@@ -261,11 +261,13 @@ namespace Zenlelin.Services.Business
 
             foreach (var user in companyUsers)
             {
+                var sharedMonitorTagIds = (await _unitOfWork.MonitorTagRepository.SelectUserMonitorTagsRelationsByUserAsync(user.Id))
+                    .Select(relation => relation.MonitorTagId).ToList();
                 var monitorTagsByUserViewModel = new MonitorTagsByUserViewModel
                 {
                     User = _mapper.Map<GeneralUserInfoViewModel>(user),
                     OwnedMonitorTags = allOwnedMonitorTags.Where(x => x.CreatorUserId == user.Id),
-                    SharedMonitorTags = allSharedMonitorTags.Where(x => x.CreatorUserId == user.Id)
+                    SharedMonitorTags = allSharedMonitorTags.Where(x => sharedMonitorTagIds.Contains(x.Id))
                 };
 
                 result.Add(monitorTagsByUserViewModel);
