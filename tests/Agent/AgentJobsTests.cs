@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AldeLix.CommandPackageEntities;
+using AldeLix.DraroLio.Info_classes;
 using AldeLix.DraroLio.ScreenManager;
 using AldeLix.DraroLio.Util;
 using AldeLix.Services.Auth;
@@ -151,6 +152,18 @@ namespace Backend.Tests.Agent
             {
                 Registry.LocalMachine.DeleteSubKeyTree(OsBaseConstants.BaseRegistryKey, false);
             }
+        }
+
+        [Fact]
+        public void ChromeWhoseWindowNeverTurnsUpIsHandedOnAfterTheWait()
+        {
+            var chrome = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/windows/programs/chrome.exe"));
+            var app = new ApplicationInfo { FullPath = chrome, Parameters = new List<string> { "https://example.org/menu" } };
+
+            var start = System.Threading.Tasks.Task.Run(() => ScreenManager.StartProcess(app));
+
+            Assert.True(start.Wait(TimeSpan.FromSeconds(60)));
+            start.Result.Process.Kill();
         }
 
         [Theory]

@@ -570,9 +570,10 @@ namespace AldeLix.DraroLio.ScreenManager
         private static void UpdateStartedProcess(string processName, ref Process process, Dictionary<int, IntPtr> browserProcessesIDsHwndBeforeStart, List<IntPtr> existingHwnd = null)
         {
             bool windowFound = false;
-            // Polls every 10 ms with no upper bound, so this returns only once a new process with
-            // a matching parent window is found.
-            while (!windowFound)
+            var waitWatch = Stopwatch.StartNew();
+            // Polls every 10 ms until a new process with a matching parent window is found, or
+            // for at most NoWindowTimeoutMs; then the process is left as it was.
+            while (!windowFound && waitWatch.ElapsedMilliseconds < NoWindowTimeoutMs)
             {
                 // Candidates are processes of that name that are new since the snapshot and have
                 // no main window; their parent is expected to own the window.
