@@ -1783,7 +1783,8 @@ namespace AldeLix.DraroLio.Content_manager
                         currentSchedule = latest;
                         currentSchedule.ScheduleStatus = ScheduleState.Started;
 
-                        isLookingForSchedules = false;
+                        // The resumed schedule stays current; the reset below is skipped.
+                        return;
                     }
                 }
                 else
@@ -1798,8 +1799,8 @@ namespace AldeLix.DraroLio.Content_manager
             {
                 firstTriggerInQueue = ScheduleTriggersQueue.Peek();
             }
-            // currentSchedule always ends up as the schedule of the earliest queued trigger, even
-            // right after an interrupted schedule was resumed above.
+            // When no interrupted schedule was resumed, currentSchedule ends up as the schedule of
+            // the earliest queued trigger.
             currentSchedule = firstTriggerInQueue?.Schedule;
         }
 
