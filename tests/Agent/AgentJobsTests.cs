@@ -163,7 +163,10 @@ namespace Backend.Tests.Agent
             var start = System.Threading.Tasks.Task.Run(() => ScreenManager.StartProcess(app));
 
             Assert.True(start.Wait(TimeSpan.FromSeconds(60)));
-            start.Result.Process.Kill();
+            app.proc = start.Result.Process;
+            var placing = System.Threading.Tasks.Task.Run(() => ScreenManager.FixBrowserProcess(ref app));
+            Assert.True(placing.Wait(TimeSpan.FromSeconds(60)));
+            app.proc.Kill();
         }
 
         [Theory]

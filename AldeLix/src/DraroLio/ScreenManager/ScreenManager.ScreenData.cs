@@ -118,9 +118,10 @@ namespace AldeLix.DraroLio.ScreenManager
                 }
 
                 Dictionary<IntPtr, string> windows = GetOpenWindowsFromPID(myapp.proc.Id);
-                // Repeats until the process owns at least one window. The loop is left early only
-                // by a recursive retry.
-                while (!windows.Any())
+                var waitWatch = Stopwatch.StartNew();
+                // Repeats until the process owns at least one window, for at most
+                // NoWindowTimeoutMs. The loop is also left early by a recursive retry.
+                while (!windows.Any() && waitWatch.ElapsedMilliseconds < NoWindowTimeoutMs)
                 {
                     if (myapp.IsEdge())
                     {
